@@ -1,0 +1,6 @@
+namespace Lannolia.OutlookDesktopAddIn.Behaviors
+{
+    public class SmartFoldersLoadMoreItemsBehavior : ListBoxLoadMoreItemsAbstractBehavior
+    {
+    }
+}

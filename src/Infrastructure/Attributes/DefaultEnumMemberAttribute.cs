@@ -1,0 +1,9 @@
+using System;
+
+namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Attributes
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public class DefaultEnumMemberAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Crm
+{
+    public class ApplyCommandArgs
+    {
+        public bool IsDraft { get; set; }
+
+        public bool ApplyManually { get; set; }
+    }
+}

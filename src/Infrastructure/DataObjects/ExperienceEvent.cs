@@ -1,0 +1,9 @@
+namespace Lannolia.OutlookDesktopAddIn.Infrastructure.DataObjects
+{
+    public class ExperienceEvent
+    {
+        public string Type { get; set; }
+
+        public Touchpoint Touchpoint { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lannolia.OutlookDesktopAddIn.Infrastructure.DataObjects
+{
+    public class LannoliaEvent
+    {
+        public string Type { get; set; }
+
+        public object Data { get; set; }
+    }
+}

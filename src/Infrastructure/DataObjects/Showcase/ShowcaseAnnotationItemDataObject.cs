@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+// ReSharper disable All
+
+namespace Lannolia.OutlookDesktopAddIn.Infrastructure.DataObjects.Showcase
+{
+    public class ShowcaseAnnotationItemDataObject
+    {
+        [JsonProperty("type")]
+        public string Type { get; set; }
+
+        [JsonProperty("color")]
+        public string Color { get; set; }
+
+        [JsonProperty("text")]
+        public string Text { get; set; }
+
+        [JsonProperty("size")]
+        public double Size { get; set; }
+
+        [JsonProperty("points")]
+        public List<List<double>> Points { get; set; }
+    }
+}

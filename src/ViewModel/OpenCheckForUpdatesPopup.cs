@@ -1,0 +1,6 @@
+namespace Lannolia.OutlookDesktopAddIn.ViewModel
+{
+    public class OpenCheckForUpdatesPopup
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace Lannolia.OutlookDesktopAddIn.ViewModel
+{
+    public class OpenNoInternetConnectionView
+    { }
+}

@@ -1,0 +1,705 @@
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
+using Microsoft.Web.WebView2.Wpf;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.EventArguments;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
+using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
+using Lannolia.OutlookDesktopAddIn.ViewModel;
+using Lannolia.OutlookDesktopAddIn.WpfControls;
+using Lannolia.OutlookDesktopAddIn.WpfControls.CustomComboBox;
+using Lannolia.OutlookDesktopAddIn.WpfControls.TabControls;
+using System;
+using System.CodeDom.Compiler;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Shapes;
+using GalaSoft.MvvmLight.Views;
+using SelectionChangedEventArgs = Lannolia.OutlookDesktopAddIn.Infrastructure.EventArguments.SelectionChangedEventArgs;
+
+#nullable disable
+namespace Lannolia.OutlookDesktopAddIn.Views
+{
+  public class MainView : UserControl, IComponentConnector
+  {
+    private static readonly FieldInfo MenuDropAlignmentField = typeof (SystemParameters).GetField("_menuDropAlignment", BindingFlags.Static | BindingFlags.NonPublic);
+    private readonly DebounceDispatcher _debounceTimer;
+    private int _index;
+    private List<string> _lines;
+    private int _lastSelectionCount;
+    private System.Threading.SemaphoreSlim _selectionSemaphore;
+    internal MainView Root;
+    internal Grid HeaderGrid;
+    internal ColumnDefinition ClearAllColumn;
+    internal Grid SearchGrid;
+    internal TextBlock PlaceHolderTextBox;
+    internal TextBox SearchTextBox;
+    internal Grid FiltersGrid;
+    internal FiltersControl Filters;
+    internal Grid TabsGrid;
+    internal TabControl TabControl;
+    internal Canvas FooterCanvas;
+    internal StackPanel FooterGrid;
+    internal CheckBox CrmCheckbox;
+    internal Path Arrow;
+    internal Path UpArrow;
+    internal Path DownArrow;
+    internal Grid CrmPopupsGrid;
+    internal Grid ContactsGrid;
+    internal Grid RelatedObjectsGrid;
+    internal CheckBox AllowDownloadsCheckbox;
+    internal Grid InsertGrid;
+    internal ThemeSelectComboBox ThemesComboBox;
+    internal Button InsertButton;
+    internal Grid SearchView;
+    internal SearchTabItem SearchTabItem;
+    internal Grid SearchPopupGrid;
+    internal TextBox AnimationTextBox;
+    internal NoInternetConnectionView NoInternetConnectionView;
+    internal Grid CheckForUpdatesPopupGrid;
+    internal Lannolia.OutlookDesktopAddIn.WpfControls.CheckForUpdates CheckForUpdatesPopup;
+    internal Grid NetworkSettingsPopupGrid;
+    internal Lannolia.OutlookDesktopAddIn.WpfControls.NetworkSettings ProxyPopup;
+    internal Grid LanguageSettingsPopupGrid;
+    internal Lannolia.OutlookDesktopAddIn.WpfControls.LanguageSettings LanguageSettingsPopup;
+    internal Grid CrmPopupGrid;
+    internal CrmControl CrmPopup;
+    private bool _contentLoaded;
+
+    static MainView()
+    {
+      MainView.EnsureStandardPopupAlignment();
+      SystemParameters.StaticPropertyChanged += (PropertyChangedEventHandler) ((s, e) => MainView.EnsureStandardPopupAlignment());
+    }
+
+    public MainView()
+      : this(1, (MainViewModel) null)
+    {
+    }
+
+    public MainView(int selectedTabIndex, MainViewModel viewModel)
+    {
+      this.InitializeComponent();
+      this.DataContext = (object) viewModel;
+      this.RegisterNetworkEvents();
+      this.SetSelectedTabIndex(selectedTabIndex);
+      this.ViewModel.TabsControlViewModel.SearchTabViewModel.FilterChanged += new EventHandler(this.FilterChanged);
+      this.ViewModel.TabsControlViewModel.SearchTabViewModel.PlaceholderIsVisible = false;
+      this.ViewModel.AssetsInserted += new EventHandler(this.ViewModelAssetsInserted);
+      this.Loaded += new RoutedEventHandler(this.ViewLoaded);
+      Messenger.Default.Register<OpenNetworkSettingsPopup>((object) this, new Action<OpenNetworkSettingsPopup>(this.OpenNetworkPopup));
+      Messenger.Default.Register<OpenLanguageSettingsPopup>((object) this, new Action<OpenLanguageSettingsPopup>(this.OpenLanguagesPopup));
+      Messenger.Default.Register<OpenCheckForUpdatesPopup>((object) this, new Action<OpenCheckForUpdatesPopup>(this.OpenCheckUpdatesPopup));
+      Messenger.Default.Register<OpenNoInternetConnectionView>((object) this, new Action<OpenNoInternetConnectionView>(this.OpenNoInternetConnection));
+      Messenger.Default.Register<SetCrmColumnsWidth>((object) this, new Action<SetCrmColumnsWidth>(this.SetCrmColumnsWidth));
+      this._selectionSemaphore = new System.Threading.SemaphoreSlim(1);
+      this._debounceTimer = new DebounceDispatcher();
+    }
+
+    public MainViewModel ViewModel => this.DataContext as MainViewModel;
+
+    public void SetSelectedTabIndex(int selectedTabIndex) => this.ViewModel.TabsControlViewModel.SelectedTabIndex = selectedTabIndex;
+
+    public void ResetSelection() => this.Dispatcher.Invoke((System.Action) (() =>
+    {
+      foreach (TabItem tabItem in (IEnumerable) this.TabControl.Items)
+      {
+        foreach (ListBox listBox in tabItem.FindVisualChildren<ListBox>().Where<ListBox>((Func<ListBox, bool>) (listBox => listBox.Items.Count > 0)).ToList<ListBox>())
+        {
+          if (listBox.SelectionMode == SelectionMode.Multiple)
+          {
+            try
+            {
+              listBox.SelectedItems.Clear();
+            }
+            catch (System.Exception ex)
+            {
+            }
+          }
+        }
+      }
+      this.ViewModel.ResetSelection();
+    }));
+
+    public void ScrollToTheTop()
+    {
+      if (this.TabControl.SelectedItem is IListBoxHost selectedItem)
+        MainView.ScrollTabItemToTop(selectedItem);
+      this.ScrollSearchTabToTop();
+    }
+
+    private void RegisterNetworkEvents()
+    {
+      if (this.ViewModel.LannoliaApiLogicService == null)
+        return;
+      this.ViewModel.LannoliaApiLogicService.ApiService.NetworkConnectivityGone -= new EventHandler(this.NetworkConnectivityGoneEventHandler);
+      this.ViewModel.LannoliaApiLogicService.ApiService.NetworkConnectivityRestored -= new EventHandler(this.NetworkConnectivityRestoredEventHandler);
+      this.ViewModel.LannoliaApiLogicService.ApiService.NetworkConnectivityGone += new EventHandler(this.NetworkConnectivityGoneEventHandler);
+      this.ViewModel.LannoliaApiLogicService.ApiService.NetworkConnectivityRestored += new EventHandler(this.NetworkConnectivityRestoredEventHandler);
+      this.RegisterTrackingServiceEvents();
+    }
+
+    private void RegisterTrackingServiceEvents()
+    {
+      try
+      {
+        ViewModelLocator.Resolve<ISelectionTrackingService>(Globals.ThisAddIn.GetOrCreateCurrentWrapper(true).Id).SelectionChanged += new EventHandler<SelectionChangedEventArgs>(this.SelectionChangedEventHandler);
+      }
+      catch
+      {
+      }
+    }
+
+    private async void SelectionChangedEventHandler(
+      object sender,
+      SelectionChangedEventArgs selectionChangedEventArgs)
+    {
+      try
+      {
+        await this._selectionSemaphore.WaitAsync();
+        await this.Dispatcher.InvokeAsync<Task>((System.Func<Task>) (async () =>
+        {
+          if (this.ViewModel.IsInsertingFromExperiences)
+            return;
+          await this.HandleAssetSelection(selectionChangedEventArgs);
+        }));
+      }
+      finally
+      {
+        this._selectionSemaphore.Release();
+      }
+    }
+
+    private async Task HandleAssetSelection(SelectionChangedEventArgs selectionChangedEventArgs)
+    {
+      if (selectionChangedEventArgs.SelectionCount == 1 && this._lastSelectionCount < 2)
+      {
+        if (this.Resources[(object) "OpenAnimation"] is Storyboard resource)
+        {
+          resource.Completed -= new EventHandler(this.OpenAnimationCompleted);
+          resource.Completed += new EventHandler(this.OpenAnimationCompleted);
+          resource.Begin();
+          await Task.Delay(300);
+        }
+      }
+      else if (selectionChangedEventArgs.SelectionCount == 0 && !selectionChangedEventArgs.IsPluginOpening || selectionChangedEventArgs.IsPluginOpening && this.InsertButton.Visibility == Visibility.Visible)
+      {
+        if (this.Resources[(object) "CloseAnimation"] is Storyboard resource)
+        {
+          resource.Completed -= new EventHandler(this.CloseAnimationCompleted);
+          resource.Completed += new EventHandler(this.CloseAnimationCompleted);
+          resource.Begin();
+          await Task.Delay(300);
+        }
+      }
+      this._lastSelectionCount = selectionChangedEventArgs.SelectionCount;
+    }
+
+    private void CloseAnimationCompleted(object sender, EventArgs e) => this.InsertButton.Visibility = Visibility.Collapsed;
+
+    private void OpenAnimationCompleted(object sender, EventArgs e) => this.InsertButton.Visibility = Visibility.Visible;
+
+    private void NetworkConnectivityRestoredEventHandler(object sender, EventArgs e) => DispatcherHelper.UIDispatcher.Invoke((System.Action) (() =>
+    {
+      this.ViewModel.NoInternetConnectionViewModel.IsNetworkGone = false;
+      this.NoInternetConnectionView.Visibility = Visibility.Collapsed;
+      this.CrmCheckbox.IsEnabled = true;
+      this.ViewModel.TabsControlViewModel.UploadTabViewModel.IsSpinnerVisible = false;
+      List<string> assetsInterruptedByInternetConnection = this.ViewModel.TabsControlViewModel.UploadTabViewModel.AssetFailedByInternetConnection;
+      if (assetsInterruptedByInternetConnection == null)
+        return;
+      DispatcherHelper.UIDispatcher.Invoke((System.Func<Task>) (async () =>
+      {
+        await this.ViewModel.TabsControlViewModel.UploadTabViewModel.UploadFiles(assetsInterruptedByInternetConnection.ToArray());
+        this.ViewModel.TabsControlViewModel.UploadTabViewModel.AssetFailedByInternetConnection = new List<string>();
+      }));
+      this.ViewModel.TabsControlViewModel.UploadTabViewModel.ClearFailedChannelNodes();
+      this.ViewModel.TabsControlViewModel.UploadTabViewModel.ErrorMessage = (string) null;
+    }));
+
+    private void NetworkConnectivityGoneEventHandler(object sender, EventArgs e) => DispatcherHelper.UIDispatcher.Invoke((System.Action) (() =>
+    {
+      this.ViewModel.NoInternetConnectionViewModel.IsNetworkGone = true;
+      this.NoInternetConnectionView.Visibility = Visibility.Visible;
+      this.CrmCheckbox.IsEnabled = false;
+    }));
+
+    private void OpenNoInternetConnection(OpenNoInternetConnectionView arg) => DispatcherHelper.CheckBeginInvokeOnUI((System.Action) (() =>
+    {
+      NoInternetConnectionViewModel connectionViewModel = this.ViewModel.NoInternetConnectionViewModel;
+      this.NoInternetConnectionView.DataContext = (object) connectionViewModel;
+      this.NoInternetConnectionView.Visibility = Visibility.Visible;
+    }));
+
+    private void OpenNetworkPopup(OpenNetworkSettingsPopup arg)
+    {
+      DispatcherHelper.CheckBeginInvokeOnUI((System.Action) (() =>
+      {
+        NetworkSettingsViewModel networkSettingsViewModel = this.ViewModel.NetworkSettingsViewModel;
+        this.ProxyPopup.DataContext = (object) networkSettingsViewModel;
+        if (this.ProxyPopup.Visibility == Visibility.Collapsed)
+          this.ProxyPopup.Visibility = Visibility.Visible;
+        this.NetworkSettingsPopupGrid.Visibility = Visibility.Visible;
+      }));
+    }
+
+    private void OpenLanguagesPopup(OpenLanguageSettingsPopup arg)
+    {
+      DispatcherHelper.CheckBeginInvokeOnUI((System.Action) (() =>
+      {
+        LanguageSettingsViewModel languageSettingsViewModel = this.ViewModel.LanguageSettingsViewModel;
+        this.LanguageSettingsPopup.DataContext = (object) languageSettingsViewModel;
+        this.LanguageSettingsPopup.Visibility = Visibility.Visible;
+        this.LanguageSettingsPopupGrid.Visibility = Visibility.Visible;
+        this.LanguageSettingsPopup.Focus();
+        this.LanguageSettingsPopup.LanguagesCombobox.Focus();
+      }));
+    }
+
+    private void OpenCheckUpdatesPopup(OpenCheckForUpdatesPopup arg)
+    {
+      ICheckForUpdatesViewModel updatesViewModel = this.ViewModel.CheckForUpdatesViewModel;
+      this.CheckForUpdatesPopup.DataContext = (object) updatesViewModel;
+      DispatcherHelper.CheckBeginInvokeOnUI((System.Action) (() =>
+      {
+        if (this.CheckForUpdatesPopup.Visibility == Visibility.Collapsed)
+          this.CheckForUpdatesPopup.Visibility = Visibility.Visible;
+        this.CheckForUpdatesPopupGrid.Visibility = Visibility.Visible;
+      }));
+      updatesViewModel.CheckForUpdates();
+    }
+
+    private void ProxyPopupVisibilityChanged(object sender, DependencyPropertyChangedEventArgs e) => this.NetworkSettingsPopupGrid.Visibility = e.NewValue is true ? Visibility.Visible : Visibility.Collapsed;
+
+    private void CheckForUpdatesPopupVisibilityChanged(
+      object sender,
+      DependencyPropertyChangedEventArgs e)
+    {
+      this.CheckForUpdatesPopupGrid.Visibility = e.NewValue is true ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    private void LanguageSettingsPopupVisibilityChanged(
+      object sender,
+      DependencyPropertyChangedEventArgs e)
+    {
+      this.LanguageSettingsPopupGrid.Visibility = e.NewValue is true ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    private async void ViewLoaded(object sender, RoutedEventArgs e)
+    {
+      await this.ViewModel.Initialize(this.ViewModel.TokenSource.Token);
+      this.ViewModel.HandleSearchPopupDisplay();
+      if (this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchPopupIsVisible)
+      {
+        this._lines = new List<string>()
+        {
+          Properties.Resources.SearchPopupAnimationLine1,
+          Properties.Resources.SearchPopupAnimationLine2,
+          Properties.Resources.SearchPopupAnimationLine3,
+          Properties.Resources.SearchPopupAnimationLine4
+        };
+        this.StartPopupAnimation();
+      }
+      System.Threading.SpinWait.SpinUntil((Func<bool>) (() => this.ActualWidth != 0.0));
+      this.ViewModel.TabsControlViewModel.ChannelTabViewModel.TabWidth = this.ActualWidth;
+      this.ViewModel.TabsControlViewModel.UploadTabViewModel.TabWidth = this.ActualWidth;
+    }
+
+    private void StartPopupAnimation()
+    {
+      this._index = 0;
+      this.AnimationTextBox.Text = this._lines[this._index++];
+      if (!(this.Resources[(object) "LineAnimation"] is Storyboard resource))
+        return;
+      resource.Completed += (EventHandler) ((o, args) =>
+      {
+        if (this._index == this._lines.Count)
+          this._index = 0;
+        this.AnimationTextBox.Text = this._lines[this._index++];
+        resource.Begin();
+      });
+      resource.Begin();
+    }
+
+    private void FilterChanged(object sender, EventArgs e)
+    {
+      Dispatcher dispatcher = this.Dispatcher;
+      dispatcher?.Invoke((System.Action) (() => this.ScrollToTheTop()));
+    }
+
+    private void ViewModelAssetsInserted(object sender, EventArgs e) => this.ResetSelection();
+
+    private static void EnsureStandardPopupAlignment()
+    {
+      if (!SystemParameters.MenuDropAlignment || MainView.MenuDropAlignmentField == (FieldInfo) null)
+        return;
+      MainView.MenuDropAlignmentField.SetValue((object) null, (object) false);
+    }
+
+    private void CleanUp()
+    {
+      this.ViewModel.AssetsInserted -= new EventHandler(this.ViewModelAssetsInserted);
+      this.ViewModel.TabsControlViewModel.SearchTabViewModel.FilterChanged -= new EventHandler(this.FilterChanged);
+      this.ViewModel.Cleanup();
+      ViewModelLocator.UnregisterViewModelsFromMainView();
+    }
+
+    private void TabItemOnMouseLeftButtonUp(object sender, MouseButtonEventArgs e) => this.TabControl.Focus();
+
+    private void TabControlOnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    {
+      if (e.Source is TabControl)
+      {
+        foreach (IListBoxHost addedItem in (IEnumerable) e.AddedItems)
+          MainView.ScrollTabItemToTop(addedItem);
+      }
+      this.ViewModel.TabsControlViewModel.UploadTabViewModel.TabWidth = this.ActualWidth;
+    }
+
+    private void OnPluginUnloaded(object sender, RoutedEventArgs e) => this.CleanUp();
+
+    private void OnGridDragEnter(object sender, DragEventArgs e)
+    {
+      if (this.ViewModel.TabsControlViewModel.SelectedTabIndex == 3)
+        return;
+      this.ViewModel.TabsControlViewModel.SelectedTabIndex = 3;
+      this.ViewModel.TabsControlViewModel.UploadTabViewModel.ReturnToMyFiles();
+    }
+
+    private void OnDragLeaving(object sender, DragEventArgs e) => this.ViewModel.TabsControlViewModel.UploadTabViewModel.IsDraggingOver = false;
+
+    private void OnAssetDropped(object sender, DragEventArgs e) => this.ViewModel.TabsControlViewModel.UploadTabViewModel.IsDraggingOver = false;
+
+    private void OnGridMouseDown(object sender, MouseButtonEventArgs e)
+    {
+      Keyboard.ClearFocus();
+      this.Focusable = true;
+      this.Focus();
+    }
+
+    private void OnBackClicked(object sender, RoutedEventArgs e)
+    {
+      this.ViewModel.TabsControlViewModel.SearchTabViewModel.PlaceholderIsVisible = false;
+      this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchText = string.Empty;
+      this.ViewModel.HandleCancelSearchNavigation();
+    }
+
+    private void OnCrmContactClicked(object sender, MouseButtonEventArgs e)
+    {
+      this.ViewModel.CrmViewModel.OpenPersonObjectsPopup();
+      this.CrmPopup.SearchText.Focus();
+    }
+
+    private void Contact_OnMouseEnter(object sender, MouseEventArgs e) => this.ViewModel.CrmViewModel.CrmPersonsViewModel.IsEditIconVisible = true;
+
+    private void Contact_OnMouseLeave(object sender, MouseEventArgs e) => this.ViewModel.CrmViewModel.CrmPersonsViewModel.IsEditIconVisible = false;
+
+    private async void OnCrmCheckboxToggled(object sender, MouseButtonEventArgs e) => await this.ViewModel.ToggleCrmCheckbox(!this.CrmCheckbox.IsChecked.GetValueOrDefault());
+
+    private void OnRelatedObjectsMouseOver(object sender, MouseEventArgs e)
+    {
+      if (!this.ViewModel.CrmViewModel.IsCrmChecked || !this.ViewModel.CrmViewModel.RelatedObjectsEnabled)
+        return;
+      this.RelatedObjectsGrid.Cursor = Cursors.Hand;
+      this.ViewModel.CrmViewModel.CrmRelatedObjectsViewModel.IsEditIconVisible = true;
+    }
+
+    private void OnRelatedObjectsMouseLeave(object sender, MouseEventArgs e)
+    {
+      this.RelatedObjectsGrid.Cursor = Cursors.Arrow;
+      this.ViewModel.CrmViewModel.CrmRelatedObjectsViewModel.IsEditIconVisible = false;
+    }
+
+    private void ScrollSearchTabToTop() => (this.SearchView.FindVisualChildren<TabItem>().FirstOrDefault<TabItem>() as IListBoxHost)?.ScrollToTheTop();
+
+    private static void ScrollTabItemToTop(IListBoxHost tabItem) => tabItem.ScrollToTheTop();
+
+    private void SearchTabIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+      if (e.NewValue is true)
+      {
+        this.SearchTextBox.Focus();
+        this.TabControl.Visibility = Visibility.Collapsed;
+        this.SearchTabItem.Focus();
+        this.SearchTabItem.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+        this.SearchTabItem.SearchItemsList.Focus();
+        this.SearchTabItem.SearchItemsList.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+      }
+      else
+        this.TabControl.Visibility = Visibility.Visible;
+      this.ViewModel.TabsControlViewModel.ChannelTabViewModel.TabWidth = this.ActualWidth;
+    }
+
+    private void OnRelatedObjectsClicked(object sender, MouseButtonEventArgs e) => this.ViewModel.CrmViewModel.OpenRelatedObjectsPopup();
+
+    private void SetCrmColumnsWidth(SetCrmColumnsWidth arg)
+    {
+      Dispatcher dispatcher = this.Dispatcher;
+      dispatcher?.Invoke((System.Func<string>) (() => this.ViewModel.CrmViewModel.PersonObjectsColumnWidth = arg.PersonObjectsEnabled ? "*" : "Auto"));
+    }
+
+    private void OnKeyUp(object sender, KeyEventArgs e)
+    {
+      if (e.Key != Key.Back)
+        return;
+      this.ViewModel.TabsControlViewModel.GetTabsList()[this.ViewModel.TabsControlViewModel.SelectedTabIndex].GoBack();
+    }
+
+    private void OnSearchClick(object sender, RoutedEventArgs routedEventArgs) => this._debounceTimer.Debounce(500, (Action<object>) (_ => this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchForAssets()), priority: DispatcherPriority.ApplicationIdle);
+
+    private void SearchTextBoxOnKeyUp(object sender, KeyEventArgs e)
+    {
+      if (e.Key == Key.Tab)
+        return;
+      if (e.Key != Key.Back && e.Key != Key.Return)
+      {
+        this.ViewModel.TabsControlViewModel.SearchTabViewModel.PlaceholderIsVisible = false;
+      }
+      else
+      {
+        if (this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchText.IsNullOrEmpty())
+          this.ViewModel.TabsControlViewModel.SearchTabViewModel.PlaceholderIsVisible = true;
+      }
+      this._debounceTimer.Debounce(500, (Action<object>) (async _ =>
+      {
+        if (e.Key == Key.Return)
+          this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchForAssets();
+        else
+          await this.ViewModel.TabsControlViewModel.SearchTabViewModel.LoadAutocompleteHistory();
+      }), priority: DispatcherPriority.ApplicationIdle);
+    }
+
+    private async void OnSearchIconClick(object sender, MouseButtonEventArgs e)
+    {
+      this.ViewModel.TabsControlViewModel.SearchTabViewModel.IsBackButtonVisible = true;
+      this.ViewModel.TabsControlViewModel.SearchTabViewModel.PlaceholderIsVisible = true;
+      this.ViewModel.TabsControlViewModel.SearchTabViewModel.IsEnterSearchQueryVisible = true;
+      this.ViewModel.TabsControlViewModel.SearchTabViewModel.HistoryIsVisible = true;
+      await this.ViewModel.TabsControlViewModel.SearchTabViewModel.LoadAutocompleteHistory();
+    }
+
+    private async void SearchButtonOnKeyDown(object sender, KeyEventArgs e)
+    {
+      switch (e.Key)
+      {
+        case Key.Tab:
+          return;
+        case Key.Return:
+          this.ViewModel.TabsControlViewModel.SearchTabViewModel.IsBackButtonVisible = true;
+          this.ViewModel.TabsControlViewModel.SearchTabViewModel.IsEnterSearchQueryVisible = true;
+          this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchTabIsActive = true;
+          break;
+      }
+      if (e.Key != Key.Back)
+        this.ViewModel.TabsControlViewModel.SearchTabViewModel.PlaceholderIsVisible = false;
+      await this.ViewModel.TabsControlViewModel.SearchTabViewModel.LoadAutocompleteHistory();
+    }
+
+    private void OnSearchTextClicked(object sender, MouseButtonEventArgs e) => this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchTabIsActive = true;
+
+    private void CloseTypesTagsPopup(object sender, MouseButtonEventArgs e)
+    {
+      if (MultiComboBoxViewModel.IsButtonToggled)
+        MultiComboBoxViewModel.IsButtonToggled = false;
+      if (!CustomTagList.IsButtonToggled)
+        return;
+      CustomTagList.IsButtonToggled = false;
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    public void InitializeComponent()
+    {
+      if (this._contentLoaded)
+        return;
+      this._contentLoaded = true;
+      Application.LoadComponent((object) this, new Uri("/Lannolia.OutlookDesktopAddIn;component/views/mainview.xaml", UriKind.Relative));
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    internal Delegate _CreateDelegate(Type delegateType, string handler) => Delegate.CreateDelegate(delegateType, (object) this, handler);
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    void IComponentConnector.Connect(int connectionId, object target)
+    {
+      switch (connectionId)
+      {
+        case 1:
+          this.Root = (MainView) target;
+          this.Root.DragEnter += new DragEventHandler(this.OnGridDragEnter);
+          this.Root.DragLeave += new DragEventHandler(this.OnDragLeaving);
+          this.Root.MouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
+          this.Root.Drop += new DragEventHandler(this.OnAssetDropped);
+          this.Root.KeyUp += new KeyEventHandler(this.OnKeyUp);
+          this.Root.Unloaded += new RoutedEventHandler(this.OnPluginUnloaded);
+          break;
+        case 2:
+          ((UIElement) target).MouseDown += new MouseButtonEventHandler(this.OnGridMouseDown);
+          break;
+        case 3:
+          this.HeaderGrid = (Grid) target;
+          break;
+        case 4:
+          this.ClearAllColumn = (ColumnDefinition) target;
+          break;
+        case 5:
+          this.SearchGrid = (Grid) target;
+          this.SearchGrid.PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
+          break;
+        case 6:
+          this.PlaceHolderTextBox = (TextBlock) target;
+          break;
+        case 7:
+          this.SearchTextBox = (TextBox) target;
+          this.SearchTextBox.KeyUp += new KeyEventHandler(this.SearchTextBoxOnKeyUp);
+          this.SearchTextBox.PreviewMouseUp += new MouseButtonEventHandler(this.OnSearchTextClicked);
+          break;
+        case 8:
+          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
+          break;
+        case 9:
+          ((Button) target).Click += new RoutedEventHandler(this.OnSearchClick);
+          break;
+        case 10:
+          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
+          ((UIElement) target).KeyDown += new KeyEventHandler(this.SearchButtonOnKeyDown);
+          break;
+        case 11:
+          ((Button) target).PreviewMouseLeftButtonUp += new MouseButtonEventHandler(this.OnSearchIconClick);
+          break;
+        case 12:
+          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
+          break;
+        case 13:
+          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
+          break;
+        case 14:
+          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
+          ((Button) target).Click += new RoutedEventHandler(this.OnBackClicked);
+          break;
+        case 15:
+          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
+          break;
+        case 16:
+          this.FiltersGrid = (Grid) target;
+          break;
+        case 17:
+          this.Filters = (FiltersControl) target;
+          break;
+        case 18:
+          this.TabsGrid = (Grid) target;
+          break;
+        case 19:
+          this.TabControl = (TabControl) target;
+          this.TabControl.SelectionChanged += new SelectionChangedEventHandler(this.TabControlOnSelectionChanged);
+          break;
+        case 20:
+          this.FooterCanvas = (Canvas) target;
+          break;
+        case 21:
+          this.FooterGrid = (StackPanel) target;
+          this.FooterGrid.PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
+          break;
+        case 22:
+          this.CrmCheckbox = (CheckBox) target;
+          this.CrmCheckbox.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(this.OnCrmCheckboxToggled);
+          break;
+        case 23:
+          this.Arrow = (Path) target;
+          break;
+        case 24:
+          this.UpArrow = (Path) target;
+          break;
+        case 25:
+          this.DownArrow = (Path) target;
+          break;
+        case 26:
+          this.CrmPopupsGrid = (Grid) target;
+          break;
+        case 27:
+          this.ContactsGrid = (Grid) target;
+          this.ContactsGrid.MouseEnter += new MouseEventHandler(this.Contact_OnMouseEnter);
+          this.ContactsGrid.MouseLeave += new MouseEventHandler(this.Contact_OnMouseLeave);
+          this.ContactsGrid.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnCrmContactClicked);
+          break;
+        case 28:
+          this.RelatedObjectsGrid = (Grid) target;
+          this.RelatedObjectsGrid.MouseEnter += new MouseEventHandler(this.OnRelatedObjectsMouseOver);
+          this.RelatedObjectsGrid.MouseLeave += new MouseEventHandler(this.OnRelatedObjectsMouseLeave);
+          this.RelatedObjectsGrid.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnRelatedObjectsClicked);
+          break;
+        case 29:
+          this.AllowDownloadsCheckbox = (CheckBox) target;
+          break;
+        case 30:
+          this.InsertGrid = (Grid) target;
+          break;
+        case 31:
+          this.ThemesComboBox = (ThemeSelectComboBox) target;
+          break;
+        case 32:
+          this.InsertButton = (Button) target;
+          break;
+        case 33:
+          this.SearchView = (Grid) target;
+          this.SearchView.IsVisibleChanged += new DependencyPropertyChangedEventHandler(this.SearchTabIsVisibleChanged);
+          break;
+        case 34:
+          this.SearchTabItem = (SearchTabItem) target;
+          break;
+        case 35:
+          this.SearchPopupGrid = (Grid) target;
+          break;
+        case 36:
+          this.AnimationTextBox = (TextBox) target;
+          break;
+        case 37:
+          this.NoInternetConnectionView = (NoInternetConnectionView) target;
+          break;
+        case 38:
+          this.CheckForUpdatesPopupGrid = (Grid) target;
+          break;
+        case 39:
+          this.CheckForUpdatesPopup = (Lannolia.OutlookDesktopAddIn.WpfControls.CheckForUpdates) target;
+          break;
+        case 40:
+          this.NetworkSettingsPopupGrid = (Grid) target;
+          break;
+        case 41:
+          this.ProxyPopup = (Lannolia.OutlookDesktopAddIn.WpfControls.NetworkSettings) target;
+          break;
+        case 42:
+          this.LanguageSettingsPopupGrid = (Grid) target;
+          break;
+        case 43:
+          this.LanguageSettingsPopup = (Lannolia.OutlookDesktopAddIn.WpfControls.LanguageSettings) target;
+          break;
+        case 44:
+          this.CrmPopupGrid = (Grid) target;
+          break;
+        case 45:
+          this.CrmPopup = (CrmControl) target;
+          break;
+        default:
+          this._contentLoaded = true;
+          break;
+      }
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace Lannolia.OutlookDesktopAddIn.WpfControls.SuggestionsTextBox
+{
+    public enum SuggestionType
+    {
+        Suggestion,
+        History,
+        SearchCommand
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lannolia.OutlookDesktopAddIn.WpfControls.TabControls
+{
+    public interface IListBoxHost
+    {
+        void ScrollToTheTop();
+    }
+}
