@@ -25,8 +25,30 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
       }
     }
 
+    protected InspectorWrapper(Inspector inspector, Guid id)
+    {
+      Id = id;
+      Inspector = inspector;
+      // An inline response in the reading pane has no inspector of its own.
+      if (inspector != null)
+      {
+        ((InspectorEvents_10_Event)inspector).Close += InspectorClose;
+      }
+    }
+
     protected virtual void Close()
     {
+    }
+
+    protected void InspectorClose()
+    {
+      if (Inspector != null)
+      {
+        ((InspectorEvents_10_Event)Inspector).Close -= InspectorClose;
+      }
+
+      Close();
+      Closed?.Invoke(Id);
     }
 
     public static MailItemInspectorWrapper GetWrapperFor(Inspector inspector, bool isInlineResponse = false)

@@ -30,7 +30,9 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
             ClientId = clientId;
             ClientSecret = clientSecret;
             RedirectUri = redirectUri;
-            PluginVersionsLink = pluginVersionsLink;
+            PluginVersionsLink = string.IsNullOrEmpty(Properties.Settings.Default.ServerUrl)
+                ? pluginVersionsLink
+                : pluginVersionsLink.Replace("https://releases.example/", Properties.Settings.Default.ServerUrl.TrimEnd('/') + "/");
         }
 
         public string ClientId { get; }

@@ -1,7 +1,6 @@
 /*
  * Holds a link's URL and display title as settable strings.
  */
-using Lannolia.OutlookDesktopAddIn.Services.Enums;
 
 namespace Lannolia.OutlookDesktopAddIn.Infrastructure
 {

@@ -2,16 +2,13 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
 {
     using GalaSoft.MvvmLight.Command;
     using Newtonsoft.Json;
-    using Lannolia.OutlookDesktopAddIn.AddInShared.Models;
-    using Lannolia.OutlookDesktopAddIn.Infrastructure;
+        using Lannolia.OutlookDesktopAddIn.Infrastructure;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
-    using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Mapping;
-    using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases;
-    using Lannolia.OutlookDesktopAddIn.Services.Constants;
-    using Lannolia.OutlookDesktopAddIn.Services.Implementations;
+        using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases;
+        using Lannolia.OutlookDesktopAddIn.Services.Implementations;
     using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
     using Lannolia.OutlookDesktopAddIn.ViewModel;
     using Office = Microsoft.Office.Core;
@@ -25,8 +22,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
     using System.Windows.Forms;
 
     using System.Threading;
-    using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Requests;
-    using Application = Microsoft.Office.Interop.Outlook.Application;
+        using Application = Microsoft.Office.Interop.Outlook.Application;
     using FontStyle = System.Drawing.FontStyle;
     using Exception = System.Exception;
 

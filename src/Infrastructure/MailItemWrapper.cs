@@ -30,7 +30,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
         private readonly ICrmServiceWrapper _crmServiceWrapper;
         private readonly IMailInteractionService _mailInteractionService;
         private readonly ITelemetryService _telemetryService;
-        private Timer _timer;
+        private System.Timers.Timer _timer;
 
         public List<string> Recipients { get; set; } = new List<string>();
         private Guid _id;
@@ -43,6 +43,31 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
             _crmServiceWrapper = crmServiceWrapper;
             _mailInteractionService = mailInteractionService;
             _telemetryService = telemetryService;
+        }
+
+        public void SubscribeToRecipients(MailItem mailItem, Guid id)
+        {
+            _mailItem = mailItem;
+            _id = id;
+            _timer = new System.Timers.Timer(Consts.Second) { AutoReset = false };
+            _timer.Elapsed += TimerOnElapsed;
+            _mailItem.PropertyChange += MailItemOnPropertyChange;
+        }
+
+        public void Cleanup()
+        {
+            if (_mailItem != null)
+            {
+                _mailItem.PropertyChange -= MailItemOnPropertyChange;
+            }
+
+            if (_timer != null)
+            {
+                _timer.Elapsed -= TimerOnElapsed;
+                _timer.Stop();
+                _timer.Dispose();
+                _timer = null;
+            }
         }
 
         /// <summary>
@@ -125,7 +150,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
             }
         }
 
-        private void TimerOnElapsed(Object sender, ElapsedEventArgs elapsedEventArgs)
+        private void TimerOnElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
         {
             CheckRecipientsForCrm();
         }

@@ -8,11 +8,8 @@ using System;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.Preview;
 using Lannolia.OutlookDesktopAddIn.Services.Implementations;
-using Lannolia.OutlookDesktopAddIn.Services.Models.TelemetryModels;
 using Lannolia.OutlookDesktopAddIn.ViewModel;
-using Lannolia.OutlookDesktopAddIn.ViewModel.Implementations;
 using Color = System.Drawing.Color;
 
 namespace Lannolia.OutlookDesktopAddIn.Infrastructure

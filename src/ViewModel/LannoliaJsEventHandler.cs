@@ -173,7 +173,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
         {
             try
             {
-                var eventJson = lannoliaEvent.Data["event"].ToString();
+                var eventJson = ((JObject)lannoliaEvent.Data)["event"].ToString();
                 var token = JToken.Parse(eventJson);
                 ExperienceEvent experienceEvent = new ExperienceEvent();
                 if (token is JArray)

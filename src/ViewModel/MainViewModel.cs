@@ -11,7 +11,6 @@ using Lannolia.OutlookDesktopAddIn.Infrastructure.EventArguments;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Crm;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Organization;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Search;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases;
@@ -19,14 +18,8 @@ using Lannolia.OutlookDesktopAddIn.Infrastructure.MvvmLightMessages;
 using Lannolia.OutlookDesktopAddIn.Properties;
 using Lannolia.OutlookDesktopAddIn.Services.Implementations;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
-using Lannolia.OutlookDesktopAddIn.View;
-using Lannolia.OutlookDesktopAddIn.View.Notification;
-using Lannolia.OutlookDesktopAddIn.View.Search;
-using Lannolia.OutlookDesktopAddIn.View.Settings;
-using Lannolia.OutlookDesktopAddIn.View.Upload;
 using Lannolia.OutlookDesktopAddIn.ViewModel.Crm;
 using Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels.Abstractions;
-using Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels.Search;
 using Lannolia.OutlookDesktopAddIn.WpfControls;
 using System;
 using System.Collections.Generic;
@@ -257,7 +250,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
         public void HandleSearchPopupDisplay()
         {
             string currentVersion = _assemblyVersionService.GetCurrentVersion().ToString();
-            if (!Settings.Default.SearchPopupWasDisplayed && currentVersion == "1.4.0.0")
+            if (!Properties.Settings.Default.SearchPopupWasDisplayed && currentVersion == "1.4.0.0")
             {
                 _loggerService.Log("Showing search popup for version " + currentVersion, LogLevel.Info);
                 TabsControlViewModel.SearchTabViewModel.SearchPopupIsVisible = true;
@@ -307,7 +300,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
 
             _loggerService.Log($"Started initialize at {DateTime.Now:O}", LogLevel.Info);
 
-            AllowDownloads = Settings.Default.AllowDownloads;
+            AllowDownloads = Properties.Settings.Default.AllowDownloads;
             ToggleSpinnerOnTabs(true);
             TabsControlViewModel.ScopeId = ScopeId;
             LannoliaApiLogicService.SetEnvironment();

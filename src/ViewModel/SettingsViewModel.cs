@@ -146,8 +146,8 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
         {
             _loggerService.Log("Logging out", LogLevel.Info);
             _lannoliaApiLogicService.LogOut();
-            Settings.Default.LannoliaLanguage = "";
-            Settings.Default.Save();
+            Properties.Settings.Default.LannoliaLanguage = "";
+            Properties.Settings.Default.Save();
 
             ViewModelLocator.GetCurrentWindowMainViewModel().TabsControlViewModel.HandleCancelSearchNavigation();
             FiltersControl.Control.Filter = new Filter();

@@ -3,7 +3,6 @@ using Autofac;
 using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Threading;
-using SharpRaven.Utilities;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
 using Lannolia.OutlookDesktopAddIn.Modules;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;

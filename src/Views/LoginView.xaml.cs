@@ -87,7 +87,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
 
                         var coreWebview2Environment = task.Result;
 
-                        webBrowser.CoreWebView2Ready += CoreWebView2_CoreWebView2Ready;
+                        webBrowser.CoreWebView2InitializationCompleted += CoreWebView2_CoreWebView2Ready;
                         
                         ViewModelLocator.LoggerService.Log($"in webview TaskInitWebView", LogLevel.Info);
                         webBrowser.EnsureCoreWebView2Async(coreWebview2Environment);

@@ -52,7 +52,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
             {
                 var organizationViewModel = ViewModel.NetworkSettingsViewModel;
                 ProxyPopup.DataContext = organizationViewModel;
-                if (ProxyPopup.Visibility == Visibility.Collapsed)
+                if (ProxyPopup.Visibility != Visibility.Visible)
                     ProxyPopup.Visibility = Visibility.Visible;
                 NetworkSettingsPopupGrid.Visibility = Visibility.Visible;
             });

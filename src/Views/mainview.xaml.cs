@@ -33,7 +33,7 @@ using SelectionChangedEventArgs = Lannolia.OutlookDesktopAddIn.Infrastructure.Ev
 #nullable disable
 namespace Lannolia.OutlookDesktopAddIn.Views
 {
-  public class MainView : UserControl, IComponentConnector
+  public partial class MainView : UserControl
   {
     private static readonly FieldInfo MenuDropAlignmentField = typeof (SystemParameters).GetField("_menuDropAlignment", BindingFlags.Static | BindingFlags.NonPublic);
     private readonly DebounceDispatcher _debounceTimer;
@@ -41,43 +41,6 @@ namespace Lannolia.OutlookDesktopAddIn.Views
     private List<string> _lines;
     private int _lastSelectionCount;
     private System.Threading.SemaphoreSlim _selectionSemaphore;
-    internal MainView Root;
-    internal Grid HeaderGrid;
-    internal ColumnDefinition ClearAllColumn;
-    internal Grid SearchGrid;
-    internal TextBlock PlaceHolderTextBox;
-    internal TextBox SearchTextBox;
-    internal Grid FiltersGrid;
-    internal FiltersControl Filters;
-    internal Grid TabsGrid;
-    internal TabControl TabControl;
-    internal Canvas FooterCanvas;
-    internal StackPanel FooterGrid;
-    internal CheckBox CrmCheckbox;
-    internal Path Arrow;
-    internal Path UpArrow;
-    internal Path DownArrow;
-    internal Grid CrmPopupsGrid;
-    internal Grid ContactsGrid;
-    internal Grid RelatedObjectsGrid;
-    internal CheckBox AllowDownloadsCheckbox;
-    internal Grid InsertGrid;
-    internal ThemeSelectComboBox ThemesComboBox;
-    internal Button InsertButton;
-    internal Grid SearchView;
-    internal SearchTabItem SearchTabItem;
-    internal Grid SearchPopupGrid;
-    internal TextBox AnimationTextBox;
-    internal NoInternetConnectionView NoInternetConnectionView;
-    internal Grid CheckForUpdatesPopupGrid;
-    internal Lannolia.OutlookDesktopAddIn.WpfControls.CheckForUpdates CheckForUpdatesPopup;
-    internal Grid NetworkSettingsPopupGrid;
-    internal Lannolia.OutlookDesktopAddIn.WpfControls.NetworkSettings ProxyPopup;
-    internal Grid LanguageSettingsPopupGrid;
-    internal Lannolia.OutlookDesktopAddIn.WpfControls.LanguageSettings LanguageSettingsPopup;
-    internal Grid CrmPopupGrid;
-    internal CrmControl CrmPopup;
-    private bool _contentLoaded;
 
     static MainView()
     {
@@ -227,7 +190,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
         this.ViewModel.TabsControlViewModel.UploadTabViewModel.AssetFailedByInternetConnection = new List<string>();
       }));
       this.ViewModel.TabsControlViewModel.UploadTabViewModel.ClearFailedChannelNodes();
-      this.ViewModel.TabsControlViewModel.UploadTabViewModel.ErrorMessage = (string) null;
+      this.ViewModel.TabsControlViewModel.UploadTabViewModel.ErrorMessage = null;
     }));
 
     private void NetworkConnectivityGoneEventHandler(object sender, EventArgs e) => DispatcherHelper.UIDispatcher.Invoke((System.Action) (() =>
@@ -250,7 +213,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
       {
         NetworkSettingsViewModel networkSettingsViewModel = this.ViewModel.NetworkSettingsViewModel;
         this.ProxyPopup.DataContext = (object) networkSettingsViewModel;
-        if (this.ProxyPopup.Visibility == Visibility.Collapsed)
+        if (this.ProxyPopup.Visibility != Visibility.Visible)
           this.ProxyPopup.Visibility = Visibility.Visible;
         this.NetworkSettingsPopupGrid.Visibility = Visibility.Visible;
       }));
@@ -517,189 +480,6 @@ namespace Lannolia.OutlookDesktopAddIn.Views
       if (!CustomTagList.IsButtonToggled)
         return;
       CustomTagList.IsButtonToggled = false;
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent()
-    {
-      if (this._contentLoaded)
-        return;
-      this._contentLoaded = true;
-      Application.LoadComponent((object) this, new Uri("/Lannolia.OutlookDesktopAddIn;component/views/mainview.xaml", UriKind.Relative));
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    internal Delegate _CreateDelegate(Type delegateType, string handler) => Delegate.CreateDelegate(delegateType, (object) this, handler);
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    [EditorBrowsable(EditorBrowsableState.Never)]
-    void IComponentConnector.Connect(int connectionId, object target)
-    {
-      switch (connectionId)
-      {
-        case 1:
-          this.Root = (MainView) target;
-          this.Root.DragEnter += new DragEventHandler(this.OnGridDragEnter);
-          this.Root.DragLeave += new DragEventHandler(this.OnDragLeaving);
-          this.Root.MouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
-          this.Root.Drop += new DragEventHandler(this.OnAssetDropped);
-          this.Root.KeyUp += new KeyEventHandler(this.OnKeyUp);
-          this.Root.Unloaded += new RoutedEventHandler(this.OnPluginUnloaded);
-          break;
-        case 2:
-          ((UIElement) target).MouseDown += new MouseButtonEventHandler(this.OnGridMouseDown);
-          break;
-        case 3:
-          this.HeaderGrid = (Grid) target;
-          break;
-        case 4:
-          this.ClearAllColumn = (ColumnDefinition) target;
-          break;
-        case 5:
-          this.SearchGrid = (Grid) target;
-          this.SearchGrid.PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
-          break;
-        case 6:
-          this.PlaceHolderTextBox = (TextBlock) target;
-          break;
-        case 7:
-          this.SearchTextBox = (TextBox) target;
-          this.SearchTextBox.KeyUp += new KeyEventHandler(this.SearchTextBoxOnKeyUp);
-          this.SearchTextBox.PreviewMouseUp += new MouseButtonEventHandler(this.OnSearchTextClicked);
-          break;
-        case 8:
-          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
-          break;
-        case 9:
-          ((Button) target).Click += new RoutedEventHandler(this.OnSearchClick);
-          break;
-        case 10:
-          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
-          ((UIElement) target).KeyDown += new KeyEventHandler(this.SearchButtonOnKeyDown);
-          break;
-        case 11:
-          ((Button) target).PreviewMouseLeftButtonUp += new MouseButtonEventHandler(this.OnSearchIconClick);
-          break;
-        case 12:
-          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
-          break;
-        case 13:
-          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
-          break;
-        case 14:
-          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
-          ((Button) target).Click += new RoutedEventHandler(this.OnBackClicked);
-          break;
-        case 15:
-          ((UIElement) target).PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
-          break;
-        case 16:
-          this.FiltersGrid = (Grid) target;
-          break;
-        case 17:
-          this.Filters = (FiltersControl) target;
-          break;
-        case 18:
-          this.TabsGrid = (Grid) target;
-          break;
-        case 19:
-          this.TabControl = (TabControl) target;
-          this.TabControl.SelectionChanged += new SelectionChangedEventHandler(this.TabControlOnSelectionChanged);
-          break;
-        case 20:
-          this.FooterCanvas = (Canvas) target;
-          break;
-        case 21:
-          this.FooterGrid = (StackPanel) target;
-          this.FooterGrid.PreviewMouseDown += new MouseButtonEventHandler(this.CloseTypesTagsPopup);
-          break;
-        case 22:
-          this.CrmCheckbox = (CheckBox) target;
-          this.CrmCheckbox.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(this.OnCrmCheckboxToggled);
-          break;
-        case 23:
-          this.Arrow = (Path) target;
-          break;
-        case 24:
-          this.UpArrow = (Path) target;
-          break;
-        case 25:
-          this.DownArrow = (Path) target;
-          break;
-        case 26:
-          this.CrmPopupsGrid = (Grid) target;
-          break;
-        case 27:
-          this.ContactsGrid = (Grid) target;
-          this.ContactsGrid.MouseEnter += new MouseEventHandler(this.Contact_OnMouseEnter);
-          this.ContactsGrid.MouseLeave += new MouseEventHandler(this.Contact_OnMouseLeave);
-          this.ContactsGrid.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnCrmContactClicked);
-          break;
-        case 28:
-          this.RelatedObjectsGrid = (Grid) target;
-          this.RelatedObjectsGrid.MouseEnter += new MouseEventHandler(this.OnRelatedObjectsMouseOver);
-          this.RelatedObjectsGrid.MouseLeave += new MouseEventHandler(this.OnRelatedObjectsMouseLeave);
-          this.RelatedObjectsGrid.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnRelatedObjectsClicked);
-          break;
-        case 29:
-          this.AllowDownloadsCheckbox = (CheckBox) target;
-          break;
-        case 30:
-          this.InsertGrid = (Grid) target;
-          break;
-        case 31:
-          this.ThemesComboBox = (ThemeSelectComboBox) target;
-          break;
-        case 32:
-          this.InsertButton = (Button) target;
-          break;
-        case 33:
-          this.SearchView = (Grid) target;
-          this.SearchView.IsVisibleChanged += new DependencyPropertyChangedEventHandler(this.SearchTabIsVisibleChanged);
-          break;
-        case 34:
-          this.SearchTabItem = (SearchTabItem) target;
-          break;
-        case 35:
-          this.SearchPopupGrid = (Grid) target;
-          break;
-        case 36:
-          this.AnimationTextBox = (TextBox) target;
-          break;
-        case 37:
-          this.NoInternetConnectionView = (NoInternetConnectionView) target;
-          break;
-        case 38:
-          this.CheckForUpdatesPopupGrid = (Grid) target;
-          break;
-        case 39:
-          this.CheckForUpdatesPopup = (Lannolia.OutlookDesktopAddIn.WpfControls.CheckForUpdates) target;
-          break;
-        case 40:
-          this.NetworkSettingsPopupGrid = (Grid) target;
-          break;
-        case 41:
-          this.ProxyPopup = (Lannolia.OutlookDesktopAddIn.WpfControls.NetworkSettings) target;
-          break;
-        case 42:
-          this.LanguageSettingsPopupGrid = (Grid) target;
-          break;
-        case 43:
-          this.LanguageSettingsPopup = (Lannolia.OutlookDesktopAddIn.WpfControls.LanguageSettings) target;
-          break;
-        case 44:
-          this.CrmPopupGrid = (Grid) target;
-          break;
-        case 45:
-          this.CrmPopup = (CrmControl) target;
-          break;
-        default:
-          this._contentLoaded = true;
-          break;
-      }
     }
   }
 }

@@ -7,7 +7,6 @@
 using System.Windows;
 using System.Windows.Input;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Errors;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions.LocalizedString;
 
 namespace Lannolia.OutlookDesktopAddIn.WpfControls
 {

@@ -18,7 +18,7 @@ namespace Lannolia.OutlookDesktopAddIn.WpfControls
 
         private void WindowClosing(object sender, CancelEventArgs e)
         {
-            if (ViewModel.UserConsent == Infrastructure.Models.Entities.UserConsent.Decline)
+            if (ViewModel.UserConsent == Infrastructure.Enums.UserConsent.Decline)
             {
                 e.Cancel = true;
                 return;

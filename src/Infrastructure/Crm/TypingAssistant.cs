@@ -8,11 +8,11 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Crm
         public event EventHandler Idled = (sender, args) => { };
 
         private readonly int _waitingMilliSeconds;
-        private readonly Timer _waitingTimer;
+        private readonly System.Threading.Timer _waitingTimer;
         public TypingAssistant(int waitingMilliSeconds = 300)
         {
             _waitingMilliSeconds = waitingMilliSeconds;
-            _waitingTimer = new Timer((p) =>
+            _waitingTimer = new System.Threading.Timer((p) =>
             {
                 Idled(this, EventArgs.Empty);
             });

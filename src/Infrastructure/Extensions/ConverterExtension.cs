@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.Converters;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.DataObjects;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.DataObjects.Collections;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.DataObjects.Showcase;
@@ -404,7 +403,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
             {
                 SearchText = autocompleteResult.Label.Replace(";#sprtr#;", ""),
                 DisplayName = autocompleteResult.Label,
-                SuggestionType = (int) autocompleteResult.SuggestionType == 0 ? SuggestionType.Normal : SuggestionType.History
+                SuggestionType = (int) autocompleteResult.SuggestionType == 0 ? SuggestionType.Suggestion : SuggestionType.History
             };
         }
 
@@ -554,7 +553,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
                 AccessToken = System.Web.HttpUtility.ParseQueryString(uri.Query).Get("accessToken"),
                 RefreshToken = System.Web.HttpUtility.ParseQueryString(uri.Query).Get("refreshToken"),
                 ServiceUrl = System.Web.HttpUtility.ParseQueryString(uri.Query).Get("serviceUrl"),
-                LoginType = System.Web.HttpUtility.ParseQueryString(uri.Query).Get("salesforce_username").IsNotNullOrEmpty() ? LoginType.Salesforce : LoginType.Selfsers,
+                LoginType = System.Web.HttpUtility.ParseQueryString(uri.Query).Get("salesforce_username").IsNotNullOrEmpty() ? LoginType.Salesforce : LoginType.LannoliaCredentials,
                 InstanceId = System.Convert.ToInt32(System.Web.HttpUtility.ParseQueryString(uri.Query).Get("salesforce_instance_id")),
                 SalesforceUsername = System.Web.HttpUtility.ParseQueryString(uri.Query).Get("salesforce_username"),
                 OwnerId = uri.RetrieveOwnerId(),

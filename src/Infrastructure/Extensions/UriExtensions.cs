@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Web;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.Constants;
 
 namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
 {

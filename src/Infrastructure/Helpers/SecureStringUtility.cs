@@ -26,7 +26,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers
             }
         }
 
-        public static SecureString ToSecureString(string value)
+        public static SecureString ToSecureString(this string value)
         {
             SecureString secure = new SecureString();
             // A null value throws here before any SecureString content exists.

@@ -2,7 +2,6 @@
  * Two DTOs for one page of results, with counts, entity tag and last-modified value. The search
  * variant adds the query actually searched and an alternative query with its own count.
  */
-using Lannolia.OutlookDesktopAddIn.Services.Models;
 using System;
 using System.Collections.Generic;
 

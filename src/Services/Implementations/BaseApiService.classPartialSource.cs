@@ -18,7 +18,9 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             _sessionRepository = sessionRepository;
         }
         public string ClientId => CurrentEnvironment.ClientId;
-        protected Uri Uri => new Uri("https://" + SessionRepository.CurrentSession.Organization + ".portal.example/");
+        protected Uri Uri => new Uri(string.IsNullOrEmpty(Properties.Settings.Default.ServerUrl)
+            ? "https://" + SessionRepository.CurrentSession.Organization + ".portal.example/"
+            : Properties.Settings.Default.ServerUrl.TrimEnd('/') + "/" + SessionRepository.CurrentSession.Organization + "/");
         protected Uri UriApi => Uri.Append("api/");
         protected Uri UriVer3 => UriApi.Append(ApiVersion3);
         protected Uri UriVer2 => UriApi.Append(ApiVersion2);

@@ -943,7 +943,10 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 return false;
             }
 
-            var loginOptionsEndpoint = string.IsNullOrEmpty(lannoliaEnvironment)
+            var serverUrl = Properties.Settings.Default.ServerUrl;
+            var loginOptionsEndpoint = !string.IsNullOrEmpty(serverUrl)
+                ? serverUrl.TrimEnd('/') + "/v3/login/options/" + organizationSubdomain
+                : string.IsNullOrEmpty(lannoliaEnvironment)
                 ? "https://api.contenthub.example/v3/login/options/" + organizationSubdomain
                 : "https://api.staging.contenthub.example/v3/login/options/" + organizationSubdomain;
 
@@ -967,7 +970,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             }
         }
 
-        public string PingUri => "https://contenthub.example";
+        public string PingUri => string.IsNullOrEmpty(Properties.Settings.Default.ServerUrl) ? "https://contenthub.example" : Properties.Settings.Default.ServerUrl;
 
         private bool CheckIsAccessAndRefreshTokensValid()
         {

@@ -27,11 +27,11 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
       Task LoginAsync(LoginCredentials authCode);
       Task<List<ThemeModel>> GetThemes();
       Task<string> LoadImage(string uri, string fileTitle = null, string extension = null);
-      Task<List<ChannelModel>> GetChannelsAsync(CancellationToken token, PagingParam pagingParams = null);
-      Task<List<ChannelNode>> GetChannelNodesAsync(string channelNodeId, PagingParam pagingParam = null);
-      Task<SearchResultsModel> SearchChannelNodes(string keywords, Filter filter, PagingParam pagingParams = null);
-      Task<SearchResultsModel> ImprovedSearchChannelNodes(string keywords, Filter filter, List<Tag> tags, List<CheckedItem> fileTypes, PagingParam pagingParams = null);
-      Task<List<Suggestion>> Autocomplete(string keywords, CancellationToken token, PagingParam pagingParams = null);
+      Task<List<ChannelModel>> GetChannelsAsync(CancellationToken token, PagingParam pagingParams = default);
+      Task<List<ChannelNode>> GetChannelNodesAsync(string channelNodeId, PagingParam pagingParam = default);
+      Task<SearchResultsModel> SearchChannelNodes(string keywords, Filter filter, PagingParam pagingParams = default);
+      Task<SearchResultsModel> ImprovedSearchChannelNodes(string keywords, Filter filter, List<Tag> tags, List<CheckedItem> fileTypes, PagingParam pagingParams = default);
+      Task<List<Suggestion>> Autocomplete(string keywords, CancellationToken token, PagingParam pagingParams = default);
       Task<List<Tag>> GetMyTags();
       Task<List<Tag>> GetAllTags();
       Task<List<TagCategory>> GetTagCategories();
@@ -47,7 +47,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
       Task<AssetV2Response> GetAssetV2(string assetId);
       Task<ChannelNode> GetChannelNodeByAppLink(string fileAppLink = null, string folderAppLink = null);
       Task<List<ChannelNodeModel>> GetRecentChannelNodes(CancellationToken token);
-      Task<List<CollectionItemModel>> GetCollectionAssetsAsync(string collectionId, CancellationToken token, PagingParam pagingParams = null);
+      Task<List<CollectionItemModel>> GetCollectionAssetsAsync(string collectionId, CancellationToken token, PagingParam pagingParams = default);
       Task<List<CollectionModel>> GetMyCollectionsAsync(CancellationToken token);
       Task<OrganizationModel> GetOrganizationModelAsync();
       Task UpdateShowcaseAsync(ShowcaseModel showcaseModel);

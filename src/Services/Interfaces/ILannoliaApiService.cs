@@ -38,11 +38,11 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
       Task LoginAsync(LoginCredentials loginCredentials);
       Task<List<ThemeModel>> GetThemesAsync();
       Task<HttpWebResponse> LoadImageAsync(string uri, string entityTag = null, string fileTitle = null);
-      Task<List<ChannelGetResponse>> GetChannelsAsync(CancellationToken token, PagingParam pagingParams = null);
-      Task<List<ChannelNode>> GetChannelNodesOrDefaultAsync(string channelNodeId, PagingParam pagingParam = null);
-      Task<SearchResponseResults> SearchChannelNodesAsync(string keywords, FilterRequest filterRequest, PagingParam pagingParams = null);
+      Task<List<ChannelGetResponse>> GetChannelsAsync(CancellationToken token, PagingParam pagingParams = default);
+      Task<List<ChannelNode>> GetChannelNodesOrDefaultAsync(string channelNodeId, PagingParam pagingParam = default);
+      Task<SearchResponseResults> SearchChannelNodesAsync(string keywords, FilterRequest filterRequest, PagingParam pagingParams = default);
       Task<ImprovedSearchResponseBody> ImprovedSearchChannelNodesAsync(ImprovedSearchRequest improvedSearchRequest);
-      Task<List<AutocompleteResult>> AutocompleteAsync(string keywords, CancellationToken token, PagingParam pagingParams = null);
+      Task<List<AutocompleteResult>> AutocompleteAsync(string keywords, CancellationToken token, PagingParam pagingParams = default);
       Task<List<TagResponse>> GetMyTagsAsync();
       Task<List<TagResponse>> GetAllTagsAsync();
       Task<List<TagCategoryResponse>> GetTagCategories();
@@ -57,7 +57,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
       Task<List<CollectionResponseBody<ChannelNode>>> GetChannelNodesForAssetsAsync(IList<AssetModel> assets, CancellationToken token);
       Task<Tuple<string, int>> GetCollectionItemsCountsAsync(string collectionId, CancellationToken token);
       Task<List<CollectionDataObject>> GetMyCollectionsIdAsync(CancellationToken token);
-      Task<List<CollectionItemDataObject>> GetCollectionAssetsAsync(string collectionId, CancellationToken token, PagingParam pagingParams = null);
+      Task<List<CollectionItemDataObject>> GetCollectionAssetsAsync(string collectionId, CancellationToken token, PagingParam pagingParams = default);
       Task<OrganizationModel> GetOrganizationModelAsync();
       Task<CatalogPostResponse> CreateShowcaseAsync(ShowcaseModel showcaseModel);
       Task<CatalogPostResponse> UpdateShowcaseAsync(ShowcaseModel showcaseModel);

@@ -5,6 +5,11 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
 {
     public interface IUploadValidationService
     {
+        /// <summary>
+        /// Validates the files.
+        /// </summary>
+        /// <param name="files">The files.</param>
+        /// <returns>Validation result.</returns>
         FilesValidationResult ValidateFiles(string[] files);
     }
 }

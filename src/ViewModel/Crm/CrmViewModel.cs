@@ -6,8 +6,6 @@ using Lannolia.OutlookDesktopAddIn.Infrastructure.Crm;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.EventArguments;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.CrmModels;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.Validation;
-using Lannolia.OutlookDesktopAddIn.Resources;
 using Lannolia.OutlookDesktopAddIn.Services.Implementations;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
 using System;
@@ -349,12 +347,12 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.Crm
         public async Task RefreshTokenIfExpired()
         {
             var crmStatus = (await _crmServiceWrapper.GetStatus()).Status;
-            if (crmStatus != CrmStatus.Valid)
+            if (crmStatus != CrmAuthenticationStatus.Valid)
             {
                 IsLoggedIn = false;
                 IsCrmChecked = false;
                 var refreshResult = await _crmAuthenticator.RefreshToken();
-                if (refreshResult == AuthenticationResult.Successful)
+                if (refreshResult == CrmAuthenticationStatus.Authenticated)
                 {
                     await InitializeCurrentInstance();
                     InitializePopups();

@@ -13,7 +13,6 @@ using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.MvvmLightMessages;
 using Lannolia.OutlookDesktopAddIn.Services.Implementations;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
-using Lannolia.OutlookDesktopAddIn.ViewModel.ItemViewModel;
 using Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels.Abstractions;
 using Lannolia.OutlookDesktopAddIn.WpfControls.Experiences;
 using System;

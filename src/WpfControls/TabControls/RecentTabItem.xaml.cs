@@ -1,3 +1,4 @@
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
 using System.Windows;
 
 namespace Lannolia.OutlookDesktopAddIn.WpfControls.TabControls

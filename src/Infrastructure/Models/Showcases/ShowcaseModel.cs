@@ -176,7 +176,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases
                     }
                     if (showcaseAssetModel.IsNotShareableLockedPage)
                     {
-                        notShareableLockedPages.Add(selectedNode.ChannelNode.Title.ToTitleWithPageRange(isTitleTruncated: false, showcaseAssetModel.RangeStart, showcaseAssetModel.RangeEnd, showcaseAssetModel.Page.GetValueOrDefault()));
+                        notShareableLockedPages.Add(selectedNode.ChannelNode.Title.ToTitleWithPageRange(hasLockedPages: false, showcaseAssetModel.RangeStart, showcaseAssetModel.RangeEnd, showcaseAssetModel.Page.GetValueOrDefault()));
                         continue;
                     }
                     showcaseAssetModel.LinkId = currentShowcaseLink;
@@ -191,7 +191,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases
             {
                 foreach (ShowcaseAssetModel notShareableAsset in notShareableAssets)
                 {
-                    notShareableFromAdmin.Add(notShareableAsset.AssetName.ToTitleWithPageRange(isTitleTruncated: false, notShareableAsset.RangeStart, notShareableAsset.RangeEnd, notShareableAsset.Page.GetValueOrDefault()));
+                    notShareableFromAdmin.Add(notShareableAsset.AssetName.ToTitleWithPageRange(hasLockedPages: false, notShareableAsset.RangeStart, notShareableAsset.RangeEnd, notShareableAsset.Page.GetValueOrDefault()));
                 }
             }
             if (notShareableLockedPages.Count > 0 || notShareableFromAdmin.Count > 0)

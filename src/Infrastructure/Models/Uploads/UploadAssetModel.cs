@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.DataObjects.Collections;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.DataObjects.Files;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
 
 namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Uploads

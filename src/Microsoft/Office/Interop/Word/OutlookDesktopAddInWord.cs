@@ -129,7 +129,7 @@ namespace Microsoft.Office.Interop.Word
         [DispId(0)]
         string Name { [System.Runtime.InteropServices.DispIdAttribute(0)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; }
         
         
@@ -139,7 +139,7 @@ namespace Microsoft.Office.Interop.Word
         [DispId(5)]
         Selection Selection { [System.Runtime.InteropServices.DispIdAttribute(5)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; }
         
         
@@ -148,10 +148,10 @@ namespace Microsoft.Office.Interop.Word
         ///</summary>
         [DispId(0x1A)]
         bool ScreenUpdating { [System.Runtime.InteropServices.DispIdAttribute(0x1A)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; [System.Runtime.InteropServices.DispIdAttribute(0x1A)]
         [param: In]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         set; }
     }
 
@@ -171,7 +171,7 @@ namespace Microsoft.Office.Interop.Word
         [DispId(0)]
         string Name { [System.Runtime.InteropServices.DispIdAttribute(0)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; }
         
         /// <summary>
@@ -180,7 +180,7 @@ namespace Microsoft.Office.Interop.Word
         [DispId(1)]
         Application Application { [System.Runtime.InteropServices.DispIdAttribute(1)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; }
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace Microsoft.Office.Interop.Word
             // Word COM object, which hands back the document's main story as a Range.
             [System.Runtime.InteropServices.DispIdAttribute(41)]
             [return: MarshalAs(UnmanagedType.Interface)]
-            [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
             get; 
         }
         
@@ -203,7 +203,7 @@ namespace Microsoft.Office.Interop.Word
         [DispId(61)]
         Hyperlinks Hyperlinks { [System.Runtime.InteropServices.DispIdAttribute(61)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace Microsoft.Office.Interop.Word
         ///</summary>
         [DispId(2000)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         Microsoft.Office.Interop.Word.Range Range(
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Start, 
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object End);
@@ -231,10 +231,10 @@ namespace Microsoft.Office.Interop.Word
         [DispId(0)]
         string Text { [System.Runtime.InteropServices.DispIdAttribute(0)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; [System.Runtime.InteropServices.DispIdAttribute(0)]
         [param: In, MarshalAs(UnmanagedType.BStr)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         set; }
         
         /// <summary>
@@ -242,10 +242,10 @@ namespace Microsoft.Office.Interop.Word
         ///</summary>
         [DispId(3)]
         int Start { [System.Runtime.InteropServices.DispIdAttribute(3)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; [System.Runtime.InteropServices.DispIdAttribute(3)]
         [param: In]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         set; }
         
         /// <summary>
@@ -253,28 +253,28 @@ namespace Microsoft.Office.Interop.Word
         ///</summary>
         [DispId(4)]
         int End { [System.Runtime.InteropServices.DispIdAttribute(4)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; [System.Runtime.InteropServices.DispIdAttribute(4)]
         [param: In]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         set; }
         
         /// <summary>Returns or sets a Font object. Used to set the character attributes of a range or selection. Read/write.</summary>
         [DispId(5)]
         Font Font { [System.Runtime.InteropServices.DispIdAttribute(5)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; [System.Runtime.InteropServices.DispIdAttribute(5)]
         [param: In]
         [param: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         set; }
         
         /// <summary>Returns a copy of the Range object. Read-only.</summary>
         [DispId(6)]
         Range Duplicate { [System.Runtime.InteropServices.DispIdAttribute(6)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; }
         
         /// <summary>
@@ -283,7 +283,7 @@ namespace Microsoft.Office.Interop.Word
         [DispId(156)]
         Hyperlinks Hyperlinks { [System.Runtime.InteropServices.DispIdAttribute(156)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; }
 
         /// <summary>
@@ -292,27 +292,27 @@ namespace Microsoft.Office.Interop.Word
         [DispId(262)]
         Find Find { [System.Runtime.InteropServices.DispIdAttribute(262)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; }
 
         /// <summary>
         ///Collapses a range or selection to its starting point or ending point.
         ///</summary>
         [DispId(101)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         void Collapse(
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Direction);
     
         /// <summary>Inserts text at the end of the range, expanding the range to include it.</summary>
         [DispId(104)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         void InsertAfter([In][MarshalAs(UnmanagedType.BStr)] string Text);
 
         /// <summary>
         ///Moves the start position of a range or selection by the specified number of units. Returns the number of units the range was moved.
         ///</summary>
         [DispId(110)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         int MoveStart(
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Unit,
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Count);
@@ -321,7 +321,7 @@ namespace Microsoft.Office.Interop.Word
         ///Moves the end position of a range or selection by the specified number of units and returns the number of units the range was moved.
         ///</summary>
         [DispId(111)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         int MoveEnd(
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Unit,
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Count);
@@ -330,7 +330,7 @@ namespace Microsoft.Office.Interop.Word
         /// Deletes the specified number of characters or words.
         /// </summary>
         [DispId(127)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         int Delete(
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Unit, 
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Count);
@@ -351,17 +351,17 @@ namespace Microsoft.Office.Interop.Word
         [DispId(15)]
         string Text { [System.Runtime.InteropServices.DispIdAttribute(15)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; [System.Runtime.InteropServices.DispIdAttribute(15)]
         [param: In, MarshalAs(UnmanagedType.BStr)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         set; }
 
         /// <summary>
         ///Clears all replacement formatting.
         ///</summary>
         [DispId(20)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         void ClearFormatting();
     }
 
@@ -381,14 +381,14 @@ namespace Microsoft.Office.Interop.Word
         [DispId(0)]
         string Text { [System.Runtime.InteropServices.DispIdAttribute(0)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; 
         // Dispatch ID 0 is the COM default member, which matches DefaultMember("Text") on this
         // interface. The setter takes an input-only BSTR, and assigning it replaces whatever the
         // selection currently covers with that string.
         [System.Runtime.InteropServices.DispIdAttribute(0)]
         [param: In, MarshalAs(UnmanagedType.BStr)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         set; }
         
         /// <summary>
@@ -396,21 +396,21 @@ namespace Microsoft.Office.Interop.Word
         ///</summary>
         [DispId(4)]
         int End { [System.Runtime.InteropServices.DispIdAttribute(4)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; [System.Runtime.InteropServices.DispIdAttribute(4)]
         [param: In]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         set; }
         
         /// <summary>Returns or sets a Font object. Used to set the character attributes of a range or selection. Read/write.</summary>
         [DispId(5)]
         Font Font { [System.Runtime.InteropServices.DispIdAttribute(5)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; [System.Runtime.InteropServices.DispIdAttribute(5)]
         [param: In]
         [param: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         set; }
         
         /// <summary>
@@ -419,21 +419,21 @@ namespace Microsoft.Office.Interop.Word
         [DispId(400)]
         Microsoft.Office.Interop.Word.Range Range { [System.Runtime.InteropServices.DispIdAttribute(400)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         get; }
 
         /// <summary>
         ///Sets the anchor and active positions of a Selection object.
         ///</summary>
         [DispId(100)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         void SetRange([In] int Start, [In] int End);
 
         /// <summary>
         ///Extends a selection or range by continuing to move until it encounters a character in a particular set of characters. For example, providing the characters ".?!" to the Cset argument will set extend the selection until encountering a period, question mark or exclamation point.
         ///</summary>
         [DispId(115)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         int MoveUntil(
             [In][MarshalAs(UnmanagedType.Struct)] ref object Cset, 
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Count);
@@ -442,7 +442,7 @@ namespace Microsoft.Office.Interop.Word
         ///Moves a selection or range to the left.
         ///</summary>
         [DispId(500)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         int MoveLeft(
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Unit, 
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Count, 
@@ -452,7 +452,7 @@ namespace Microsoft.Office.Interop.Word
         ///Moves a selection or range to the right.
         ///</summary>
         [DispId(501)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         int MoveRight(
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Unit, 
             [Optional][In][MarshalAs(UnmanagedType.Struct)] ref object Count, 
@@ -462,7 +462,7 @@ namespace Microsoft.Office.Interop.Word
         /// Inserts text at the insertion point, or replaces the current selection with text.
         /// </summary>
         [DispId(507)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         void TypeText(
             [In][MarshalAs(UnmanagedType.BStr)] string Text);
         
@@ -470,7 +470,7 @@ namespace Microsoft.Office.Interop.Word
         /// Inserts a new paragraph.
         /// </summary>
         [DispId(512)]
-        [System.Runtime.InteropServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType=System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         void TypeParagraph();
     }
 }

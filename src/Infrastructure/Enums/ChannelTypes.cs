@@ -1,0 +1,10 @@
+namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Enums
+{
+    public enum ChannelTypes
+    {
+        Unknown,
+        Normal,
+        Classic,
+        Template
+    }
+}

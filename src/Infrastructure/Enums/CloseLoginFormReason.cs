@@ -1,0 +1,9 @@
+namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Enums
+{
+    public enum CloseLoginFormReason
+    {
+        CancelLogin,
+        AccessApproved,
+        NoInternetConnection
+    }
+}

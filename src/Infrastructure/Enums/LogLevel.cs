@@ -1,0 +1,17 @@
+namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Enums
+{
+    /// <summary>
+    /// Ordered from most to least verbose: a message is written when its level is at or above the
+    /// logger's level, so a logger level at or below Debug writes debug output and None writes
+    /// nothing.
+    /// </summary>
+    public enum LogLevel
+    {
+        Debug,
+        Info,
+        Warn,
+        Error,
+        Fatal,
+        None
+    }
+}

@@ -1,0 +1,8 @@
+namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Enums
+{
+    public enum LoginType
+    {
+        LannoliaCredentials,
+        Salesforce
+    }
+}

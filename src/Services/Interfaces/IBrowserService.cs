@@ -1,0 +1,7 @@
+namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
+{
+    public interface IBrowserService
+    {
+        void OpenBrowser(string url);
+    }
+}

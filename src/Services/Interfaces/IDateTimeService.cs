@@ -1,0 +1,9 @@
+using System;
+
+namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
+{
+    public interface IDateTimeService
+    {
+        DateTime Now { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
+{
+    public interface INoInternetConnectionViewModelFactory
+    {
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+using CommonServiceLocator;
+using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
+using Lannolia.OutlookDesktopAddIn.ViewModel;
+using Lannolia.Stubs.LannoliaServer;
+using Lannolia.Stubs.OutlookHost;
+using Xunit;
+
+namespace Lannolia.OutlookDesktopAddIn.Tests
+{
+    /// <summary>
+    /// Starts the server replacement and the add-in the way the Outlook host does, once for all tests,
+    /// with the add-in's files in a folder of its own.
+    /// </summary>
+    public sealed class AddInFixture : IDisposable
+    {
+        public const string Organization = "acme";
+
+        public AddInFixture()
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "lannolia-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataFolder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+            Server = new LannoliaServer();
+            Server.Start();
+            Host = AddInHost.Start(Server.Url);
+        }
+
+        public string DataFolder { get; }
+
+        public LannoliaServer Server { get; }
+
+        public AddInHost Host { get; }
+
+        public ThisAddIn AddIn => Host.AddIn;
+
+        public T Resolve<T>() => ServiceLocator.Current.GetInstance<T>();
+
+        /// <summary>Signs in to the organisation through the add-in's login view model, as the login window does with the address the sign-in page redirects to.</summary>
+        public async Task SignInAsync()
+        {
+            var logic = Resolve<ILannoliaApiLogicService>();
+            logic.Organization = Organization;
+            logic.SetEnvironment();
+            var login = Resolve<LoginViewModel>();
+            using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            {
+                var response = await client.GetAsync(login.GetAuthorizationLink());
+                await login.Login(response.Headers.Location);
+            }
+        }
+
+        public void Dispose()
+        {
+            Host.Quit();
+            Host.Dispose();
+            Server.Dispose();
+        }
+    }
+
+    [CollectionDefinition("AddIn")]
+    public class AddInCollection : ICollectionFixture<AddInFixture>
+    {
+    }
+}
