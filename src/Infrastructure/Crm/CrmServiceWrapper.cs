@@ -23,7 +23,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Crm
         public async Task<CrmData> GetCrmData()
         {
             var currentCrmInstance = await _crmService.GetFirstInstance() ?? CrmInstance.Default;
-            var crmLabel = (object)currentCrmInstance != CrmInstance.Default
+            var crmLabel = currentCrmInstance.Type != CrmType.None
                 ? string.Format(Resources.LogToCrm, currentCrmInstance.Type.GetDescription()) : string.Empty;
             var isCrmChecked = (await _crmService.GetStatus()).Status == CrmAuthenticationStatus.Valid;
 

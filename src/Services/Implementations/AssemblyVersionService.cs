@@ -39,9 +39,16 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public string GetModel()
         {
-            var name = (from x in new ManagementObjectSearcher("Select Model, Manufacturer  from Win32_ComputerSystem").Get().Cast<ManagementObject>()
-                        select $"{x.GetPropertyValue("Manufacturer")} {x.GetPropertyValue("Model")}").FirstOrDefault();
-            return name ?? "Unknown";
+            try
+            {
+                var name = (from x in new ManagementObjectSearcher("Select Model, Manufacturer  from Win32_ComputerSystem").Get().Cast<ManagementObject>()
+                            select $"{x.GetPropertyValue("Manufacturer")} {x.GetPropertyValue("Model")}").FirstOrDefault();
+                return name ?? "Unknown";
+            }
+            catch (Exception)
+            {
+                return "Unknown";
+            }
         }
 
         public string GetChasisType()

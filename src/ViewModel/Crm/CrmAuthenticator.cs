@@ -51,7 +51,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.Crm
             Authentication authentication = await _crmServiceWrapper.GetStatus();
             _loggerService.Log($"1st response GETSTATUS: {authentication.Status}", LogLevel.Info);
 
-            while (authentication.Status != CrmAuthenticationStatus.Authenticated && retryCount < 2)
+            while (authentication.Status != CrmAuthenticationStatus.Valid && retryCount < 2)
             {
                 authentication = await _crmServiceWrapper.GetStatus();
                 retryCount++;

@@ -265,6 +265,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.Crm
 
         public void SearchTextChanged(string searchText)
         {
+            SearchText = searchText;
             TypingAssistant.TextChanged();
         }
 

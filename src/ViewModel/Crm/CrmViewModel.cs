@@ -352,7 +352,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.Crm
                 IsLoggedIn = false;
                 IsCrmChecked = false;
                 var refreshResult = await _crmAuthenticator.RefreshToken();
-                if (refreshResult == CrmAuthenticationStatus.Authenticated)
+                if (refreshResult == CrmAuthenticationStatus.Valid)
                 {
                     await InitializeCurrentInstance();
                     InitializePopups();

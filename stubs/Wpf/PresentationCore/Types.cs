@@ -1,0 +1,45 @@
+// Stand-in for WPF's PresentationCore for Mono runs only: just the types that classes of the add-in need in order to load; nothing renders.
+
+namespace System.Windows
+{
+	public class RoutedEventArgs : EventArgs
+	{
+	}
+
+	public class UIElement : Media.Visual
+	{
+	}
+}
+
+namespace System.Windows.Media
+{
+	public abstract class Visual : DependencyObject
+	{
+	}
+
+	public abstract class DrawingContext : Threading.DispatcherObject
+	{
+	}
+}
+
+namespace System.Windows.Media.Animation
+{
+	public abstract class Animatable : Freezable
+	{
+	}
+}
+
+namespace System.Windows.Input
+{
+	public class InputEventArgs : RoutedEventArgs
+	{
+	}
+
+	public class KeyboardEventArgs : InputEventArgs
+	{
+	}
+
+	public class KeyEventArgs : KeyboardEventArgs
+	{
+	}
+}

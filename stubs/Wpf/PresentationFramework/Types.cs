@@ -1,0 +1,45 @@
+// Stand-in for WPF's PresentationFramework for Mono runs only: just the types that classes of the add-in need in order to load; nothing renders.
+
+namespace System.Windows
+{
+	public class FrameworkElement : UIElement
+	{
+	}
+
+	public class Window : Controls.ContentControl
+	{
+	}
+}
+
+namespace System.Windows.Controls
+{
+	public class Control : FrameworkElement
+	{
+	}
+
+	public class ContentControl : Control
+	{
+	}
+
+	public abstract class Panel : FrameworkElement
+	{
+	}
+
+	public class Grid : Panel
+	{
+	}
+}
+
+namespace System.Windows.Controls.Primitives
+{
+	public class Popup : FrameworkElement
+	{
+	}
+}
+
+namespace System.Windows.Interop
+{
+	public abstract class HwndHost : FrameworkElement
+	{
+	}
+}
