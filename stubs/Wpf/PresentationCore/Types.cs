@@ -9,6 +9,10 @@ namespace System.Windows
 	public class UIElement : Media.Visual
 	{
 	}
+
+	public sealed class DragEventArgs : RoutedEventArgs
+	{
+	}
 }
 
 namespace System.Windows.Media
@@ -40,6 +44,14 @@ namespace System.Windows.Input
 	}
 
 	public class KeyEventArgs : KeyboardEventArgs
+	{
+	}
+
+	public class MouseEventArgs : InputEventArgs
+	{
+	}
+
+	public class MouseButtonEventArgs : MouseEventArgs
 	{
 	}
 }
