@@ -119,6 +119,7 @@ namespace Lannolia.OutlookDesktopAddIn
 
                 _inspectors = Application.Inspectors;
                 _inspectors.NewInspector += Inspectors_NewInspector;
+                ((Outlook.ApplicationEvents_11_Event)Application).ItemSend += Application_ItemSend;
                 _explorer = Application.ActiveExplorer();
                 if (_explorer != null)
                 {
@@ -148,6 +149,8 @@ namespace Lannolia.OutlookDesktopAddIn
                 {
                     _inspectors.NewInspector -= Inspectors_NewInspector;
                 }
+
+                ((Outlook.ApplicationEvents_11_Event)Application).ItemSend -= Application_ItemSend;
 
                 if (_explorer != null)
                 {
@@ -179,6 +182,19 @@ namespace Lannolia.OutlookDesktopAddIn
             catch (Exception exception)
             {
                 _loggerService.Log("Could not set up the new mail window", exception, LogLevel.Error);
+            }
+        }
+
+        private void Application_ItemSend(object item, ref bool cancel)
+        {
+            try
+            {
+                InspectorWrappers.Values.FirstOrDefault(w => w.MailItem == item)?.OnItemSend();
+                ResumeShowcaseFinalizations();
+            }
+            catch (Exception exception)
+            {
+                _loggerService.Log("Could not finish the mail being sent", exception, LogLevel.Error);
             }
         }
 
@@ -235,7 +251,7 @@ namespace Lannolia.OutlookDesktopAddIn
         {
             var repository = ServiceLocator.Current.GetInstance<ILannoliaDataRepository>();
             var factory = ServiceLocator.Current.GetInstance<IShowcaseFinalizationTimerFactory>();
-            foreach (var showcase in repository.GetShowcaseModels())
+            foreach (var showcase in repository.GetShowcaseModels().Where(s => _finalizationTimers.All(t => t.ShowcaseId != s.Id)))
             {
                 var timer = factory.Create(showcase);
                 timer.FinalizationEnd += (s, showcaseId) =>

@@ -1,5 +1,6 @@
 namespace Lannolia.OutlookDesktopAddIn.Infrastructure
 {
+    using CommonServiceLocator;
     using GalaSoft.MvvmLight.Command;
     using Newtonsoft.Json;
         using Lannolia.OutlookDesktopAddIn.Infrastructure;
@@ -123,6 +124,62 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
 
         public void RaiseClose() => InspectorClose();
 
+        /// <summary>
+        /// Outlook sends this window's mail (ItemSend). Before this returns, link checking stops, the body's last
+        /// links go into the showcase, the links are rewritten to its indexed share URLs, the draft record is
+        /// removed and the showcase, with its recipients, is left pending in LannoliaData.xml, where a
+        /// ShowcaseFinalizationTimer finalises it. The task then logs the CRM task when chosen and the usage event.
+        /// </summary>
+        public async Task OnItemSend()
+        {
+            var mailItem = MailItem;
+            _ = UpdateShowcaseFromMailBody();
+            DisableCheckingDeletedLinks();
+            var withLinks = IsShowcaseNotEmpty;
+            var sendEvent = withLinks ? Consts.SendMailItemWithLannoliaLinksEvent : Consts.SendMailItemWithoutLannoliaLinksEvent;
+            ViewModelLocator.PerformanceCounterService.StartEvent(sendEvent);
+            _draftsRepository.RemoveDraft(mailItem.EntryID);
+            var html = mailItem.HTMLBody;
+            CurrentShowcase.RecipientModels = ServiceLocator.Current.GetInstance<IMailInteractionService>().GetRecipientModelsFromMail(mailItem);
+            if (withLinks)
+            {
+                mailItem.SetUsingTnefToFalse();
+                mailItem.HTMLBody = _mailBodyParserService.RemoveShareUrlParamsAndAddIndexes(html, CurrentShowcase);
+                ServiceLocator.Current.GetInstance<ILannoliaDataRepository>().AddShowcaseModel(CurrentShowcase);
+            }
+
+            var subject = mailItem.Subject;
+            var body = mailItem.Body.FixHyperlinks();
+            var isCrmChecked = MainViewModel?.CrmViewModel.IsCrmChecked == true;
+            ViewModelLocator.LoggerService.Log("Sending mail: " + JsonConvert.SerializeObject(new SharedByEmailArg
+            {
+                ContentShared = withLinks, IsCollection = _mailBodyParserService.IsCollectionPresentInBody(html, CurrentShowcase.ShareUrl),
+                NumberOfItems = _mailBodyParserService.GetNumberOfLannoliaLinksFromBody(html, CurrentShowcase.ShareUrl),
+                NumberOfRecepients = CurrentShowcase.RecipientModels.Count, LoggedToSaleForce = isCrmChecked
+            }), LogLevel.Info);
+            ViewModelLocator.PerformanceCounterService.StopAndLogEvent(sendEvent);
+
+            try
+            {
+                if (isCrmChecked)
+                {
+                    var crmObjects = MainViewModel.CrmViewModel.CrmPersonsViewModel.CrmObjects
+                        .Concat(MainViewModel.CrmViewModel.CrmRelatedObjectsViewModel.CrmObjects).Where(i => i.IsSelected).ToList();
+                    await ServiceLocator.Current.GetInstance<ICrmServiceWrapper>().CreateCrmTask(subject, body, CurrentShowcase.RecipientModels.ToCrmRecipients(), crmObjects, CurrentShowcase.Id);
+                }
+
+                if (withLinks && MainViewModel?.DeviceEventTrackingService.DeviceEventTrackModel != null)
+                {
+                    await MainViewModel.DeviceEventTrackingService.TrackDeviceEvent();
+                }
+            }
+            catch (Exception ex)
+            {
+                ViewModelLocator.LoggerService.Log(ex, LogLevel.Error);
+                await _telemetryService.NotifyAsync(ex);
+            }
+        }
+
         public void ShowTaskPane()
         {
             if (Inspector != null)
@@ -226,6 +283,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                         _draftsRepository.CurrentDraft.CrmAppliedManually = MainViewModel.CrmViewModel.CrmPersonsViewModel.ApplyManually;
                         _draftsRepository.CurrentDraft.DeviceEventTrackModel = MainViewModel.DeviceEventTrackingService?.DeviceEventTrackModel;
                         _draftsRepository.CurrentDraft.Showcase = CurrentShowcase;
+                        _draftsRepository.CurrentDraft.AllowDownloads = MainViewModel.AllowDownloads;
                     }
 
                     _draftsRepository.SaveDraft();
@@ -280,8 +338,6 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
 
                     SetCurrentShowcase(draft.Showcase);
 
-                    MainViewModel.AllowDownloads = Properties.Settings.Default.AllowDownloads;
-
                     if (CurrentShowcase.Id.IsNotNullOrEmpty())
                     {
                         if (!_lannoliaApiLogicService.ApiService.IsInitialized)
@@ -300,7 +356,6 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                         }
                     }
 
-                    MainViewModel.AllowDownloads = Properties.Settings.Default.AllowDownloads;
                     await _lannoliaApiLogicService.UpdateShowcaseAsync(CurrentShowcase);
                 }
                 else

@@ -54,7 +54,8 @@ namespace Lannolia.Stubs.LannoliaServer
 
             for (var attempt = 0; ; attempt++)
             {
-                var port = _requestedPort != 0 ? _requestedPort : FreePort();
+                // A restart keeps the address the add-in was given.
+                var port = _requestedPort != 0 ? _requestedPort : Port != 0 && attempt == 0 ? Port : FreePort();
                 var listener = new HttpListener();
                 listener.Prefixes.Add($"http://127.0.0.1:{port}/");
                 try

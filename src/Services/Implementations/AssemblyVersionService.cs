@@ -53,12 +53,20 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public string GetChasisType()
         {
-            ObjectQuery query = new ObjectQuery("Select ChassisTypes from Win32_SystemEnclosure");
-            ManagementScope scope = new ManagementScope(@"root/cimv2");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+            object chassis;
+            try
+            {
+                ObjectQuery query = new ObjectQuery("Select ChassisTypes from Win32_SystemEnclosure");
+                ManagementScope scope = new ManagementScope(@"root/cimv2");
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
 
-            object chassis = ((from x in searcher.Get().Cast<ManagementObject>()
-                select x.GetPropertyValue("ChassisTypes")).FirstOrDefault());
+                chassis = ((from x in searcher.Get().Cast<ManagementObject>()
+                    select x.GetPropertyValue("ChassisTypes")).FirstOrDefault());
+            }
+            catch (Exception)
+            {
+                return "Unknown";
+            }
 
             if (chassis == null)
             {

@@ -25,7 +25,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                     : Path.Combine(Settings.Default.LannoliaDataFolderPath, LANNOLIA_DATA_FILENAME);
             }
         }
-        private readonly object _lockObject = new object();
+        private static readonly object _lockObject = new object();
         private readonly ILoggerService _loggerService;
         private readonly ITelemetryService _telemetryService;
 
@@ -220,6 +220,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 {
                     var serializer = new XmlSerializer(typeof(LannoliaData));
 
+                    lock (_lockObject)
                     using (var reader = File.OpenRead(LannoliaDataFilePath))
                     {
                         return (LannoliaData)serializer.Deserialize(reader);

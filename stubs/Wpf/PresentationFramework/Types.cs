@@ -9,6 +9,17 @@ namespace System.Windows
 	public class Window : Controls.ContentControl
 	{
 	}
+
+	public enum MessageBoxResult
+	{
+		None = 0,
+		OK = 1
+	}
+
+	public static class MessageBox
+	{
+		public static MessageBoxResult Show(string messageBoxText, string caption) => throw new NotSupportedException("No WPF under Mono: " + caption);
+	}
 }
 
 namespace System.Windows.Controls

@@ -1,0 +1,173 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Lannolia.OutlookDesktopAddIn.Infrastructure;
+using Lannolia.OutlookDesktopAddIn.Properties;
+using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
+using Lannolia.OutlookDesktopAddIn.ViewModel;
+using Xunit;
+
+namespace Lannolia.OutlookDesktopAddIn.Tests
+{
+    /// <summary>
+    /// Sign-in, session and start-data jobs (J13-J20, J36, J37) through the add-in's services and view models,
+    /// against the server replacement the fixture starts.
+    /// </summary>
+    [Collection("AddIn")]
+    public class ApiJobsTests
+    {
+        private readonly AddInFixture _fixture;
+
+        public ApiJobsTests(AddInFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private ILannoliaApiLogicService Logic => _fixture.Resolve<ILannoliaApiLogicService>();
+
+        // The add-in keeps its session in the internal SessionRepository: in memory, and in Session.xml.
+        private static readonly Type SessionRepository = typeof(ISessionRepository).Assembly.GetType("Lannolia.OutlookDesktopAddIn.Services.Implementations.SessionRepository");
+
+        private static Session CurrentSession => (Session)SessionRepository.GetProperty("CurrentSession").GetValue(null);
+
+        private static Session StoredSession => (Session)SessionRepository.GetMethod("GetSession").Invoke(null, null);
+
+        [Fact]
+        public async Task OrganisationCheckAndEnvironment()
+        {
+            Assert.True(await Logic.ValidateOrganization(new[] { "acme" }));
+            Assert.True(await Logic.ValidateOrganization(new[] { "acme", "staging" }));
+            Assert.False(await Logic.ValidateOrganization(new[] { "nobody" }));
+            Assert.False(await Logic.ValidateOrganization(new[] { "acme", "qa" }));
+
+            await _fixture.SignInAsync();
+            Assert.Equal("production", Settings.Default.Environment);
+            Assert.True(await Logic.ApiService.CheckNetworkConnectivityAsync());
+        }
+
+        [Fact]
+        public async Task SignInWithAnApiKeyAndSignOut()
+        {
+            await _fixture.SignInAsync();
+            Logic.LogOut();
+            Assert.False(Logic.IsLoggedIn);
+            Assert.Null(StoredSession?.AccessToken);
+
+            Logic.Organization = AddInFixture.Organization;
+            Logic.SetEnvironment();
+            var login = _fixture.Resolve<LoginViewModel>();
+            await login.Login(new Uri(Logic.RedirectUri + "?apiKey=acme-api-key-0001&salesforce_username=alex%40acme.example&serviceUrl=https%3A%2F%2Fcrm.example"));
+
+            Assert.True(Logic.IsLoggedIn);
+            Assert.Equal("alex.sales@acme.example", (await Logic.GetUserModel()).Email);
+            Assert.NotNull(StoredSession?.RefreshToken);
+        }
+
+        [Fact]
+        public async Task A401IsRefreshedAndRetriedOnceAndAFailedRefreshLogsOut()
+        {
+            await _fixture.SignInAsync();
+            var oldToken = CurrentSession.AccessToken;
+
+            _fixture.Server.RevokeAccessTokens();
+            Assert.Equal(2, (await Logic.GetThemes()).Count);
+            Assert.NotEqual(oldToken, CurrentSession.AccessToken);
+            Assert.True(Logic.IsLoggedIn);
+
+            _fixture.Server.RevokeAccessTokens(alsoRefreshTokens: true);
+            Assert.Null(await Logic.GetThemes());
+            Assert.False(Logic.IsLoggedIn);
+            Assert.Null(StoredSession?.AccessToken);
+        }
+
+        [Fact]
+        public async Task PrivacyConsentIsStoredOnTheServer()
+        {
+            await _fixture.SignInAsync();
+            _fixture.Server.Store.User.ConsentRequired = true;
+            Assert.True((await Logic.GetUserModel()).ConsentRequired);
+
+            await Logic.GiveConsentForPrivateData();
+
+            Assert.False(_fixture.Server.Store.User.ConsentRequired);
+            Assert.False((await Logic.GetUserModel()).ConsentRequired);
+        }
+
+        [Fact]
+        public async Task MainViewStartDataAndTheNewVersionBanner()
+        {
+            await _fixture.SignInAsync();
+
+            var user = await Logic.GetUserModel();
+            Assert.Equal("201", user.UserId);
+            Assert.Equal("701", user.MyUploadsCollectionId);
+            Assert.Equal("201", CurrentSession.UserId);
+
+            var algorithms = await Logic.GetSearchAlgorithm();
+            Assert.False(string.IsNullOrEmpty(algorithms.SelectedAlgorithm));
+            Assert.Equal(algorithms.SelectedAlgorithm, CurrentSession.SearchAlgorithm);
+
+            var organisation = await Logic.GetOrganizationModelAsync();
+            Assert.True(organisation.PluginEmailSharing);
+            Assert.Equal(organisation.Id, Logic.OrganizationId);
+
+            var themes = await Logic.GetThemes();
+            Assert.Equal(new[] { "Acme", "Acme dark" }, themes.Select(t => t.Title).OrderBy(t => t));
+            Assert.Single(themes, t => t.IsDefault);
+            Assert.True(File.Exists(await Logic.LoadImage(themes.First(t => t.IsDefault).LogoAssetDownloadLink)));
+
+            var chooser = _fixture.Resolve<IChangeThemeViewModel>();
+            await chooser.InitializeThemes();
+            Assert.Equal("Acme", chooser.SelectedTheme.Title);
+            chooser.SelectTheme("Acme dark");
+            Assert.Equal("802", _fixture.Resolve<ILannoliaDataRepository>().GetLastThemeId());
+            await chooser.InitializeThemes();
+            Assert.Equal("Acme dark", chooser.SelectedTheme.Title);
+            chooser.SelectTheme("Acme");
+
+            var released = await Logic.GetAvailablePluginVersionAsync();
+            Assert.Equal("1.4.0.0", released.Version);
+            var banner = _fixture.Resolve<INewVersionCheckViewModel>();
+            await banner.Initialize();
+            var installed = _fixture.Resolve<IAssemblyVersionService>().GetCurrentVersion();
+            Assert.Equal(new Version(released.Version) > installed, ((NewVersionCheckViewModel)banner).IsNewVersionAvailable);
+        }
+
+        [Fact]
+        public async Task ConnectivityGoneServesTheCacheAndRestoredRaisesItsEvent()
+        {
+            await _fixture.SignInAsync();
+            var api = Logic.ApiService;
+            var online = await Logic.GetThemes();
+            Assert.Equal(2, online.Count);
+
+            var gone = 0;
+            var restored = 0;
+            EventHandler onGone = (s, e) => gone++;
+            EventHandler onRestored = (s, e) => restored++;
+            api.NetworkConnectivityGone += onGone;
+            api.NetworkConnectivityRestored += onRestored;
+            try
+            {
+                _fixture.Server.Stop();
+                var offline = await Logic.GetThemes();
+                Assert.False(api.IsNetworkConnectivityAvailable);
+                Assert.Equal(1, gone);
+                Assert.Equal(online.Select(t => t.Id), offline.Select(t => t.Id));
+                Assert.False(await api.CheckNetworkConnectivityAsync());
+            }
+            finally
+            {
+                _fixture.Server.Start();
+            }
+
+            Assert.True(await api.CheckNetworkConnectivityAsync());
+            Assert.Equal(1, restored);
+            api.NetworkConnectivityGone -= onGone;
+            api.NetworkConnectivityRestored -= onRestored;
+        }
+    }
+}

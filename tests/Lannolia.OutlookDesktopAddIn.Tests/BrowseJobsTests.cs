@@ -1,0 +1,214 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Lannolia.OutlookDesktopAddIn.Infrastructure;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Search;
+using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
+using Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels;
+using Xunit;
+
+namespace Lannolia.OutlookDesktopAddIn.Tests
+{
+    /// <summary>
+    /// Browsing jobs of the main pane (J20-J26, J28, J41, J43) through the add-in's services and the tab view models
+    /// that run under Mono, against the server replacement the fixture starts.
+    /// </summary>
+    [Collection("AddIn")]
+    public class BrowseJobsTests
+    {
+        private readonly AddInFixture _fixture;
+
+        public BrowseJobsTests(AddInFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private ILannoliaApiLogicService Logic => _fixture.Resolve<ILannoliaApiLogicService>();
+
+        [Fact]
+        public async Task ChannelsFoldersSmartFoldersAlbumsAndBreadcrumbs()
+        {
+            await _fixture.SignInAsync();
+
+            var channels = await Logic.GetChannelsAsync(CancellationToken.None, new PagingParam(0u, 50u));
+            Assert.Contains(channels, c => c.Id == "301" && c.NodeId == "4001" && c.Type == ChannelTypes.Normal);
+            Assert.Contains(channels, c => c.Id == "303" && c.Type == ChannelTypes.Template);
+
+            var root = await Logic.GetChannelNodesAsync("4001", new PagingParam(0u, 50u));
+            Assert.Contains(root, n => n.Id == "4002" && n.Type == ChannelNodeType.Collection);
+            Assert.Contains(root, n => n.Id == "4003" && n.Type == ChannelNodeType.SmartCollection);
+            Assert.NotEmpty(await Logic.GetChannelNodesAsync("4003", new PagingParam(0u, 50u)));
+            var album = await Logic.GetChannelNodesAsync("4102", new PagingParam(0u, 50u));
+            Assert.All(album, n => Assert.NotNull(n.Asset));
+
+            var deep = await Logic.GetChannelNode("4009");
+            var path = await Logic.GetChannelNodePath(deep);
+            Assert.Equal(new[] { "4001", "4002" }, path.Select(n => n.Id));
+        }
+
+        [Fact]
+        public async Task ExperienceChannelSourceAndAppLinks()
+        {
+            await _fixture.SignInAsync();
+
+            var source = await Logic.GetUrlForExperiencesChannel("303");
+            Assert.StartsWith(_fixture.Server.Url, source.Url);
+
+            var photo = await Logic.GetAsset("1001");
+            var node = await Logic.GetChannelNodeByAppLink(fileAppLink: photo.AppLink);
+            Assert.Equal("1001", node.Asset.Id);
+            Assert.Equal("4002", (await Logic.GetChannelNodeByAppLink(folderAppLink: "lannolia://folder/4002")).Id);
+            Assert.Equal("301", (await Logic.GetChannelByAppLink("lannolia://profile/301")).Id);
+            Assert.Equal(new[] { "1001" }, (await Logic.CreateChannelNodesFromAssetIds(new List<string> { "1001" })).Select(n => n.AssetId));
+        }
+
+        [Fact]
+        public async Task RecentTabLoadsAndIsRefreshedOnlyAfterAMinute()
+        {
+            await _fixture.SignInAsync();
+
+            var recent = _fixture.Resolve<RecentTabViewModel>();
+            Assert.True(recent.IsRefreshRequired());
+            await recent.Initialize(CancellationToken.None);
+
+            Assert.NotEmpty(recent.ChannelNodes);
+            Assert.True(recent.ChannelNodes.Count <= 10);
+            Assert.False(recent.IsRefreshRequired());
+        }
+
+        [Fact]
+        public async Task CollectionsWithPagingAndTheWholeCollection()
+        {
+            await _fixture.SignInAsync();
+
+            var collections = await Logic.GetMyCollectionsAsync(CancellationToken.None);
+            Assert.Equal(5, collections.Single(c => c.Id == "702").ItemsCount);
+            Assert.Contains(collections, c => c.Id == "703");
+
+            var first = await Logic.GetCollectionAssetsAsync("702", CancellationToken.None, new PagingParam(0u, 3u));
+            var second = await Logic.GetCollectionAssetsAsync("702", CancellationToken.None, new PagingParam(1u, 3u));
+            Assert.Equal(3, first.Count);
+            Assert.Equal(2, second.Count);
+            Assert.Empty(first.Select(i => i.Id).Intersect(second.Select(i => i.Id)));
+
+            // The page ETags live in the shared API service: a tab that has not loaded the pages yet starts without them.
+            Logic.ApiService.Reset();
+            var tab = _fixture.Resolve<CollectionsTabViewModel>();
+            await tab.Initialize(CancellationToken.None);
+            await tab.OpenCollection("702");
+            var selection = _fixture.Resolve<ISelectionTrackingService>();
+            selection.Reset();
+            tab.SelectEntireCollectionCommand.Execute(null);
+            for (var i = 0; i < 100 && (tab.IsSelectingCollection || selection.SelectionCount == 0); i++)
+            {
+                await Task.Delay(50);
+            }
+
+            var selected = Assert.Single(selection.GetSelectedNodes());
+            Assert.Equal("702", selected.ChannelNode.NodeId);
+            Assert.True(selection.IsSelected(collections.Single(c => c.Id == "702")));
+            selection.Reset();
+        }
+
+        [Fact]
+        public async Task UploadWithATicketShowsInMyFilesAndUsedSpace()
+        {
+            await _fixture.SignInAsync();
+            var user = await Logic.GetUserModel();
+            var before = await Logic.GetChannelNodesForMyUploads(CancellationToken.None, user.MyUploadsCollectionId);
+
+            var file = Path.Combine(_fixture.DataFolder, "price-list.pdf");
+            Directory.CreateDirectory(_fixture.DataFolder);
+            File.WriteAllText(file, "%PDF-1.4 price list");
+            var validation = _fixture.Resolve<IUploadValidationService>().ValidateFiles(new[] { file });
+            Assert.True(validation.IsFileValidationOk.Single());
+
+            var posted = await Logic.UploadFile(file, "/Offers/");
+            Assert.Equal(ResourceType.Ticket, posted.ResourceType);
+            var ticket = await Logic.PollingTicketAsync(posted.Id);
+            Assert.Equal(TicketStatusEnum.Completed, ticket.Status);
+            Assert.Equal("price-list.pdf", (await Logic.GetAsset(ticket.Asset.Id)).Name);
+
+            var after = await Logic.GetChannelNodesForMyUploads(CancellationToken.None, user.MyUploadsCollectionId);
+            Assert.Equal(before.Count + 1, after.Count);
+            Assert.Contains(after, n => n.AssetId == ticket.Asset.Id && n.MaterialisedPath == "/Offers/");
+            Assert.True((await Logic.GetUserModel()).UsedSpace > user.UsedSpace);
+        }
+
+        [Fact]
+        public void UploadValidationRefusesMissingEmptyAndUnknownFiles()
+        {
+            Directory.CreateDirectory(_fixture.DataFolder);
+            var empty = Path.Combine(_fixture.DataFolder, "empty.pdf");
+            File.WriteAllText(empty, "");
+            var program = Path.Combine(_fixture.DataFolder, "tool.exe");
+            File.WriteAllText(program, "MZ");
+
+            var result = _fixture.Resolve<IUploadValidationService>().ValidateFiles(new[] { empty, program, Path.Combine(_fixture.DataFolder, "gone.pdf") });
+
+            Assert.Equal(new[] { false, false, false }, result.IsFileValidationOk);
+            Assert.False(string.IsNullOrEmpty(result.ErrorMessage));
+        }
+
+        [Fact]
+        public async Task SearchAutocompleteSuggestTagsAndCategories()
+        {
+            await _fixture.SignInAsync();
+
+            var v2 = await Logic.SearchChannelNodes("price", new Filter());
+            Assert.NotEmpty(v2.ChannelNodes);
+            var allTags = await Logic.GetAllTags();
+            Assert.Equal(new[] { "2024", "pricing", "product", "video" }, allTags.Select(t => t.Name));
+            var v3 = await Logic.ImprovedSearchChannelNodes("price", new Filter(), allTags, new List<CheckedItem>());
+            Assert.NotEmpty(v3.ChannelNodes);
+
+            Assert.NotEmpty(await Logic.Autocomplete("pri", CancellationToken.None, new PagingParam(0u, 3u)));
+            Assert.NotEmpty(await Logic.GetAutocompleteResultsFromImprovedSearch("pri", CancellationToken.None));
+
+            Assert.Equal(new[] { "2024", "pricing", "product" }, (await Logic.GetMyTags()).Select(t => t.Name));
+            var categories = await _fixture.Resolve<ITagCategoriesWrapper>().BuildTagCategoriesList(await Logic.GetAllTags());
+            var topic = categories.Single(c => c.Name == "Topic");
+            Assert.Contains(topic.TagCategories, c => c.Name == "Products");
+            Assert.Contains(topic.Tags, t => t.Name == "pricing");
+        }
+
+        [Fact]
+        public async Task AssetPreviewLinksAndTheImageCache()
+        {
+            await _fixture.SignInAsync();
+
+            var pdf = await Logic.GetAsset("1003");
+            var views = await Logic.GetAssetViews(pdf.AssetView.Href);
+            Assert.NotEmpty(views.AssetViewsModel.Presentations);
+            Assert.False(string.IsNullOrEmpty((await Logic.GetAssetV2("1001")).DownloadUrl));
+
+            var photo = await Logic.GetAsset("1001");
+            var cached = await Logic.LoadImage(photo.PreviewDownloadLink);
+            Assert.True(File.Exists(cached));
+            Assert.Equal(cached, _fixture.Resolve<IFileStorageService>().GetAsset(photo.PreviewDownloadLink));
+            Assert.Equal(cached, await Logic.LoadImage(photo.PreviewDownloadLink));
+        }
+
+        [Fact]
+        public async Task DeviceRegistrationAndUsageEvents()
+        {
+            await _fixture.SignInAsync();
+
+            var deviceId = _fixture.Resolve<ILannoliaDataRepository>().GetDeviceId();
+            Assert.Contains(_fixture.Server.Store.Devices, d => d.Id == deviceId && d.UserId == "201");
+
+            var tracking = _fixture.Resolve<IDeviceEventTrackingService>();
+            if (tracking.DeviceEventTrackModel?.IsInitialized != true)
+            {
+                tracking.Initialize(null);
+            }
+
+            await tracking.TrackDeviceEvent();
+            Assert.Contains(_fixture.Server.Store.DeviceEvents, e => e.DeviceId == deviceId && e.Action == "used" && e.Context == "app");
+        }
+    }
+}

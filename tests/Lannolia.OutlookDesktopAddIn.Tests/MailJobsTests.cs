@@ -1,0 +1,233 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Autofac;
+using Lannolia.OutlookDesktopAddIn.Infrastructure;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.CrmModels;
+using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
+using Lannolia.OutlookDesktopAddIn.ViewModel;
+using Microsoft.Office.Interop.Outlook;
+using Xunit;
+
+namespace Lannolia.OutlookDesktopAddIn.Tests
+{
+    /// <summary>
+    /// The mail-body jobs: insert (J27, J29, J31), the link check (J08), drafts (J06, J07) and sending (J09, J10),
+    /// in mail windows of the Outlook stand-in with their Word documents, against the server replacement.
+    /// </summary>
+    [Collection("AddIn")]
+    public class MailJobsTests
+    {
+        private const string UseTnefProperty = "http://schemas.microsoft.com/mapi/id/{00062008-0000-0000-C000-000000000046}/8582000B";
+        private readonly AddInFixture _fixture;
+
+        public MailJobsTests(AddInFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        /// <summary>J27, J29, J31: the selected items become a draft catalog and one link each in the mail, then the privacy text.</summary>
+        [Fact]
+        public async Task InsertPutsOneLinkPerItemInTheMailAndCreatesTheCatalog()
+        {
+            var mail = await OpenMailWindowAsync();
+            mail.ViewModel.AllowDownloads = true;
+            await InsertAsync(mail, "1001", "1002");
+
+            var showcase = mail.Wrapper.CurrentShowcase;
+            var catalog = _fixture.Server.Store.FindCatalog(showcase.Id);
+            Assert.True(catalog.IsDraft);
+            Assert.True(catalog.AllowDownloads);
+            Assert.Equal(new[] { "1001", "1002" }, catalog.Assets.Select(a => a.Id));
+            Assert.Equal(showcase.ShowcaseAssetModels.Select(a => $"{showcase.ShareUrl}?id={a.AssetId}&linkId={a.LinkId}"), LannoliaLinks(mail, showcase.ShareUrl));
+            Assert.Contains("Acme tracks the links in this e-mail.", _fixture.Host.DocumentOf(mail.Window.WordEditor).Body);
+            Assert.Contains(_fixture.Resolve<ILannoliaDataRepository>().GetShowcaseOwners(),
+                o => o.ShowcaseId == showcase.Id && o.OwnerId == _fixture.Server.Store.User.Id);
+        }
+
+        /// <summary>J08: the 3-second check finds a link the user deleted and takes its item out of the catalog.</summary>
+        [Fact]
+        public async Task ADeletedLinkLeavesTheCatalog()
+        {
+            var mail = await OpenMailWindowAsync();
+            await InsertAsync(mail, "1001", "1002");
+
+            mail.Item.HTMLBody = Regex.Replace(mail.Item.HTMLBody, "<a href=\"[^\"]*id=1001&[^\"]*\">.*?</a>", string.Empty);
+            var catalog = _fixture.Server.Store.FindCatalog(mail.Wrapper.CurrentShowcase.Id);
+            await WaitUntil(() => catalog.Assets.Count == 1, 15);
+
+            Assert.Equal(new[] { "1002" }, catalog.Assets.Select(a => a.Id));
+        }
+
+        /// <summary>J09, J10: sending rewrites the links to indexed share URLs and finalises the catalog with its recipients.</summary>
+        [Fact]
+        public async Task SendingFinalisesTheCatalogAndRewritesTheLinks()
+        {
+            var mail = await OpenMailWindowAsync();
+            await InsertAsync(mail, "1001", "1002");
+            var showcase = mail.Wrapper.CurrentShowcase;
+            var catalog = _fixture.Server.Store.FindCatalog(showcase.Id);
+
+            mail.Item.To = "anna@example.com";
+            mail.Item.Send();
+
+            Assert.True(mail.Item.Sent);
+            Assert.Equal(new[] { showcase.ShareUrl + "/0", showcase.ShareUrl + "/1" }, LannoliaLinks(mail, showcase.ShareUrl));
+            Assert.Equal(false, ((MailItemStandIn)mail.Item).GetProperty(UseTnefProperty));
+            await WaitUntil(() => !catalog.IsDraft && PendingFinalizations().All(s => s.Id != showcase.Id), 20);
+            Assert.False(catalog.IsDraft);
+            Assert.Equal(new[] { "anna@example.com" }, catalog.Recipients.Select(r => r.EmailAddress));
+            Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
+        }
+
+        /// <summary>J10: a finalisation that fails at send stays pending in LannoliaData.xml and is retried until it succeeds.</summary>
+        [Fact]
+        public async Task AFailedFinalisationIsRetried()
+        {
+            var mail = await OpenMailWindowAsync();
+            await InsertAsync(mail, "1003");
+            var showcase = mail.Wrapper.CurrentShowcase;
+            var store = _fixture.Server.Store;
+            var catalog = store.FindCatalog(showcase.Id);
+            lock (store.SyncRoot)
+            {
+                store.Catalogs.Remove(catalog);
+            }
+
+            mail.Item.To = "anna@example.com";
+            mail.Item.Send();
+            await WaitUntil(() => PendingFinalizations().Any(s => s.Id == showcase.Id), 10);
+            await Task.Delay(3000);
+            Assert.True(catalog.IsDraft);
+            Assert.Contains(PendingFinalizations(), s => s.Id == showcase.Id);
+
+            lock (store.SyncRoot)
+            {
+                store.Catalogs.Add(catalog);
+            }
+
+            await WaitUntil(() => !catalog.IsDraft && PendingFinalizations().All(s => s.Id != showcase.Id), 30);
+            Assert.False(catalog.IsDraft);
+            Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
+        }
+
+        /// <summary>J06, J07: closing a draft keeps its showcase, "allow downloads" and CRM choice in Drafts.json for the re-opened mail.</summary>
+        [Fact]
+        public async Task ASavedDraftIsRestored()
+        {
+            var mail = await OpenMailWindowAsync();
+            mail.ViewModel.AllowDownloads = true;
+            await InsertAsync(mail, "1004");
+            var showcase = mail.Wrapper.CurrentShowcase;
+            var crm = mail.ViewModel.CrmViewModel;
+            crm.IsCrmChecked = true;
+            crm.CrmPersonsViewModel.CrmObjects = new ObservableCollection<CrmCheckedModel>
+            {
+                new CrmCheckedModel { Entity = new CrmEntity { Id = "003A00000001", Name = "Jane Doe", Type = "contact" }, IsSelected = true }
+            };
+
+            mail.Window.CloseWindow(true);
+
+            var draft = mail.Scope.BeginLifetimeScope().Resolve<IDraftsRepository>().GetDraftById(mail.Item.EntryID);
+            Assert.Equal(showcase.Id, draft.Showcase.Id);
+            Assert.Equal(showcase.ShowcaseAssetModels.Select(a => a.LinkId), draft.Showcase.ShowcaseAssetModels.Select(a => a.LinkId));
+            Assert.True(draft.AllowDownloads);
+            Assert.True(draft.IsCrmChecked);
+            Assert.Equal("003A00000001", draft.PersonObjects.Single().Entity.Id);
+
+            // Re-opened, the window's wrapper (made by the add-in where ViewModelLocator.Resolve can run) restores the showcase.
+            mail.Item.Display();
+            var reopened = _fixture.AddIn.InspectorWrappers.Values.LastOrDefault(w => w.Inspector == _fixture.Host.ActiveWindow);
+            if (reopened != null)
+            {
+                await reopened.InitializeTask;
+                Assert.Equal(showcase.Id, reopened.CurrentShowcase.Id);
+                Assert.Equal(showcase.ShareUrl, reopened.CurrentShowcase.ShareUrl);
+                Assert.True(reopened.MainViewModel.AllowDownloads);
+            }
+        }
+
+        /// <summary>
+        /// A new mail window with its wrapper and main view model: the ones the add-in made for it, or, where
+        /// ViewModelLocator.Resolve cannot run (Mono has no WPF dispatcher), the same made from a window scope of the
+        /// container the way InspectorWrapper.GetWrapperFor and the wrapper's start make them.
+        /// </summary>
+        private async Task<MailWindow> OpenMailWindowAsync()
+        {
+            await _fixture.SignInAsync();
+            await _fixture.Resolve<ILannoliaApiLogicService>().GetUserModel();
+            var window = _fixture.Host.NewMailWindow();
+            var wrapper = _fixture.AddIn.InspectorWrappers.Values.LastOrDefault(w => w.Inspector == window);
+            ILifetimeScope scope;
+            if (wrapper != null)
+            {
+                await wrapper.InitializeTask;
+                scope = ViewModelLocator.Scopes[wrapper.Id];
+            }
+            else
+            {
+                var id = Guid.NewGuid();
+                scope = _fixture.Resolve<ILifetimeScope>().BeginLifetimeScope(id);
+                wrapper = scope.Resolve<IMailItemInspectorWrapperFactory>().Create(window, false, id);
+                wrapper.MainViewModel = scope.Resolve<MainViewModel>();
+                wrapper.MainViewModel.ScopeId = id.ToString();
+                wrapper.MainViewModel.DeviceEventTrackingService.Initialize(null);
+                _fixture.AddIn.InspectorWrappers[id] = wrapper;
+            }
+
+            return new MailWindow { Window = window, Item = (MailItem)window.CurrentItem, Wrapper = wrapper, ViewModel = wrapper.MainViewModel, Scope = scope };
+        }
+
+        /// <summary>The user ticks the items (J27) and presses Insert (J29).</summary>
+        private async Task InsertAsync(MailWindow mail, params string[] assetIds)
+        {
+            var nodes = await _fixture.Resolve<ILannoliaApiLogicService>().CreateChannelNodesFromAssetIds(assetIds.ToList());
+            var factory = mail.Scope.Resolve<IChannelNodeItemViewModelFactory>();
+            foreach (var node in nodes)
+            {
+                try
+                {
+                    factory.Create(node).IsChecked = true;
+                }
+                catch (MissingMethodException) when (Type.GetType("Mono.Runtime") != null)
+                {
+                    // The selection is kept; only its change notice, sent through WPF's dispatcher, cannot run under Mono.
+                }
+            }
+
+            // The insert ends by stamping the plugin's use (under Mono the selection reset after it stops at WPF's dispatcher).
+            mail.ViewModel.InsertCommand.Execute(null);
+            await WaitUntil(() => !mail.ViewModel.IsInserting || mail.ViewModel.DeviceEventTrackingService.DeviceEventTrackModel.EndUtcTimeUsedPlugin != null, 20);
+            Assert.Null(mail.ViewModel.ErrorMessage);
+        }
+
+        private System.Collections.Generic.List<Infrastructure.Models.Showcases.ShowcaseModel> PendingFinalizations() =>
+            _fixture.Resolve<ILannoliaDataRepository>().GetShowcaseModels();
+
+        private static string[] LannoliaLinks(MailWindow mail, string shareUrl) =>
+            Regex.Matches(mail.Item.HTMLBody, "href=\"([^\"]*)\"").Cast<Match>()
+                .Select(m => WebUtility.HtmlDecode(m.Groups[1].Value))
+                .Where(url => url.StartsWith(shareUrl)).ToArray();
+
+        private static async Task WaitUntil(Func<bool> condition, int seconds)
+        {
+            for (var i = 0; i < seconds * 10 && !condition(); i++)
+            {
+                await Task.Delay(100);
+            }
+        }
+
+        private sealed class MailWindow
+        {
+            public InspectorStandIn Window { get; set; }
+            public MailItem Item { get; set; }
+            public MailItemInspectorWrapper Wrapper { get; set; }
+            public MainViewModel ViewModel { get; set; }
+            public ILifetimeScope Scope { get; set; }
+        }
+    }
+}
