@@ -3,13 +3,13 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
     using CommonServiceLocator;
     using GalaSoft.MvvmLight.Command;
     using Newtonsoft.Json;
-        using Lannolia.OutlookDesktopAddIn.Infrastructure;
+    using Lannolia.OutlookDesktopAddIn.Infrastructure;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
-        using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases;
-        using Lannolia.OutlookDesktopAddIn.Services.Implementations;
+    using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases;
+    using Lannolia.OutlookDesktopAddIn.Services.Implementations;
     using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
     using Lannolia.OutlookDesktopAddIn.ViewModel;
     using Office = Microsoft.Office.Core;
@@ -23,7 +23,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
     using System.Windows.Forms;
 
     using System.Threading;
-        using Application = Microsoft.Office.Interop.Outlook.Application;
+    using Application = Microsoft.Office.Interop.Outlook.Application;
     using FontStyle = System.Drawing.FontStyle;
     using Exception = System.Exception;
 

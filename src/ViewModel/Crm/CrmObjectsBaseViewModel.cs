@@ -1,8 +1,8 @@
 namespace Lannolia.OutlookDesktopAddIn.ViewModel.Crm
 {
     using GalaSoft.MvvmLight.Command;
-        using Lannolia.OutlookDesktopAddIn.Exceptions;
-        using Lannolia.OutlookDesktopAddIn.Infrastructure.Crm;
+    using Lannolia.OutlookDesktopAddIn.Exceptions;
+    using Lannolia.OutlookDesktopAddIn.Infrastructure.Crm;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.EventArguments;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;

@@ -2,10 +2,10 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels.Abstractions
 {
     using GalaSoft.MvvmLight.Messaging;
     using Lannolia.OutlookDesktopAddIn.Infrastructure;
-        using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
+    using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
     using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
-        using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
+    using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
