@@ -41,6 +41,7 @@ namespace Lannolia.Stubs.OutlookHost
             _logPosition = File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
 
             Outlook = new ApplicationClass();
+            Outlook.AddComAddIn(typeof(ThisAddIn).Assembly.GetName().Name);
             Outlook.WordDocumentFactory = mail => NewDocument();
             Factory = new HostFactory();
             AddIn = (ThisAddIn)Activator.CreateInstance(typeof(ThisAddIn), AddInTypes.Expose(Factory), new HostItems(Outlook));

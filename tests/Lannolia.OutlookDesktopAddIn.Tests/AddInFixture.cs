@@ -33,7 +33,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
         public LannoliaServer Server { get; }
 
-        public AddInHost Host { get; }
+        public AddInHost Host { get; private set; }
 
         public ThisAddIn AddIn => Host.AddIn;
 
@@ -51,6 +51,13 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 var response = await client.GetAsync(login.GetAuthorizationLink());
                 await login.Login(response.Headers.Location);
             }
+        }
+
+        /// <summary>Outlook quits and starts again with the add-in, as when the user restarts it.</summary>
+        public void Restart()
+        {
+            Host.Quit();
+            Host = AddInHost.Start(Server.Url);
         }
 
         public void Dispose()

@@ -160,7 +160,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.True(changes.Last().IsPluginOpening);
         }
 
-        /// <summary>The logger writes the day's file, drops messages below its level and drops everything at None; the add-in's logger writes to its Logs folder.</summary>
+        /// <summary>The logger writes the day's file, drops messages below its level and goes back to Info at None; the add-in's logger writes to its Logs folder.</summary>
         [Fact]
         public void LoggerWritesTheDaysFileAtItsLevel()
         {
@@ -175,7 +175,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             logger.Log("info-after-warn");
             logger.Log("failed", new InvalidOperationException("boom"), LogLevel.Error);
             logger.ChangeLogLevel(LogLevel.None);
-            logger.Log("fatal-at-none", LogLevel.Fatal);
+            logger.Log("info-at-none");
 
             Assert.Equal(file, logger.LogFilePath);
             var text = File.ReadAllText(file);
@@ -184,7 +184,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.DoesNotContain("info-after-warn", text);
             Assert.Contains("ERROR", text);
             Assert.Contains("boom", text);
-            Assert.DoesNotContain("fatal-at-none", text);
+            Assert.Contains("info-at-none", text);
 
             var addInLogger = ViewModelLocator.LoggerService;
             addInLogger.Log("core-jobs-marker", LogLevel.Fatal);

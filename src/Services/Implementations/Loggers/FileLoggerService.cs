@@ -12,8 +12,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations.Loggers
 {
     /// <summary>
     /// Appends log lines to a daily text file in a folder of the add-in's application data folder
-    /// (an absolute logStorageFolder is used as it is). Messages below LogLevel are dropped, and
-    /// LogLevel.None drops everything. Derived loggers pick another file name or line pattern.
+    /// (an absolute logStorageFolder is used as it is). Messages below LogLevel (Info until changed)
+    /// are dropped. Derived loggers pick another file name or line pattern.
     /// </summary>
     public class FileLoggerService : ILoggerService
     {
@@ -57,9 +57,12 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations.Loggers
             Directory.CreateDirectory(GetLogFolder());
         }
 
+        /// <summary>
+        /// Sets the level; None, which switching debug mode off passes, goes back to Info.
+        /// </summary>
         public void ChangeLogLevel(LogLevel logLevel)
         {
-            LogLevel = logLevel;
+            LogLevel = logLevel == LogLevel.None ? LogLevel.Info : logLevel;
         }
 
         public void Log(string message, LogLevel logLevel = LogLevel.Info)
