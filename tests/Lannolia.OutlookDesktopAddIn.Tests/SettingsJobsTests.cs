@@ -8,8 +8,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using CommonServiceLocator;
+using GalaSoft.MvvmLight.Messaging;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Errors;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.MvvmLightMessages;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient;
 using Lannolia.OutlookDesktopAddIn.Properties;
 using Lannolia.OutlookDesktopAddIn.Services.Implementations;
@@ -22,8 +25,8 @@ using Xunit;
 namespace Lannolia.OutlookDesktopAddIn.Tests
 {
     /// <summary>
-    /// The Settings menu and the jobs around the pane: feedback, debug logging, updates, network settings,
-    /// display language and the performance log.
+    /// The Settings menu and the jobs around the pane: feedback, debug logging, updates, links, network settings,
+    /// display language, the error banner and the performance log.
     /// </summary>
     [Collection("AddIn")]
     public class SettingsJobsTests
@@ -205,6 +208,36 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 Thread.CurrentThread.CurrentUICulture = original;
                 CultureInfo.DefaultThreadCurrentUICulture = null;
                 Resources.Culture = null;
+            }
+        }
+
+        /// <summary>Without the e-mail sharing licence the sign-in is refused, and when the login window closes the banner says why until it is closed.</summary>
+        [Fact]
+        public async Task ErrorBannerTellsWhyTheSignInEnded()
+        {
+            var organisation = _fixture.Server.Store.Organisation;
+            var logic = _fixture.Resolve<ILannoliaApiLogicService>();
+            var view = _fixture.Resolve<OrganizationViewModel>();
+            organisation.PluginEmailSharing = false;
+            try
+            {
+                // The login window shows only while signed out.
+                logic.LogOut();
+                await _fixture.SignInAsync();
+                Assert.False(logic.IsLoggedIn);
+
+                Messenger.Default.Send(new LoginFormAlreadyClosedMessage { CloseReason = CloseLoginFormReason.AccessApproved });
+                Assert.IsType<NoEmailSharingLicenseErrorMessage>(view.ErrorMessage);
+                Assert.True(view.IsErrorMessageVisible);
+                view.CloseErrorCommand.Execute(null);
+                Assert.False(view.IsErrorMessageVisible);
+
+                Messenger.Default.Send(new LoginFormAlreadyClosedMessage { CloseReason = CloseLoginFormReason.CancelLogin });
+                Assert.IsType<UserNotLoggedInErrorMessage>(view.ErrorMessage);
+            }
+            finally
+            {
+                organisation.PluginEmailSharing = true;
             }
         }
 
