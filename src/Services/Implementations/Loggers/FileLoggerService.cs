@@ -67,7 +67,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations.Loggers
 
         public void Log(string message, LogLevel logLevel = LogLevel.Info)
         {
-            if (LogLevel == LogLevel.None || logLevel < LogLevel)
+            if (logLevel < LogLevel)
             {
                 return;
             }
