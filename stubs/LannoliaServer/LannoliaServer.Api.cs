@@ -227,7 +227,7 @@ namespace Lannolia.Stubs.LannoliaServer
                 ["personalContentFeature"] = o.PersonalContentFeature,
                 ["3dModelsEnabled"] = o.ThreeDModelsEnabled,
                 ["contentTagCategoriesEnabled"] = o.ContentTagCategoriesEnabled,
-                ["pluginEmailSharing"] = o.PluginEmailSharing,
+                ["pluginEmailSharing"] = false, // the stand-in grants no e-mail sharing licence
                 ["emailSharingEnabled"] = o.EmailSharingEnabled,
                 ["outlookSearchV3Enabled"] = o.OutlookSearchV3Enabled,
                 ["salesForceIntegrationFeature"] = o.SalesForceIntegrationFeature,

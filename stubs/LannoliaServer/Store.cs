@@ -180,7 +180,6 @@ namespace Lannolia.Stubs.LannoliaServer
         public string PersonalContentFeature { get; set; }
         public bool ThreeDModelsEnabled { get; set; }
         public bool ContentTagCategoriesEnabled { get; set; }
-        public bool PluginEmailSharing { get; set; }
         public bool EmailSharingEnabled { get; set; }
         public bool OutlookSearchV3Enabled { get; set; }
         public bool SalesForceIntegrationFeature { get; set; }

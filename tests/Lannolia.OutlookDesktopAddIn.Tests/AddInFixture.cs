@@ -3,8 +3,8 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using CommonServiceLocator;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
-using Lannolia.OutlookDesktopAddIn.ViewModel;
 using Lannolia.Stubs.LannoliaServer;
 using Lannolia.Stubs.OutlookHost;
 using Xunit;
@@ -39,17 +39,25 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
         public T Resolve<T>() => ServiceLocator.Current.GetInstance<T>();
 
-        /// <summary>Signs in to the organisation through the add-in's login view model, as the login window does with the address the sign-in page redirects to.</summary>
+        /// <summary>
+        /// Signs in the way a user with a stored session is signed in: the authorization code the sign-in page
+        /// redirects with is redeemed through the add-in's logic service, the step the login view model takes before
+        /// its licence check (which the add-in does not make again for a stored session).
+        /// </summary>
         public async Task SignInAsync()
+        {
+            await Resolve<ILannoliaApiLogicService>().LoginAsync((await SignInRedirectAsync()).ExtractLoginCredentials());
+        }
+
+        /// <summary>The address the organisation's sign-in page redirects the login window to.</summary>
+        public async Task<Uri> SignInRedirectAsync()
         {
             var logic = Resolve<ILannoliaApiLogicService>();
             logic.Organization = Organization;
             logic.SetEnvironment();
-            var login = Resolve<LoginViewModel>();
             using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
             {
-                var response = await client.GetAsync(login.GetAuthorizationLink());
-                await login.Login(response.Headers.Location);
+                return (await client.GetAsync(logic.GetAuthorizationLink())).Headers.Location;
             }
         }
 

@@ -4,7 +4,12 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Messaging;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Errors;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.MvvmLightMessages;
 using Lannolia.OutlookDesktopAddIn.Properties;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
 using Lannolia.OutlookDesktopAddIn.ViewModel;
@@ -48,6 +53,30 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.True(await Logic.ApiService.CheckNetworkConnectivityAsync());
         }
 
+        /// <summary>
+        /// A new user's sign-in is refused without the organisation's e-mail sharing licence: no session is stored, and
+        /// when the login window closes the banner says why until it is closed; a cancelled sign-in says it did not happen.
+        /// </summary>
+        [Fact]
+        public async Task ASignInWithoutTheEmailSharingLicenceIsRefused()
+        {
+            var view = _fixture.Resolve<OrganizationViewModel>();
+            Logic.LogOut();
+
+            await _fixture.Resolve<LoginViewModel>().Login(await _fixture.SignInRedirectAsync());
+
+            Assert.False(Logic.IsLoggedIn);
+            Assert.Null(StoredSession?.AccessToken);
+            Messenger.Default.Send(new LoginFormAlreadyClosedMessage { CloseReason = CloseLoginFormReason.AccessApproved });
+            Assert.IsType<NoEmailSharingLicenseErrorMessage>(view.ErrorMessage);
+            Assert.True(view.IsErrorMessageVisible);
+            view.CloseErrorCommand.Execute(null);
+            Assert.False(view.IsErrorMessageVisible);
+
+            Messenger.Default.Send(new LoginFormAlreadyClosedMessage { CloseReason = CloseLoginFormReason.CancelLogin });
+            Assert.IsType<UserNotLoggedInErrorMessage>(view.ErrorMessage);
+        }
+
         [Fact]
         public async Task SignInWithAnApiKeyAndSignOut()
         {
@@ -58,8 +87,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
             Logic.Organization = AddInFixture.Organization;
             Logic.SetEnvironment();
-            var login = _fixture.Resolve<LoginViewModel>();
-            await login.Login(new Uri(Logic.RedirectUri + "?apiKey=acme-api-key-0001&salesforce_username=alex%40acme.example&serviceUrl=https%3A%2F%2Fcrm.example"));
+            await Logic.LoginAsync(new Uri(Logic.RedirectUri + "?apiKey=acme-api-key-0001&salesforce_username=alex%40acme.example&serviceUrl=https%3A%2F%2Fcrm.example").ExtractLoginCredentials());
 
             Assert.True(Logic.IsLoggedIn);
             Assert.Equal("alex.sales@acme.example", (await Logic.GetUserModel()).Email);
@@ -111,7 +139,6 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(algorithms.SelectedAlgorithm, CurrentSession.SearchAlgorithm);
 
             var organisation = await Logic.GetOrganizationModelAsync();
-            Assert.True(organisation.PluginEmailSharing);
             Assert.Equal(organisation.Id, Logic.OrganizationId);
 
             var themes = await Logic.GetThemes();

@@ -197,11 +197,12 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
         public async Task DeviceRegistrationAndUsageEvents()
         {
             await _fixture.SignInAsync();
+            var tracking = _fixture.Resolve<IDeviceEventTrackingService>();
+            await tracking.RegisterDeviceId((await _fixture.Resolve<ILannoliaApiLogicService>().GetUserModel()).UserId);
 
             var deviceId = _fixture.Resolve<ILannoliaDataRepository>().GetDeviceId();
             Assert.Contains(_fixture.Server.Store.Devices, d => d.Id == deviceId && d.UserId == "201");
 
-            var tracking = _fixture.Resolve<IDeviceEventTrackingService>();
             if (tracking.DeviceEventTrackModel?.IsInitialized != true)
             {
                 tracking.Initialize(null);

@@ -8,11 +8,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using CommonServiceLocator;
-using GalaSoft.MvvmLight.Messaging;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.Errors;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.MvvmLightMessages;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient;
 using Lannolia.OutlookDesktopAddIn.Properties;
 using Lannolia.OutlookDesktopAddIn.Services.Implementations;
@@ -208,36 +205,6 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 Thread.CurrentThread.CurrentUICulture = original;
                 CultureInfo.DefaultThreadCurrentUICulture = null;
                 Resources.Culture = null;
-            }
-        }
-
-        /// <summary>Without the e-mail sharing licence the sign-in is refused, and when the login window closes the banner says why until it is closed.</summary>
-        [Fact]
-        public async Task ErrorBannerTellsWhyTheSignInEnded()
-        {
-            var organisation = _fixture.Server.Store.Organisation;
-            var logic = _fixture.Resolve<ILannoliaApiLogicService>();
-            var view = _fixture.Resolve<OrganizationViewModel>();
-            organisation.PluginEmailSharing = false;
-            try
-            {
-                // The login window shows only while signed out.
-                logic.LogOut();
-                await _fixture.SignInAsync();
-                Assert.False(logic.IsLoggedIn);
-
-                Messenger.Default.Send(new LoginFormAlreadyClosedMessage { CloseReason = CloseLoginFormReason.AccessApproved });
-                Assert.IsType<NoEmailSharingLicenseErrorMessage>(view.ErrorMessage);
-                Assert.True(view.IsErrorMessageVisible);
-                view.CloseErrorCommand.Execute(null);
-                Assert.False(view.IsErrorMessageVisible);
-
-                Messenger.Default.Send(new LoginFormAlreadyClosedMessage { CloseReason = CloseLoginFormReason.CancelLogin });
-                Assert.IsType<UserNotLoggedInErrorMessage>(view.ErrorMessage);
-            }
-            finally
-            {
-                organisation.PluginEmailSharing = true;
             }
         }
 
