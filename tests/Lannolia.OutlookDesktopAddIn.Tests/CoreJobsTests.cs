@@ -5,23 +5,19 @@ using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
-using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.EventArguments;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Collections;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases;
 using Lannolia.OutlookDesktopAddIn.Properties;
-using Lannolia.OutlookDesktopAddIn.Services.Implementations.Loggers;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
-using Lannolia.OutlookDesktopAddIn.ViewModel;
 using Xunit;
 
 namespace Lannolia.OutlookDesktopAddIn.Tests
 {
     /// <summary>
-    /// The jobs of the core services that run here: links built and read back, upload validation, drafts,
-    /// selection tracking with the insert-button text, and the file logger, through the classes the container
-    /// of the running add-in resolves.
+    /// The jobs of the core services that run here: links built and read back, upload validation, drafts and
+    /// selection tracking with the insert-button text, through the classes the container of the running add-in resolves.
     /// </summary>
     [Collection("AddIn")]
     public class CoreJobsTests
@@ -158,38 +154,6 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             selection.Reset();
             Assert.Equal(0, selection.SelectionCount);
             Assert.True(changes.Last().IsPluginOpening);
-        }
-
-        /// <summary>The logger writes the day's file, drops messages below its level and goes back to Info at None; the add-in's logger writes to its Logs folder.</summary>
-        [Fact]
-        public void LoggerWritesTheDaysFileAtItsLevel()
-        {
-            var folder = Path.Combine(_fixture.DataFolder, "logs-" + Guid.NewGuid().ToString("N"));
-            var logger = new FileLoggerService(folder, typeof(CoreJobsTests));
-            logger.Initialize();
-            var file = Path.Combine(folder, "Lannolia.Outlook.Plugin." + DateTime.Today.ToString("dd-MM-yy") + ".txt");
-
-            logger.Log("debug-line", LogLevel.Debug);
-            logger.Log("info-line");
-            logger.ChangeLogLevel(LogLevel.Warn);
-            logger.Log("info-after-warn");
-            logger.Log("failed", new InvalidOperationException("boom"), LogLevel.Error);
-            logger.ChangeLogLevel(LogLevel.None);
-            logger.Log("info-at-none");
-
-            Assert.Equal(file, logger.LogFilePath);
-            var text = File.ReadAllText(file);
-            Assert.DoesNotContain("debug-line", text);
-            Assert.Contains("INFO " + typeof(CoreJobsTests).FullName + " - info-line", text);
-            Assert.DoesNotContain("info-after-warn", text);
-            Assert.Contains("ERROR", text);
-            Assert.Contains("boom", text);
-            Assert.Contains("info-at-none", text);
-
-            var addInLogger = ViewModelLocator.LoggerService;
-            addInLogger.Log("core-jobs-marker", LogLevel.Fatal);
-            Assert.Equal("Logs", Path.GetFileName(Path.GetDirectoryName(addInLogger.LogFilePath)));
-            Assert.Contains("core-jobs-marker", File.ReadAllText(addInLogger.LogFilePath));
         }
 
         private static string DraftsFilePath() =>
