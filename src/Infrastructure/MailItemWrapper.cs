@@ -96,9 +96,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                 mainViewModel.CrmViewModel.ModifyCrmStateBasedOnRecipients(mailRecipients, domain);
                 if (mainViewModel.CrmViewModel.IsCrmChecked || forceRecipientsCheck)
                 {
-                    // Any address containing the domain text anywhere counts as same-domain and is
-                    // left out.
-                    var recipients = mailRecipients.Where(i => !i.EmailAddress.Contains(domain)).Select(i => i.EmailAddress).ToList();
+                    var recipients = mailRecipients.Where(i => !i.EmailAddress.EndsWith("@" + domain, StringComparison.OrdinalIgnoreCase)).Select(i => i.EmailAddress).ToList();
 
                     // Work runs only when the aggregated outside-domain list differs from the last
                     // applied one and selections are not being applied manually. Recipients is

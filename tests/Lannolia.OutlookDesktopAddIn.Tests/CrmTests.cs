@@ -109,6 +109,23 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             }
         }
 
+        /// <summary>A recipient at a domain that only ends like the user's (bigacme.example for acme.example) is outside: it ticks "log to CRM" and is looked up.</summary>
+        [Fact]
+        public async Task LookalikeDomainIsOutside()
+        {
+            using (var scope = await NewMailScopeAsync())
+            {
+                var crm = scope.Resolve<ICrmViewModel>();
+                await crm.GetCrmData();
+                crm.IsCrmChecked = false;
+
+                await PreSelectFromRecipientsAsync(scope, crm, "bea@bigacme.example");
+
+                Assert.True(crm.IsCrmChecked);
+                Assert.Equal("Bea Big", crm.CrmPersonsViewModel.SelectionText);
+            }
+        }
+
         /// <summary>J09 (CRM part): the task logged at send carries the chosen records, which of them were recipients, and the catalog id.</summary>
         [Fact]
         public async Task TaskSentAtSendCarriesChosenRecordsAndCatalogId()
@@ -206,7 +223,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
             var mailRecipients = scope.Resolve<IMailInteractionService>().GetRecipientModelsFromMail(mail);
             crm.ModifyCrmStateBasedOnRecipients(mailRecipients, domain);
-            var outside = mailRecipients.Where(i => !i.EmailAddress.Contains(domain)).Select(i => Uri.EscapeDataString(i.EmailAddress));
+            var outside = mailRecipients.Where(i => !i.EmailAddress.EndsWith("@" + domain, StringComparison.OrdinalIgnoreCase)).Select(i => Uri.EscapeDataString(i.EmailAddress));
             var matches = await wrapper.SearchForObjectsBasedOnRecipients(string.Join(",", outside));
             matches.ForEach(i => i.IsSelected = true);
             crm.CrmPopupViewModel.CrmObjects = new ObservableCollection<CrmCheckedModel>(matches);

@@ -266,7 +266,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.Crm
                 if (Lannolia.OutlookDesktopAddIn.Properties.Settings.Default.IsCrmChecked &&
                     !CrmPopupViewModel.ApplyManually)
                 {
-                    IsCrmChecked = !recipients.All(r => r.EmailAddress.EndsWith(domain));
+                    IsCrmChecked = !recipients.All(r => r.EmailAddress.EndsWith("@" + domain, StringComparison.OrdinalIgnoreCase));
                 }
             }
             else
