@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
@@ -95,8 +96,6 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(2, second.Count);
             Assert.Empty(first.Select(i => i.Id).Intersect(second.Select(i => i.Id)));
 
-            // The page ETags live in the shared API service: a tab that has not loaded the pages yet starts without them.
-            Logic.ApiService.Reset();
             var tab = _fixture.Resolve<CollectionsTabViewModel>();
             await tab.Initialize(CancellationToken.None);
             await tab.OpenCollection("702");
@@ -112,6 +111,26 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal("702", selected.ChannelNode.NodeId);
             Assert.True(selection.IsSelected(collections.Single(c => c.Id == "702")));
             selection.Reset();
+        }
+
+        /// <summary>Each mail window's channels and collections tabs get their lists, though the shared API service's ETags get "not modified" for a later window.</summary>
+        [Fact]
+        public async Task EachWindowsTabsGetTheirLists()
+        {
+            await _fixture.SignInAsync();
+            for (var window = 0; window < 2; window++)
+            {
+                using (var scope = _fixture.Resolve<ILifetimeScope>().BeginLifetimeScope())
+                {
+                    var channels = scope.Resolve<ChannelTabViewModel>();
+                    var collections = scope.Resolve<CollectionsTabViewModel>();
+                    await channels.Initialize(CancellationToken.None);
+                    await collections.Initialize(CancellationToken.None);
+
+                    Assert.NotEmpty(channels.AllChannels);
+                    Assert.NotEmpty(collections.CollectionModels);
+                }
+            }
         }
 
         [Fact]

@@ -44,6 +44,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         private readonly Regex _experienceRegex;
         private Dictionary<uint, string> _collectionPageETags;
         private string _channelsTag;
+        private List<ChannelGetResponse> _channels;
+        private readonly Dictionary<uint, List<CollectionDataObject>> _collectionPages = new Dictionary<uint, List<CollectionDataObject>>();
         private AuthRestClient _authorizationRestClient;
         private string _lannoliaSessionId;
         private bool _isNetworkConnectivityAvailable = true;
@@ -304,7 +306,9 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             };
             var page = await DoRequestAsync(_restClient.GetPageAsync<ChannelGetResponse>, restClientParams, pagingParams, token);
             _channelsTag = page?.ETagValue;
-            return page?.Items?.Where(x => string.IsNullOrEmpty(x.Template) || _experienceRegex.Match(x.Template).Success).ToList();
+            // 304: the list this ETag stands for, which a window that has not loaded it yet needs too.
+            _channels = page?.Items ?? (_channelsTag != null ? _channels : null);
+            return _channels?.Where(x => string.IsNullOrEmpty(x.Template) || _experienceRegex.Match(x.Template).Success).ToList();
         }
 
         public async Task<List<ChannelNode>> GetChannelNodesOrDefaultAsync(string channelNodeId, PagingParam pagingParam = default)
@@ -664,6 +668,9 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 {
                     _collectionPageETags.Add(pageNumber, pageResult?.ETagValue);
                 }
+
+                pageResult.Items = pageResult.Items ?? (pageResult.ETagValue != null && _collectionPages.ContainsKey(pageNumber) ? _collectionPages[pageNumber] : null);
+                _collectionPages[pageNumber] = pageResult.Items;
 
 
                 if (pageResult.Items != null)
