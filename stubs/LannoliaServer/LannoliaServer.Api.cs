@@ -402,7 +402,7 @@ namespace Lannolia.Stubs.LannoliaServer
             return Collection(r, nodes.Select(n => NodeJson(r, n)));
         }
 
-        /// <summary>Breadcrumb nodes of a channel: level/left {"lte":n}, type {"in":[...]}.</summary>
+        /// <summary>Breadcrumb nodes of a channel below its root (the add-in puts the channel itself first): level/left {"lte":n}, type {"in":[...]}.</summary>
         private Result ChannelPath(Req r, string channelId)
         {
             if (Store.FindChannel(channelId) == null)
@@ -410,7 +410,7 @@ namespace Lannolia.Stubs.LannoliaServer
                 return NotFound();
             }
 
-            IEnumerable<ChannelNode> nodes = Store.ChannelNodes.Where(n => n.ChannelId == channelId);
+            IEnumerable<ChannelNode> nodes = Store.ChannelNodes.Where(n => n.ChannelId == channelId && n.ParentId != null);
             var level = JsonFilterNumber(r.Query["level"], "lte");
             var left = JsonFilterNumber(r.Query["left"], "lte");
             var types = JsonFilterValues(r.Query["type"], "in");

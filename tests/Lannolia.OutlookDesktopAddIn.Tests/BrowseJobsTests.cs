@@ -46,9 +46,10 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var album = await Logic.GetChannelNodesAsync("4102", new PagingParam(0u, 50u));
             Assert.All(album, n => Assert.NotNull(n.Asset));
 
-            var deep = await Logic.GetChannelNode("4009");
-            var path = await Logic.GetChannelNodePath(deep);
-            Assert.Equal(new[] { "4001", "4002" }, path.Select(n => n.Id));
+            var tab = _fixture.Resolve<ChannelTabViewModel>();
+            await tab.Initialize(CancellationToken.None);
+            await tab.OpenFolder(await Logic.GetChannelNode("4009"));
+            Assert.Equal(new[] { "Sales", "Brochures", "Regional" }, tab.PathNodes.Select(n => n.Title));
         }
 
         [Fact]
