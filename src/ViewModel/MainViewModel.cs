@@ -309,7 +309,11 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             await LannoliaApiLogicService.GetSearchAlgorithm();
             if (userModel == null)
             {
-                await DoInitialize(token);
+                if (LannoliaApiLogicService.IsLoggedIn && !token.IsCancellationRequested)
+                {
+                    await DoInitialize(token);
+                }
+
                 return;
             }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Properties;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
@@ -81,6 +82,35 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Null(await Logic.GetThemes());
             Assert.False(Logic.IsLoggedIn);
             Assert.Null(StoredSession?.AccessToken);
+        }
+
+        /// <summary>When users/me gives nothing, the pane's start asks again only while the user is logged in and the start is not cancelled.</summary>
+        [Fact]
+        public async Task PaneStartStopsAskingForTheUserWhenCancelledOrLoggedOut()
+        {
+            await _fixture.SignInAsync();
+            Logic.Organization = "nobody";
+            try
+            {
+                await StartPaneAsync(new CancellationToken(true));
+            }
+            finally
+            {
+                Logic.Organization = AddInFixture.Organization;
+            }
+
+            _fixture.Server.RevokeAccessTokens(alsoRefreshTokens: true);
+            await StartPaneAsync(CancellationToken.None);
+            Assert.False(Logic.IsLoggedIn);
+        }
+
+        private async Task StartPaneAsync(CancellationToken token)
+        {
+            using (var scope = _fixture.Resolve<ILifetimeScope>().BeginLifetimeScope())
+            {
+                var start = scope.Resolve<MainViewModel>().Initialize(token);
+                Assert.Same(start, await Task.WhenAny(start, Task.Delay(30000)));
+            }
         }
 
         [Fact]
