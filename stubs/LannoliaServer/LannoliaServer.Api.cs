@@ -881,7 +881,13 @@ namespace Lannolia.Stubs.LannoliaServer
         {
             var body = r.JsonBody;
             var now = DateTime.UtcNow;
-            var device = new Device { Id = Store.NextId(), UserId = LinkId(r.Header("Link"), "User") ?? Store.User.Id, Body = body, CreatedAt = now };
+            var userId = LinkId(r.Header("Link"), "User");
+            if (userId != Store.User.Id)
+            {
+                return Error(400, 40004, "Unknown user.");
+            }
+
+            var device = new Device { Id = Store.NextId(), UserId = userId, Body = body, CreatedAt = now };
             Store.Devices.Add(device);
             return Single(new JObject
             {

@@ -7,6 +7,7 @@ using Autofac;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Devices;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Search;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
 using Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels;
@@ -220,6 +221,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
             var deviceId = _fixture.Resolve<ILannoliaDataRepository>().GetDeviceId();
             Assert.Contains(_fixture.Server.Store.Devices, d => d.Id == deviceId && d.UserId == "201");
+            Assert.Null(await Logic.ApiService.RegisterDeviceAsync(null, new RegisterDeviceModel()));
 
             var tracking = _fixture.Resolve<IDeviceEventTrackingService>();
             if (tracking.DeviceEventTrackModel?.IsInitialized != true)
