@@ -329,7 +329,7 @@ namespace Lannolia.Stubs.LannoliaServer
         public string InstanceName { get; set; }
         /// <summary>CRM type text (salesforce...).</summary>
         public string Type { get; set; }
-        /// <summary>Authentication status text returned by auth/status (valid, expired...).</summary>
+        /// <summary>Authentication status text returned by auth/status, one the add-in reads: valid, or invalid for a lapsed connection.</summary>
         public string AuthenticationStatus { get; set; }
         /// <summary>Ruleset object returned as is with the instance.</summary>
         public JObject Ruleset { get; set; }
