@@ -402,7 +402,7 @@ namespace Lannolia.Stubs.LannoliaServer
             return Collection(r, nodes.Select(n => NodeJson(r, n)));
         }
 
-        /// <summary>Breadcrumb nodes of a channel: level/left {"lte":n}, type {"in":[...]}.</summary>
+        /// <summary>Breadcrumb nodes of a channel below its root (the add-in puts the channel itself first): level/left {"lte":n}, type {"in":[...]}.</summary>
         private Result ChannelPath(Req r, string channelId)
         {
             if (Store.FindChannel(channelId) == null)
@@ -410,7 +410,7 @@ namespace Lannolia.Stubs.LannoliaServer
                 return NotFound();
             }
 
-            IEnumerable<ChannelNode> nodes = Store.ChannelNodes.Where(n => n.ChannelId == channelId);
+            IEnumerable<ChannelNode> nodes = Store.ChannelNodes.Where(n => n.ChannelId == channelId && n.ParentId != null);
             var level = JsonFilterNumber(r.Query["level"], "lte");
             var left = JsonFilterNumber(r.Query["left"], "lte");
             var types = JsonFilterValues(r.Query["type"], "in");
@@ -881,7 +881,13 @@ namespace Lannolia.Stubs.LannoliaServer
         {
             var body = r.JsonBody;
             var now = DateTime.UtcNow;
-            var device = new Device { Id = Store.NextId(), UserId = LinkId(r.Header("Link"), "User") ?? Store.User.Id, Body = body, CreatedAt = now };
+            var userId = LinkId(r.Header("Link"), "User");
+            if (userId != Store.User.Id)
+            {
+                return Error(400, 40004, "Unknown user.");
+            }
+
+            var device = new Device { Id = Store.NextId(), UserId = userId, Body = body, CreatedAt = now };
             Store.Devices.Add(device);
             return Single(new JObject
             {

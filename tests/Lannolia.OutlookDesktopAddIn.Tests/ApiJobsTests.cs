@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using GalaSoft.MvvmLight.Messaging;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
@@ -111,6 +112,35 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Null(StoredSession?.AccessToken);
         }
 
+        /// <summary>When users/me gives nothing, the pane's start asks again only while the user is logged in and the start is not cancelled.</summary>
+        [Fact]
+        public async Task PaneStartStopsAskingForTheUserWhenCancelledOrLoggedOut()
+        {
+            await _fixture.SignInAsync();
+            Logic.Organization = "nobody";
+            try
+            {
+                await StartPaneAsync(new CancellationToken(true));
+            }
+            finally
+            {
+                Logic.Organization = AddInFixture.Organization;
+            }
+
+            _fixture.Server.RevokeAccessTokens(alsoRefreshTokens: true);
+            await StartPaneAsync(CancellationToken.None);
+            Assert.False(Logic.IsLoggedIn);
+        }
+
+        private async Task StartPaneAsync(CancellationToken token)
+        {
+            using (var scope = _fixture.Resolve<ILifetimeScope>().BeginLifetimeScope())
+            {
+                var start = scope.Resolve<MainViewModel>().Initialize(token);
+                Assert.Same(start, await Task.WhenAny(start, Task.Delay(30000)));
+            }
+        }
+
         [Fact]
         public async Task PrivacyConsentIsStoredOnTheServer()
         {
@@ -144,6 +174,8 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var themes = await Logic.GetThemes();
             Assert.Equal(new[] { "Acme", "Acme dark" }, themes.Select(t => t.Title).OrderBy(t => t));
             Assert.Single(themes, t => t.IsDefault);
+            // ThemeViewModel puts the "#" before the accent colour (BrushConverter needs WPF, so not here).
+            Assert.All(themes, t => Assert.Matches("^[0-9A-Fa-f]{6}$", t.AccentColor));
             Assert.True(File.Exists(await Logic.LoadImage(themes.First(t => t.IsDefault).LogoAssetDownloadLink)));
 
             var chooser = _fixture.Resolve<IChangeThemeViewModel>();

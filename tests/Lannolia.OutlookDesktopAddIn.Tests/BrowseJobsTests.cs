@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Devices;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Search;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
 using Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels;
@@ -45,9 +47,10 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var album = await Logic.GetChannelNodesAsync("4102", new PagingParam(0u, 50u));
             Assert.All(album, n => Assert.NotNull(n.Asset));
 
-            var deep = await Logic.GetChannelNode("4009");
-            var path = await Logic.GetChannelNodePath(deep);
-            Assert.Equal(new[] { "4001", "4002" }, path.Select(n => n.Id));
+            var tab = _fixture.Resolve<ChannelTabViewModel>();
+            await tab.Initialize(CancellationToken.None);
+            await tab.OpenFolder(await Logic.GetChannelNode("4009"));
+            Assert.Equal(new[] { "Sales", "Brochures", "Regional" }, tab.PathNodes.Select(n => n.Title));
         }
 
         [Fact]
@@ -95,8 +98,6 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(2, second.Count);
             Assert.Empty(first.Select(i => i.Id).Intersect(second.Select(i => i.Id)));
 
-            // The page ETags live in the shared API service: a tab that has not loaded the pages yet starts without them.
-            Logic.ApiService.Reset();
             var tab = _fixture.Resolve<CollectionsTabViewModel>();
             await tab.Initialize(CancellationToken.None);
             await tab.OpenCollection("702");
@@ -112,6 +113,26 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal("702", selected.ChannelNode.NodeId);
             Assert.True(selection.IsSelected(collections.Single(c => c.Id == "702")));
             selection.Reset();
+        }
+
+        /// <summary>Each mail window's channels and collections tabs get their lists, though the shared API service's ETags get "not modified" for a later window.</summary>
+        [Fact]
+        public async Task EachWindowsTabsGetTheirLists()
+        {
+            await _fixture.SignInAsync();
+            for (var window = 0; window < 2; window++)
+            {
+                using (var scope = _fixture.Resolve<ILifetimeScope>().BeginLifetimeScope())
+                {
+                    var channels = scope.Resolve<ChannelTabViewModel>();
+                    var collections = scope.Resolve<CollectionsTabViewModel>();
+                    await channels.Initialize(CancellationToken.None);
+                    await collections.Initialize(CancellationToken.None);
+
+                    Assert.NotEmpty(channels.AllChannels);
+                    Assert.NotEmpty(collections.CollectionModels);
+                }
+            }
         }
 
         [Fact]
@@ -202,6 +223,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
             var deviceId = _fixture.Resolve<ILannoliaDataRepository>().GetDeviceId();
             Assert.Contains(_fixture.Server.Store.Devices, d => d.Id == deviceId && d.UserId == "201");
+            Assert.Null(await Logic.ApiService.RegisterDeviceAsync(null, new RegisterDeviceModel()));
 
             if (tracking.DeviceEventTrackModel?.IsInitialized != true)
             {
