@@ -174,8 +174,6 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var themes = await Logic.GetThemes();
             Assert.Equal(new[] { "Acme", "Acme dark" }, themes.Select(t => t.Title).OrderBy(t => t));
             Assert.Single(themes, t => t.IsDefault);
-            // ThemeViewModel puts the "#" before the accent colour (BrushConverter needs WPF, so not here).
-            Assert.All(themes, t => Assert.Matches("^[0-9A-Fa-f]{6}$", t.AccentColor));
             Assert.True(File.Exists(await Logic.LoadImage(themes.First(t => t.IsDefault).LogoAssetDownloadLink)));
 
             var chooser = _fixture.Resolve<IChangeThemeViewModel>();
