@@ -283,7 +283,6 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                         _draftsRepository.CurrentDraft.CrmAppliedManually = MainViewModel.CrmViewModel.CrmPersonsViewModel.ApplyManually;
                         _draftsRepository.CurrentDraft.DeviceEventTrackModel = MainViewModel.DeviceEventTrackingService?.DeviceEventTrackModel;
                         _draftsRepository.CurrentDraft.Showcase = CurrentShowcase;
-                        _draftsRepository.CurrentDraft.AllowDownloads = MainViewModel.AllowDownloads;
                     }
 
                     _draftsRepository.SaveDraft();
@@ -338,6 +337,8 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
 
                     SetCurrentShowcase(draft.Showcase);
 
+                    MainViewModel.AllowDownloads = Properties.Settings.Default.AllowDownloads;
+
                     if (CurrentShowcase.Id.IsNotNullOrEmpty())
                     {
                         if (!_lannoliaApiLogicService.ApiService.IsInitialized)
@@ -356,6 +357,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                         }
                     }
 
+                    MainViewModel.AllowDownloads = Properties.Settings.Default.AllowDownloads;
                     await _lannoliaApiLogicService.UpdateShowcaseAsync(CurrentShowcase);
                 }
                 else

@@ -115,12 +115,11 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
         }
 
-        /// <summary>J06, J07: closing a draft keeps its showcase, "allow downloads" and CRM choice in Drafts.json for the re-opened mail.</summary>
+        /// <summary>J06, J07: closing a draft keeps its showcase and CRM choice in Drafts.json for the re-opened mail.</summary>
         [Fact]
         public async Task ASavedDraftIsRestored()
         {
             var mail = await OpenMailWindowAsync();
-            mail.ViewModel.AllowDownloads = true;
             await InsertAsync(mail, "1004");
             var showcase = mail.Wrapper.CurrentShowcase;
             var crm = mail.ViewModel.CrmViewModel;
@@ -135,7 +134,6 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var draft = mail.Scope.BeginLifetimeScope().Resolve<IDraftsRepository>().GetDraftById(mail.Item.EntryID);
             Assert.Equal(showcase.Id, draft.Showcase.Id);
             Assert.Equal(showcase.ShowcaseAssetModels.Select(a => a.LinkId), draft.Showcase.ShowcaseAssetModels.Select(a => a.LinkId));
-            Assert.True(draft.AllowDownloads);
             Assert.True(draft.IsCrmChecked);
             Assert.Equal("003A00000001", draft.PersonObjects.Single().Entity.Id);
 
@@ -147,7 +145,6 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 await reopened.InitializeTask;
                 Assert.Equal(showcase.Id, reopened.CurrentShowcase.Id);
                 Assert.Equal(showcase.ShareUrl, reopened.CurrentShowcase.ShareUrl);
-                Assert.True(reopened.MainViewModel.AllowDownloads);
             }
         }
 
