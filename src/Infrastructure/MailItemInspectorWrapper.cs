@@ -390,6 +390,9 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                 if (showcase != null)
                 {
                     CurrentShowcase.Id = showcase.Id;
+                    CurrentShowcase.Subject = showcase.Subject;
+                    CurrentShowcase.Title = showcase.Title;
+                    CurrentShowcase.ThemeId = showcase.ThemeId;
                     CurrentShowcase.CollectionIds = showcase.CollectionIds;
                     CurrentShowcase.ShowcaseAssetModels = showcase.ShowcaseAssetModels;
                     var document = _mailItemService.GetWordDocument(Inspector, IsInlineResponse);

@@ -115,11 +115,12 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
         }
 
-        /// <summary>J06, J07: closing a draft keeps its showcase and CRM choice in Drafts.json for the re-opened mail.</summary>
+        /// <summary>J06, J07: closing a draft keeps its showcase and CRM choice in Drafts.json for the re-opened mail, whose catalog keeps its subject and title.</summary>
         [Fact]
         public async Task ASavedDraftIsRestored()
         {
             var mail = await OpenMailWindowAsync();
+            mail.Item.Subject = "Spring offer";
             await InsertAsync(mail, "1004");
             var showcase = mail.Wrapper.CurrentShowcase;
             var crm = mail.ViewModel.CrmViewModel;
@@ -145,6 +146,8 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 await reopened.InitializeTask;
                 Assert.Equal(showcase.Id, reopened.CurrentShowcase.Id);
                 Assert.Equal(showcase.ShareUrl, reopened.CurrentShowcase.ShareUrl);
+                var catalog = _fixture.Server.Store.FindCatalog(showcase.Id);
+                Assert.Equal(new[] { "Spring offer", "Spring offer" }, new[] { catalog.Subject, catalog.Title });
             }
         }
 
