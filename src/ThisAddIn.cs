@@ -254,10 +254,21 @@ namespace Lannolia.OutlookDesktopAddIn
             foreach (var showcase in repository.GetShowcaseModels().Where(s => _finalizationTimers.All(t => t.ShowcaseId != s.Id)))
             {
                 var timer = factory.Create(showcase);
-                timer.FinalizationEnd += (s, showcaseId) =>
+                timer.FinalizationEnd += async (s, showcaseId) =>
                 {
-                    repository.RemoveShowcaseFinalizationModel(showcaseId);
                     _finalizationTimers.Remove(timer);
+                    try
+                    {
+                        // The timer also ends when it gives up: the showcase then stays pending for the next send or start.
+                        if ((await ServiceLocator.Current.GetInstance<ILannoliaApiLogicService>().GetCatalogAsync(showcaseId))?.IsDraft == false)
+                        {
+                            repository.RemoveShowcaseFinalizationModel(showcaseId);
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        _loggerService.Log("Could not check the finalisation of showcase " + showcaseId, exception, LogLevel.Error);
+                    }
                 };
                 _finalizationTimers.Add(timer);
             }

@@ -84,7 +84,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
         }
 
-        /// <summary>J10: a finalisation that fails at send stays pending in LannoliaData.xml and is retried until it succeeds.</summary>
+        /// <summary>J10: a finalisation that fails at send stays pending in LannoliaData.xml, also once its three attempts are spent, and the next start finishes it.</summary>
         [Fact]
         public async Task AFailedFinalisationIsRetried()
         {
@@ -101,7 +101,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             mail.Item.To = "anna@example.com";
             mail.Item.Send();
             await WaitUntil(() => PendingFinalizations().Any(s => s.Id == showcase.Id), 10);
-            await Task.Delay(3000);
+            await Task.Delay(25000);
             Assert.True(catalog.IsDraft);
             Assert.Contains(PendingFinalizations(), s => s.Id == showcase.Id);
 
@@ -110,6 +110,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 store.Catalogs.Add(catalog);
             }
 
+            _fixture.Restart();
             await WaitUntil(() => !catalog.IsDraft && PendingFinalizations().All(s => s.Id != showcase.Id), 30);
             Assert.False(catalog.IsDraft);
             Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
