@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Threading;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
@@ -187,9 +188,15 @@ namespace Lannolia.OutlookDesktopAddIn
 
         private void Application_ItemSend(object item, ref bool cancel)
         {
+            FinishSending(item);
+        }
+
+        /// <summary>The window's part of the send runs to its end, the body sync included, before the finalisations start.</summary>
+        private async void FinishSending(object item)
+        {
             try
             {
-                InspectorWrappers.Values.FirstOrDefault(w => w.MailItem == item)?.OnItemSend();
+                await (InspectorWrappers.Values.FirstOrDefault(w => w.MailItem == item)?.OnItemSend() ?? Task.CompletedTask);
                 ResumeShowcaseFinalizations();
             }
             catch (Exception exception)

@@ -126,14 +126,15 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
 
         /// <summary>
         /// Outlook sends this window's mail (ItemSend). Before this returns, link checking stops, the body's last
-        /// links go into the showcase, the links are rewritten to its indexed share URLs, the draft record is
-        /// removed and the showcase, with its recipients, is left pending in LannoliaData.xml, where a
-        /// ShowcaseFinalizationTimer finalises it. The task then logs the CRM task when chosen and the usage event.
+        /// links go into the showcase, the links are rewritten to its indexed share URLs and the draft record is
+        /// removed. Once the showcase is synced with the body, it is left pending, with its recipients, in
+        /// LannoliaData.xml, where a ShowcaseFinalizationTimer finalises it. The task then logs the CRM task when
+        /// chosen and the usage event.
         /// </summary>
         public async Task OnItemSend()
         {
             var mailItem = MailItem;
-            _ = UpdateShowcaseFromMailBody();
+            var bodySync = UpdateShowcaseFromMailBody();
             DisableCheckingDeletedLinks();
             var withLinks = IsShowcaseNotEmpty;
             var sendEvent = withLinks ? Consts.SendMailItemWithLannoliaLinksEvent : Consts.SendMailItemWithoutLannoliaLinksEvent;
@@ -145,7 +146,6 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
             {
                 mailItem.SetUsingTnefToFalse();
                 mailItem.HTMLBody = _mailBodyParserService.RemoveShareUrlParamsAndAddIndexes(html, CurrentShowcase);
-                ServiceLocator.Current.GetInstance<ILannoliaDataRepository>().AddShowcaseModel(CurrentShowcase);
             }
 
             var subject = mailItem.Subject;
@@ -158,6 +158,11 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                 NumberOfRecepients = CurrentShowcase.RecipientModels.Count, LoggedToSaleForce = isCrmChecked
             }), LogLevel.Info);
             ViewModelLocator.PerformanceCounterService.StopAndLogEvent(sendEvent);
+            await bodySync;
+            if (withLinks)
+            {
+                ServiceLocator.Current.GetInstance<ILannoliaDataRepository>().AddShowcaseModel(CurrentShowcase);
+            }
 
             try
             {

@@ -63,23 +63,34 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(new[] { "1002" }, catalog.Assets.Select(a => a.Id));
         }
 
-        /// <summary>J09, J10: sending rewrites the links to indexed share URLs and finalises the catalog with its recipients.</summary>
+        /// <summary>
+        /// J09, J10: sending syncs the catalog with the body (a link deleted just before), rewrites the links to indexed
+        /// share URLs, and only then leaves the catalog to be finalised with its recipients.
+        /// </summary>
         [Fact]
         public async Task SendingFinalisesTheCatalogAndRewritesTheLinks()
         {
             var mail = await OpenMailWindowAsync();
             await InsertAsync(mail, "1001", "1002");
             var showcase = mail.Wrapper.CurrentShowcase;
-            var catalog = _fixture.Server.Store.FindCatalog(showcase.Id);
+            var store = _fixture.Server.Store;
+            var catalog = store.FindCatalog(showcase.Id);
 
             mail.Item.To = "anna@example.com";
-            mail.Item.Send();
+            lock (store.SyncRoot)
+            {
+                // While the server answers nothing, the sync of the body is not done, so nothing is pending yet.
+                mail.Item.HTMLBody = Regex.Replace(mail.Item.HTMLBody, "<a href=\"[^\"]*id=1001&[^\"]*\">.*?</a>", string.Empty);
+                mail.Item.Send();
+                Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
+            }
 
             Assert.True(mail.Item.Sent);
-            Assert.Equal(new[] { showcase.ShareUrl + "/0", showcase.ShareUrl + "/1" }, LannoliaLinks(mail, showcase.ShareUrl));
+            Assert.Equal(new[] { showcase.ShareUrl + "/0" }, LannoliaLinks(mail, showcase.ShareUrl));
             Assert.Equal(false, ((MailItemStandIn)mail.Item).GetProperty(UseTnefProperty));
             await WaitUntil(() => !catalog.IsDraft && PendingFinalizations().All(s => s.Id != showcase.Id), 20);
             Assert.False(catalog.IsDraft);
+            Assert.Equal(new[] { "1002" }, catalog.Assets.Select(a => a.Id));
             Assert.Equal(new[] { "anna@example.com" }, catalog.Recipients.Select(r => r.EmailAddress));
             Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
         }
