@@ -278,7 +278,7 @@ namespace Lannolia.Stubs.LannoliaServer
                 return Api(r);
             }
 
-            if (s.Length == 3 && s[1] == "share" && r.Method == "GET")
+            if ((s.Length == 3 || s.Length == 4) && s[1] == "share" && r.Method == "GET")
             {
                 return SharePage(s[2]);
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Autofac;
@@ -65,7 +66,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
         /// <summary>
         /// J09, J10: sending syncs the catalog with the body (a link deleted just before), rewrites the links to indexed
-        /// share URLs, and only then leaves the catalog to be finalised with its recipients.
+        /// share URLs, which answer, and only then leaves the catalog to be finalised with its recipients.
         /// </summary>
         [Fact]
         public async Task SendingFinalisesTheCatalogAndRewritesTheLinks()
@@ -93,6 +94,10 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(new[] { "1002" }, catalog.Assets.Select(a => a.Id));
             Assert.Equal(new[] { "anna@example.com" }, catalog.Recipients.Select(r => r.EmailAddress));
             Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
+            using (var client = new HttpClient())
+            {
+                Assert.Equal(HttpStatusCode.OK, (await client.GetAsync(showcase.ShareUrl + "/0")).StatusCode);
+            }
         }
 
         /// <summary>J10: a finalisation that fails at send stays pending in LannoliaData.xml, also once its three attempts are spent, and the next start finishes it.</summary>
