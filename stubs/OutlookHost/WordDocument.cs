@@ -3,10 +3,11 @@
 // final paragraph mark. It does what the add-in's Word calls do (WordDocumentService): Range(start, end),
 // Content, Text, a Selection that types text and paragraphs and moves, Hyperlinks.Add and their addresses,
 // fonts, and Find.Execute (text or formatting, with replace). Ranges follow edits as Word's do. Mail body
-// text and HTML come from it while the mail is open (IMailBodyDocument).
+// text and HTML (with the fonts) come from it while the mail is open (IMailBodyDocument).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -72,26 +73,38 @@ namespace Lannolia.Stubs.OutlookHost
                 var position = 0;
                 foreach (var link in Links.OrderBy(l => l.Range.Start))
                 {
-                    html.Append(Encode(TextOf(position, link.Range.Start)));
-                    html.Append("<a href=\"").Append(WebUtility.HtmlEncode(link.Address)).Append("\">").Append(Encode(link.Range.Text)).Append("</a>");
+                    html.Append(Encode(position, link.Range.Start));
+                    html.Append("<a href=\"").Append(WebUtility.HtmlEncode(link.Address)).Append("\">").Append(Encode(link.Range.Start, link.Range.End)).Append("</a>");
                     position = link.Range.End;
                 }
 
-                html.Append(Encode(TextOf(position, Length - 1)));
+                html.Append(Encode(position, Length - 1));
                 return html.Append("</p></body></html>").ToString();
             }
             set
             {
                 var text = new StringBuilder();
                 var links = new List<(int, int, string)>();
+                var formats = new List<CharFormat>();
+                var format = new CharFormat();
+                var linkStart = 0;
+                string address = null;
                 var html = Regex.Replace(value ?? string.Empty, @"<head.*?</head>|<style.*?</style>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                foreach (Match token in Regex.Matches(html, @"<a\s[^>]*href=""([^""]*)""[^>]*>(.*?)</a>|<br\s*/?>|</p>|<[^>]*>|[^<]+", RegexOptions.IgnoreCase | RegexOptions.Singleline))
+                foreach (Match token in Regex.Matches(html, @"<a\s[^>]*href=""([^""]*)""[^>]*>|(</a>)|<span\s[^>]*style=""([^""]*)""[^>]*>|(</span>)|<br\s*/?>|</p>|<[^>]*>|[^<]+", RegexOptions.IgnoreCase | RegexOptions.Singleline))
                 {
                     if (token.Groups[1].Success)
                     {
-                        var shown = WebUtility.HtmlDecode(Regex.Replace(token.Groups[2].Value, "<[^>]*>", string.Empty));
-                        links.Add((text.Length, shown.Length, WebUtility.HtmlDecode(token.Groups[1].Value)));
-                        text.Append(shown);
+                        linkStart = text.Length;
+                        address = WebUtility.HtmlDecode(token.Groups[1].Value);
+                    }
+                    else if (token.Groups[2].Success && address != null)
+                    {
+                        links.Add((linkStart, text.Length - linkStart, address));
+                        address = null;
+                    }
+                    else if (token.Groups[3].Success || token.Groups[4].Success)
+                    {
+                        format = token.Groups[3].Success ? FormatOf(token.Groups[3].Value) : new CharFormat();
                     }
                     else if (Regex.IsMatch(token.Value, @"^(<br\s*/?>|</p>)$", RegexOptions.IgnoreCase))
                     {
@@ -101,9 +114,11 @@ namespace Lannolia.Stubs.OutlookHost
                     {
                         text.Append(WebUtility.HtmlDecode(token.Value).Replace("\r", string.Empty).Replace("\n", string.Empty));
                     }
+
+                    formats.AddRange(Enumerable.Range(0, text.Length - formats.Count).Select(_ => format.Copy()));
                 }
 
-                SetContent(text.ToString().TrimEnd('\r'), links);
+                SetContent(text.ToString().TrimEnd('\r'), links, formats);
             }
         }
 
@@ -140,7 +155,8 @@ namespace Lannolia.Stubs.OutlookHost
             _formats.RemoveRange(start, end - start);
             _formats.InsertRange(start, Enumerable.Range(0, text.Length).Select(_ => format.Copy()));
             var delta = text.Length - (end - start);
-            foreach (var range in _ranges)
+            // As in Word, a collapsed range (the Selection, or a Range saved from it) at the insertion point stays before the new text.
+            foreach (var range in _ranges.Where(r => !(start == end && r.Start == start && r.End == start)))
             {
                 var newStart = range.Start < start ? range.Start : range.Start >= end ? range.Start + delta : start;
                 var newEnd = range.End <= start ? range.End : range.End >= end ? range.End + delta : start + text.Length;
@@ -160,10 +176,15 @@ namespace Lannolia.Stubs.OutlookHost
 
         internal static int ToInt(object value, int missing) => value == null || value is System.Reflection.Missing ? missing : Convert.ToInt32(value);
 
-        private void SetContent(string text, List<(int Start, int Length, string Address)> links)
+        private void SetContent(string text, List<(int Start, int Length, string Address)> links, List<CharFormat> formats = null)
         {
             Links.Clear();
             Replace(0, Length - 1, text.Replace("\r\n", "\r").Replace("\n", "\r"));
+            for (var i = 0; i < Length - 1; i++)
+            {
+                _formats[i] = formats?[i] ?? new CharFormat();
+            }
+
             foreach (var link in links)
             {
                 Links.Add(new WordHyperlink(this, link.Start, link.Start + link.Length, link.Address));
@@ -171,6 +192,43 @@ namespace Lannolia.Stubs.OutlookHost
         }
 
         private static string Encode(string text) => WebUtility.HtmlEncode(text).Replace("\r", "<br>").Replace("\v", "<br>");
+
+        // Text with its fonts, as Word writes them into the mail's HTML: a span for each run that differs from the default.
+        private string Encode(int start, int end)
+        {
+            var html = new StringBuilder();
+            for (var run = start; run < end;)
+            {
+                var style = StyleOf(FormatAt(run));
+                var next = run + 1;
+                while (next < end && StyleOf(FormatAt(next)) == style)
+                {
+                    next++;
+                }
+
+                var text = Encode(TextOf(run, next));
+                html.Append(style == StyleOf(new CharFormat()) ? text : $"<span style=\"{style}\">{text}</span>");
+                run = next;
+            }
+
+            return html.ToString();
+        }
+
+        // Word's RGB is 0xBBGGRR; CSS colours are #RRGGBB.
+        private static string StyleOf(CharFormat f) =>
+            $"font-family:{f.Name};font-size:{f.Size.ToString(CultureInfo.InvariantCulture)}pt;color:#{f.Rgb & 0xFF:X2}{f.Rgb >> 8 & 0xFF:X2}{f.Rgb >> 16 & 0xFF:X2}"
+            + (f.Underline != 0 ? ";text-decoration:underline" : string.Empty);
+
+        private static CharFormat FormatOf(string style)
+        {
+            string Css(string name) => Regex.Match(style, name + @"\s*:\s*([^;]+)").Groups[1].Value.Trim();
+            var format = new CharFormat { Underline = Css("text-decoration") == "underline" ? 1 : 0 };
+            format.Name = Css("font-family").Length > 0 ? Css("font-family") : format.Name;
+            format.Size = float.TryParse(Css("font-size").Replace("pt", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out var size) ? size : format.Size;
+            var rgb = Css("color").StartsWith("#") ? Convert.ToInt32(Css("color").Substring(1), 16) : 0;
+            format.Rgb = (rgb >> 16 & 0xFF) | (rgb & 0xFF00) | (rgb & 0xFF) << 16;
+            return format;
+        }
     }
 
     [StandsFor("Microsoft.Office.Interop.Word.Application")]
@@ -288,7 +346,8 @@ namespace Lannolia.Stubs.OutlookHost
 
         public WordRange Range => new WordRange(Document, Start, End);
 
-        public void SetRange(int Start, int End) => Move(Start, End);
+        // As in Word, an insertion point cannot follow the final paragraph mark.
+        public void SetRange(int Start, int End) => Move(Math.Min(Start, Document.Length - 1), Start == End ? Math.Min(End, Document.Length - 1) : End);
 
         public int MoveUntil(ref object Cset, ref object Count)
         {
@@ -529,9 +588,17 @@ namespace Lannolia.Stubs.OutlookHost
             var anchor = (WordRange)Anchor;
             var address = Convert.ToString(Address);
             var shown = TextToDisplay as string ?? (anchor.Start == anchor.End ? address : anchor.Text);
-            var start = anchor.Start;
+            var start = Math.Min(anchor.Start, _document.Length - 1);
+            var selection = _document.Application.Selection;
+            var atSelection = selection.Start == anchor.Start && selection.End == anchor.End;
             _document.Replace(anchor.Start, anchor.End, shown);
             var link = new WordHyperlink(_document, start, start + shown.Length, address);
+            if (atSelection)
+            {
+                // The insertion point goes on after a link added at it.
+                selection.Move(link.Range.End, link.Range.End);
+            }
+
             _document.Links.Add(link);
             return link;
         }

@@ -11,6 +11,7 @@ using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.CrmModels;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
 using Lannolia.OutlookDesktopAddIn.ViewModel;
+using Lannolia.Stubs.OutlookHost;
 using Microsoft.Office.Interop.Outlook;
 using Xunit;
 
@@ -132,13 +133,17 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
         }
 
-        /// <summary>J06, J07: closing a draft keeps its showcase and CRM choice in Drafts.json for the re-opened mail, whose catalog keeps its subject and title.</summary>
+        /// <summary>
+        /// J06, J07: closing a draft keeps its showcase and CRM choice in Drafts.json for the re-opened mail, where the
+        /// catalog keeps its subject and title and a further insert leaves one privacy text, after the links.
+        /// </summary>
         [Fact]
         public async Task ASavedDraftIsRestored()
         {
             var mail = await OpenMailWindowAsync();
             mail.Item.Subject = "Spring offer";
-            await InsertAsync(mail, "1004");
+            await InsertAsync(mail, "1001");
+            await InsertAsync(mail, "1002");
             var showcase = mail.Wrapper.CurrentShowcase;
             var crm = mail.ViewModel.CrmViewModel;
             crm.IsCrmChecked = true;
@@ -157,15 +162,21 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
             // Re-opened, the window's wrapper (made by the add-in where ViewModelLocator.Resolve can run) restores the showcase.
             mail.Item.Display();
-            var reopened = _fixture.AddIn.InspectorWrappers.Values.LastOrDefault(w => w.Inspector == _fixture.Host.ActiveWindow);
-            if (reopened != null)
+            var restored = _fixture.AddIn.InspectorWrappers.Values.Any(w => w.Inspector == _fixture.Host.ActiveWindow);
+            var reopened = await OpenMailWindowAsync(_fixture.Host.ActiveWindow);
+            if (restored)
             {
-                await reopened.InitializeTask;
-                Assert.Equal(showcase.Id, reopened.CurrentShowcase.Id);
-                Assert.Equal(showcase.ShareUrl, reopened.CurrentShowcase.ShareUrl);
+                Assert.Equal(showcase.Id, reopened.Wrapper.CurrentShowcase.Id);
+                Assert.Equal(showcase.ShareUrl, reopened.Wrapper.CurrentShowcase.ShareUrl);
                 var catalog = _fixture.Server.Store.FindCatalog(showcase.Id);
                 Assert.Equal(new[] { "Spring offer", "Spring offer" }, new[] { catalog.Subject, catalog.Title });
             }
+
+            // The body came back from the saved HTML with the cursor at its start.
+            await InsertAsync(reopened, "1003");
+            var document = _fixture.Host.DocumentOf(reopened.Window.WordEditor);
+            Assert.Equal(new[] { "Price list 2024.pdf", "Product shot.png", "Launch video.mp4", "privacy policy" }, document.Hyperlinks.Cast<WordHyperlink>().Select(l => l.TextToDisplay));
+            Assert.Matches(@"^\s*Price list 2024\.pdf\s+Product shot\.png\s+Launch video\.mp4\s+Acme tracks the links in this e-mail\. Read our privacy policy for details\.$", document.Body);
         }
 
         /// <summary>
@@ -173,11 +184,11 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
         /// ViewModelLocator.Resolve cannot run (Mono has no WPF dispatcher), the same made from a window scope of the
         /// container the way InspectorWrapper.GetWrapperFor and the wrapper's start make them.
         /// </summary>
-        private async Task<MailWindow> OpenMailWindowAsync()
+        private async Task<MailWindow> OpenMailWindowAsync(InspectorStandIn window = null)
         {
             await _fixture.SignInAsync();
             await _fixture.Resolve<ILannoliaApiLogicService>().GetUserModel();
-            var window = _fixture.Host.NewMailWindow();
+            window = window ?? _fixture.Host.NewMailWindow();
             var wrapper = _fixture.AddIn.InspectorWrappers.Values.LastOrDefault(w => w.Inspector == window);
             ILifetimeScope scope;
             if (wrapper != null)
@@ -216,7 +227,9 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 }
             }
 
-            // The insert ends by stamping the plugin's use (under Mono the selection reset after it stops at WPF's dispatcher).
+            // The insert ends by stamping the plugin's use, cleared here for a further insert (under Mono the selection
+            // reset after it stops at WPF's dispatcher).
+            mail.ViewModel.DeviceEventTrackingService.DeviceEventTrackModel.EndUtcTimeUsedPlugin = null;
             mail.ViewModel.InsertCommand.Execute(null);
             await WaitUntil(() => !mail.ViewModel.IsInserting || mail.ViewModel.DeviceEventTrackingService.DeviceEventTrackModel.EndUtcTimeUsedPlugin != null, 20);
             Assert.Null(mail.ViewModel.ErrorMessage);
