@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Threading;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
@@ -187,9 +188,15 @@ namespace Lannolia.OutlookDesktopAddIn
 
         private void Application_ItemSend(object item, ref bool cancel)
         {
+            FinishSending(item);
+        }
+
+        /// <summary>The window's part of the send runs to its end, the body sync included, before the finalisations start.</summary>
+        private async void FinishSending(object item)
+        {
             try
             {
-                InspectorWrappers.Values.FirstOrDefault(w => w.MailItem == item)?.OnItemSend();
+                await (InspectorWrappers.Values.FirstOrDefault(w => w.MailItem == item)?.OnItemSend() ?? Task.CompletedTask);
                 ResumeShowcaseFinalizations();
             }
             catch (Exception exception)
@@ -254,10 +261,21 @@ namespace Lannolia.OutlookDesktopAddIn
             foreach (var showcase in repository.GetShowcaseModels().Where(s => _finalizationTimers.All(t => t.ShowcaseId != s.Id)))
             {
                 var timer = factory.Create(showcase);
-                timer.FinalizationEnd += (s, showcaseId) =>
+                timer.FinalizationEnd += async (s, showcaseId) =>
                 {
-                    repository.RemoveShowcaseFinalizationModel(showcaseId);
                     _finalizationTimers.Remove(timer);
+                    try
+                    {
+                        // The timer also ends when it gives up: the showcase then stays pending for the next send or start.
+                        if ((await ServiceLocator.Current.GetInstance<ILannoliaApiLogicService>().GetCatalogAsync(showcaseId))?.IsDraft == false)
+                        {
+                            repository.RemoveShowcaseFinalizationModel(showcaseId);
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        _loggerService.Log("Could not check the finalisation of showcase " + showcaseId, exception, LogLevel.Error);
+                    }
                 };
                 _finalizationTimers.Add(timer);
             }

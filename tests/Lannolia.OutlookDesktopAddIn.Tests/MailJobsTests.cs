@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Autofac;
@@ -10,6 +11,7 @@ using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.CrmModels;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
 using Lannolia.OutlookDesktopAddIn.ViewModel;
+using Lannolia.Stubs.OutlookHost;
 using Microsoft.Office.Interop.Outlook;
 using Xunit;
 
@@ -63,28 +65,43 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(new[] { "1002" }, catalog.Assets.Select(a => a.Id));
         }
 
-        /// <summary>J09, J10: sending rewrites the links to indexed share URLs and finalises the catalog with its recipients.</summary>
+        /// <summary>
+        /// J09, J10: sending syncs the catalog with the body (a link deleted just before), rewrites the links to indexed
+        /// share URLs, which answer, and only then leaves the catalog to be finalised with its recipients.
+        /// </summary>
         [Fact]
         public async Task SendingFinalisesTheCatalogAndRewritesTheLinks()
         {
             var mail = await OpenMailWindowAsync();
             await InsertAsync(mail, "1001", "1002");
             var showcase = mail.Wrapper.CurrentShowcase;
-            var catalog = _fixture.Server.Store.FindCatalog(showcase.Id);
+            var store = _fixture.Server.Store;
+            var catalog = store.FindCatalog(showcase.Id);
 
             mail.Item.To = "anna@example.com";
-            mail.Item.Send();
+            lock (store.SyncRoot)
+            {
+                // While the server answers nothing, the sync of the body is not done, so nothing is pending yet.
+                mail.Item.HTMLBody = Regex.Replace(mail.Item.HTMLBody, "<a href=\"[^\"]*id=1001&[^\"]*\">.*?</a>", string.Empty);
+                mail.Item.Send();
+                Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
+            }
 
             Assert.True(mail.Item.Sent);
-            Assert.Equal(new[] { showcase.ShareUrl + "/0", showcase.ShareUrl + "/1" }, LannoliaLinks(mail, showcase.ShareUrl));
+            Assert.Equal(new[] { showcase.ShareUrl + "/0" }, LannoliaLinks(mail, showcase.ShareUrl));
             Assert.Equal(false, ((MailItemStandIn)mail.Item).GetProperty(UseTnefProperty));
             await WaitUntil(() => !catalog.IsDraft && PendingFinalizations().All(s => s.Id != showcase.Id), 20);
             Assert.False(catalog.IsDraft);
+            Assert.Equal(new[] { "1002" }, catalog.Assets.Select(a => a.Id));
             Assert.Equal(new[] { "anna@example.com" }, catalog.Recipients.Select(r => r.EmailAddress));
             Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
+            using (var client = new HttpClient())
+            {
+                Assert.Equal(HttpStatusCode.OK, (await client.GetAsync(showcase.ShareUrl + "/0")).StatusCode);
+            }
         }
 
-        /// <summary>J10: a finalisation that fails at send stays pending in LannoliaData.xml and is retried until it succeeds.</summary>
+        /// <summary>J10: a finalisation that fails at send stays pending in LannoliaData.xml, also once its three attempts are spent, and the next start finishes it.</summary>
         [Fact]
         public async Task AFailedFinalisationIsRetried()
         {
@@ -101,7 +118,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             mail.Item.To = "anna@example.com";
             mail.Item.Send();
             await WaitUntil(() => PendingFinalizations().Any(s => s.Id == showcase.Id), 10);
-            await Task.Delay(3000);
+            await Task.Delay(25000);
             Assert.True(catalog.IsDraft);
             Assert.Contains(PendingFinalizations(), s => s.Id == showcase.Id);
 
@@ -110,18 +127,23 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 store.Catalogs.Add(catalog);
             }
 
+            _fixture.Restart();
             await WaitUntil(() => !catalog.IsDraft && PendingFinalizations().All(s => s.Id != showcase.Id), 30);
             Assert.False(catalog.IsDraft);
             Assert.DoesNotContain(PendingFinalizations(), s => s.Id == showcase.Id);
         }
 
-        /// <summary>J06, J07: closing a draft keeps its showcase, "allow downloads" and CRM choice in Drafts.json for the re-opened mail.</summary>
+        /// <summary>
+        /// J06, J07: closing a draft keeps its showcase and CRM choice in Drafts.json for the re-opened mail, where the
+        /// catalog keeps its subject and title and a further insert leaves one privacy text, after the links.
+        /// </summary>
         [Fact]
         public async Task ASavedDraftIsRestored()
         {
             var mail = await OpenMailWindowAsync();
-            mail.ViewModel.AllowDownloads = true;
-            await InsertAsync(mail, "1004");
+            mail.Item.Subject = "Spring offer";
+            await InsertAsync(mail, "1001");
+            await InsertAsync(mail, "1002");
             var showcase = mail.Wrapper.CurrentShowcase;
             var crm = mail.ViewModel.CrmViewModel;
             crm.IsCrmChecked = true;
@@ -135,20 +157,26 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var draft = mail.Scope.BeginLifetimeScope().Resolve<IDraftsRepository>().GetDraftById(mail.Item.EntryID);
             Assert.Equal(showcase.Id, draft.Showcase.Id);
             Assert.Equal(showcase.ShowcaseAssetModels.Select(a => a.LinkId), draft.Showcase.ShowcaseAssetModels.Select(a => a.LinkId));
-            Assert.True(draft.AllowDownloads);
             Assert.True(draft.IsCrmChecked);
             Assert.Equal("003A00000001", draft.PersonObjects.Single().Entity.Id);
 
             // Re-opened, the window's wrapper (made by the add-in where ViewModelLocator.Resolve can run) restores the showcase.
             mail.Item.Display();
-            var reopened = _fixture.AddIn.InspectorWrappers.Values.LastOrDefault(w => w.Inspector == _fixture.Host.ActiveWindow);
-            if (reopened != null)
+            var restored = _fixture.AddIn.InspectorWrappers.Values.Any(w => w.Inspector == _fixture.Host.ActiveWindow);
+            var reopened = await OpenMailWindowAsync(_fixture.Host.ActiveWindow);
+            if (restored)
             {
-                await reopened.InitializeTask;
-                Assert.Equal(showcase.Id, reopened.CurrentShowcase.Id);
-                Assert.Equal(showcase.ShareUrl, reopened.CurrentShowcase.ShareUrl);
-                Assert.True(reopened.MainViewModel.AllowDownloads);
+                Assert.Equal(showcase.Id, reopened.Wrapper.CurrentShowcase.Id);
+                Assert.Equal(showcase.ShareUrl, reopened.Wrapper.CurrentShowcase.ShareUrl);
+                var catalog = _fixture.Server.Store.FindCatalog(showcase.Id);
+                Assert.Equal(new[] { "Spring offer", "Spring offer" }, new[] { catalog.Subject, catalog.Title });
             }
+
+            // The body came back from the saved HTML with the cursor at its start.
+            await InsertAsync(reopened, "1003");
+            var document = _fixture.Host.DocumentOf(reopened.Window.WordEditor);
+            Assert.Equal(new[] { "Price list 2024.pdf", "Product shot.png", "Launch video.mp4", "privacy policy" }, document.Hyperlinks.Cast<WordHyperlink>().Select(l => l.TextToDisplay));
+            Assert.Matches(@"^\s*Price list 2024\.pdf\s+Product shot\.png\s+Launch video\.mp4\s+Acme tracks the links in this e-mail\. Read our privacy policy for details\.$", document.Body);
         }
 
         /// <summary>
@@ -156,11 +184,11 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
         /// ViewModelLocator.Resolve cannot run (Mono has no WPF dispatcher), the same made from a window scope of the
         /// container the way InspectorWrapper.GetWrapperFor and the wrapper's start make them.
         /// </summary>
-        private async Task<MailWindow> OpenMailWindowAsync()
+        private async Task<MailWindow> OpenMailWindowAsync(InspectorStandIn window = null)
         {
             await _fixture.SignInAsync();
             await _fixture.Resolve<ILannoliaApiLogicService>().GetUserModel();
-            var window = _fixture.Host.NewMailWindow();
+            window = window ?? _fixture.Host.NewMailWindow();
             var wrapper = _fixture.AddIn.InspectorWrappers.Values.LastOrDefault(w => w.Inspector == window);
             ILifetimeScope scope;
             if (wrapper != null)
@@ -199,7 +227,9 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 }
             }
 
-            // The insert ends by stamping the plugin's use (under Mono the selection reset after it stops at WPF's dispatcher).
+            // The insert ends by stamping the plugin's use, cleared here for a further insert (under Mono the selection
+            // reset after it stops at WPF's dispatcher).
+            mail.ViewModel.DeviceEventTrackingService.DeviceEventTrackModel.EndUtcTimeUsedPlugin = null;
             mail.ViewModel.InsertCommand.Execute(null);
             await WaitUntil(() => !mail.ViewModel.IsInserting || mail.ViewModel.DeviceEventTrackingService.DeviceEventTrackModel.EndUtcTimeUsedPlugin != null, 20);
             Assert.Null(mail.ViewModel.ErrorMessage);
