@@ -51,6 +51,16 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
         }
 
         [Fact]
+        public async Task ChannelsTabOpensAChannelThatIsNoExperience()
+        {
+            await _fixture.SignInAsync();
+
+            var tab = _fixture.Resolve<ChannelTabViewModel>();
+            await tab.Initialize(CancellationToken.None);
+            Assert.True(tab.OpenFolderCommand.CanExecute("4001"));
+        }
+
+        [Fact]
         public async Task ExperienceChannelSourceAndAppLinks()
         {
             await _fixture.SignInAsync();

@@ -4,7 +4,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Enums
     {
         Unknown,
         Normal,
-        Classic,
+        Classic = Normal,
         Template
     }
 }
