@@ -30,7 +30,8 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
 
         public OrganizationViewModel(INavigationService navigationService, ILannoliaApiLogicService lannoliaApiLogicService,
             ILoggerService loggerService, IPerformanceCounterService performanceCounterService, IBrowserService browserService,
-            NoInternetConnectionViewModel noInternetConnectionViewModel, NetworkSettingsViewModel networkSettingsViewModel)
+            NoInternetConnectionViewModel noInternetConnectionViewModel, NetworkSettingsViewModel networkSettingsViewModel,
+            LanguageSettingsViewModel languageSettingsViewModel)
         {
             _navigationService = navigationService;
             _lannoliaApiLogicService = lannoliaApiLogicService;
@@ -39,6 +40,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             _browserService = browserService;
             NoInternetConnectionViewModel = noInternetConnectionViewModel;
             NetworkSettingsViewModel = networkSettingsViewModel;
+            LanguageSettingsViewModel = languageSettingsViewModel;
             
             WhatsThisCommand = new RelayCommand(WhatsThisCommandExecuted);
             ContinueCommand = new RelayCommand(ContinueCommandExecuted, ContinueCommandCanExecute);

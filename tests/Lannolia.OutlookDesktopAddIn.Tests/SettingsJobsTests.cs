@@ -183,14 +183,14 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             }
         }
 
-        /// <summary>The language chosen in the language settings is the UI culture from the next start on.</summary>
+        /// <summary>The language chosen in the organisation view's language settings is the UI culture from the next start on.</summary>
         [Fact]
         public void ChosenLanguageIsTheCultureAtTheNextStart()
         {
             var original = Thread.CurrentThread.CurrentUICulture;
             try
             {
-                var languages = _fixture.Resolve<LanguageSettingsViewModel>();
+                var languages = _fixture.Resolve<OrganizationViewModel>().LanguageSettingsViewModel;
                 languages.GetLanguages();
                 languages.SelectLanguage(languages.Languages.Single(l => l.Code == "de"));
                 Assert.True(languages.SaveSettings());
