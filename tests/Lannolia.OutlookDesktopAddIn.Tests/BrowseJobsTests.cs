@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -5,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Search;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
@@ -74,6 +76,23 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal("4002", (await Logic.GetChannelNodeByAppLink(folderAppLink: "lannolia://folder/4002")).Id);
             Assert.Equal("301", (await Logic.GetChannelByAppLink("lannolia://profile/301")).Id);
             Assert.Equal(new[] { "1001" }, (await Logic.CreateChannelNodesFromAssetIds(new List<string> { "1001" })).Select(n => n.AssetId));
+        }
+
+        /// <summary>The experience viewer reads its scripts from the add-in's folder, whatever the working folder (in Outlook, Outlook's).</summary>
+        [Fact]
+        public async Task ExperienceViewerScriptsAreReadFromTheAddInFolder()
+        {
+            var folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetTempPath();
+            try
+            {
+                // There is no browser here: the script is read, and handing it to the browser is the step that fails.
+                await Assert.ThrowsAsync<NullReferenceException>(() => WebBrowserHelper.InjectScript(null, WebBrowserHelper.LannoliaJSPath));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
         }
 
         [Fact]

@@ -2,8 +2,8 @@
  * Supports the embedded WebView2 browser in three ways. It reads script files from disk and
  * registers them to run in every new document. It reads the installed runtime's version string and
  * classifies its channel. When no runtime is found, it shows the install dialog on the UI thread.
- * The script path constants are relative, so File.ReadAllText resolves them against the process's
- * current directory, not AssemblyDirectory.
+ * The script path constants are relative to AssemblyDirectory, the add-in's folder, whatever the
+ * process's current directory is.
  */
 using GalaSoft.MvvmLight.Threading;
 using Microsoft.Web.WebView2.Core;
@@ -47,7 +47,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers
         /// </summary>
         public static async Task InjectScript(WebView2 webView, string path)
         {
-            var scriptAsset = File.ReadAllText(path);
+            var scriptAsset = File.ReadAllText(Path.Combine(AssemblyDirectory, path));
             await webView.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(scriptAsset);
         }
 
