@@ -51,18 +51,9 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
             var tab = _fixture.Resolve<ChannelTabViewModel>();
             await tab.Initialize(CancellationToken.None);
+            Assert.True(tab.OpenFolderCommand.CanExecute("4001"));
             await tab.OpenFolder(await Logic.GetChannelNode("4009"));
             Assert.Equal(new[] { "Sales", "Brochures", "Regional" }, tab.PathNodes.Select(n => n.Title));
-        }
-
-        [Fact]
-        public async Task ChannelsTabOpensAChannelThatIsNoExperience()
-        {
-            await _fixture.SignInAsync();
-
-            var tab = _fixture.Resolve<ChannelTabViewModel>();
-            await tab.Initialize(CancellationToken.None);
-            Assert.True(tab.OpenFolderCommand.CanExecute("4001"));
         }
 
         [Fact]
