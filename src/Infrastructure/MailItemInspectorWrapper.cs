@@ -127,7 +127,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
         /// <summary>
         /// Outlook sends this window's mail (ItemSend). Before this returns, link checking stops, the body's last
         /// links go into the showcase, the links are rewritten to its indexed share URLs and the draft record is
-        /// removed. Once the showcase is synced with the body, it is left pending, with its recipients, in
+        /// removed. Once the showcase is synced with the body, one with a catalog is left pending, with its recipients, in
         /// LannoliaData.xml, where a ShowcaseFinalizationTimer finalises it. The task then logs the CRM task when
         /// chosen and the usage event.
         /// </summary>
@@ -159,7 +159,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
             }), LogLevel.Info);
             ViewModelLocator.PerformanceCounterService.StopAndLogEvent(sendEvent);
             await bodySync;
-            if (withLinks)
+            if (withLinks && !string.IsNullOrEmpty(CurrentShowcase.Id))
             {
                 ServiceLocator.Current.GetInstance<ILannoliaDataRepository>().AddShowcaseModel(CurrentShowcase);
             }

@@ -101,6 +101,20 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             }
         }
 
+        /// <summary>J09: a showcase holding items but no catalog is not left to be finalised.</summary>
+        [Fact]
+        public async Task AShowcaseWithoutACatalogIsNotLeftPending()
+        {
+            var mail = await OpenMailWindowAsync();
+            mail.Wrapper.CurrentShowcase.ShowcaseAssetModels.Add(new Infrastructure.Models.Showcases.ShowcaseAssetModel { AssetId = "1001" });
+            mail.Item.To = "anna@example.com";
+            mail.Item.Send();
+
+            await WaitUntil(() => PendingFinalizations().Any(s => string.IsNullOrEmpty(s.Id)), 3);
+            Assert.True(mail.Item.Sent);
+            Assert.DoesNotContain(PendingFinalizations(), s => string.IsNullOrEmpty(s.Id));
+        }
+
         /// <summary>J10: a finalisation that fails at send stays pending in LannoliaData.xml, also once its three attempts are spent, and the next start finishes it.</summary>
         [Fact]
         public async Task AFailedFinalisationIsRetried()
