@@ -11,7 +11,8 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace Lannolia.OutlookDesktopAddIn
 {
     /// <summary>
-    /// The Lannolia button on the mail window's ribbon (LannoliaRibbon.xml). Office creates one instance
+    /// The Lannolia button on the mail window's ribbon (LannoliaRibbon.xml) and on the message tab of the
+    /// explorer's inline reply (LannoliaExplorerRibbon.xml). Office creates one instance
     /// through ThisAddIn.CreateRibbonExtensibilityObject and calls the callbacks named in the XML on it;
     /// the instances each window's scope resolves only ask Office to query the button again.
     /// </summary>
@@ -19,12 +20,14 @@ namespace Lannolia.OutlookDesktopAddIn
     public class LannoliaRibbon : Office.IRibbonExtensibility, ILannoliaRibbon
     {
         private const string MailComposeRibbonId = "Microsoft.Outlook.Mail.Compose";
+        private const string ExplorerRibbonId = "Microsoft.Outlook.Explorer";
         private const string LannoliaButtonId = "LannoliaButton";
         private static Office.IRibbonUI _ribbon;
 
         public string GetCustomUI(string ribbonID)
         {
-            return ribbonID == MailComposeRibbonId ? GetResourceText("Lannolia.OutlookDesktopAddIn.LannoliaRibbon.xml") : null;
+            return ribbonID == MailComposeRibbonId ? GetResourceText("Lannolia.OutlookDesktopAddIn.LannoliaRibbon.xml")
+                : ribbonID == ExplorerRibbonId ? GetResourceText("Lannolia.OutlookDesktopAddIn.LannoliaExplorerRibbon.xml") : null;
         }
 
         public void Ribbon_Load(Office.IRibbonUI ribbonUI)

@@ -8,6 +8,7 @@ using CommonServiceLocator;
 using GalaSoft.MvvmLight.Threading;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.RegistryEditor;
 using Lannolia.OutlookDesktopAddIn.Services.Implementations;
 using Lannolia.OutlookDesktopAddIn.Services.Implementations.Loggers;
@@ -26,9 +27,10 @@ namespace Lannolia.OutlookDesktopAddIn
     public partial class ThisAddIn
     {
         private readonly List<ShowcaseFinalizationTimer> _finalizationTimers = new List<ShowcaseFinalizationTimer>();
+        private readonly List<Outlook.Explorer> _hookedExplorers = new List<Outlook.Explorer>();
         private ILoggerService _loggerService;
         private Outlook.Inspectors _inspectors;
-        private Outlook.Explorer _explorer;
+        private Outlook.Explorers _explorers;
 
         public Dictionary<Guid, MailItemInspectorWrapper> InspectorWrappers { get; } = new Dictionary<Guid, MailItemInspectorWrapper>();
 
@@ -87,7 +89,10 @@ namespace Lannolia.OutlookDesktopAddIn
             if (TaskPane == null)
             {
                 TaskPane = CustomTaskPanes.Add(new LannoliaTaskPane(), Properties.Resources.PluginTitle, Application.ActiveExplorer());
-                TaskPane.Width = Properties.Settings.Default.LannoliaAddInWidth;
+                // The mail windows' default until a mail window's pane has stored the width.
+                TaskPane.Width = Properties.Settings.Default.LannoliaAddInWidth == 0
+                    ? (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width * 0.23)
+                    : Properties.Settings.Default.LannoliaAddInWidth;
                 TaskPane.DockPositionRestrict = Office.MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNoChange;
             }
 
@@ -121,14 +126,14 @@ namespace Lannolia.OutlookDesktopAddIn
                 _inspectors = Application.Inspectors;
                 _inspectors.NewInspector += Inspectors_NewInspector;
                 ((Outlook.ApplicationEvents_11_Event)Application).ItemSend += Application_ItemSend;
-                _explorer = Application.ActiveExplorer();
-                if (_explorer != null)
-                {
-                    _explorer.InlineResponse += Explorer_InlineResponse;
-                    _explorer.InlineResponseClose += Explorer_InlineResponseClose;
-                }
+                _explorers = Application.Explorers;
+                _explorers.NewExplorer += HookExplorer;
+                HookExplorer(Application.ActiveExplorer());
 
-                ServiceLocator.Current.GetInstance<ILannoliaApiService>().Initialize();
+                // Without the server the token refresh would fail and sign the user out: it is tried only when the server answers.
+                var apiService = ServiceLocator.Current.GetInstance<ILannoliaApiService>();
+                AsyncHelper.RunSync(apiService.CheckNetworkConnectivityAsync);
+                apiService.Initialize();
                 ResumeShowcaseFinalizations();
 
                 // Outlook disables add-ins it finds slow to load; the load times it keeps are cleared here.
@@ -153,10 +158,15 @@ namespace Lannolia.OutlookDesktopAddIn
 
                 ((Outlook.ApplicationEvents_11_Event)Application).ItemSend -= Application_ItemSend;
 
-                if (_explorer != null)
+                if (_explorers != null)
                 {
-                    _explorer.InlineResponse -= Explorer_InlineResponse;
-                    _explorer.InlineResponseClose -= Explorer_InlineResponseClose;
+                    _explorers.NewExplorer -= HookExplorer;
+                }
+
+                foreach (var explorer in _hookedExplorers)
+                {
+                    explorer.InlineResponse -= Explorer_InlineResponse;
+                    explorer.InlineResponseClose -= Explorer_InlineResponseClose;
                 }
 
                 foreach (var wrapper in InspectorWrappers.Values.ToList())
@@ -202,6 +212,17 @@ namespace Lannolia.OutlookDesktopAddIn
             catch (Exception exception)
             {
                 _loggerService.Log("Could not finish the mail being sent", exception, LogLevel.Error);
+            }
+        }
+
+        /// <summary>Each explorer window, the one open at start-up and each opened later, gets the inline response handlers.</summary>
+        private void HookExplorer(Outlook.Explorer explorer)
+        {
+            if (explorer != null)
+            {
+                explorer.InlineResponse += Explorer_InlineResponse;
+                explorer.InlineResponseClose += Explorer_InlineResponseClose;
+                _hookedExplorers.Add(explorer);
             }
         }
 

@@ -32,6 +32,8 @@ namespace Microsoft.Office.Interop.Outlook
 
     public delegate void ItemEvents_10_PropertyChangeEventHandler(string Name);
 
+    public delegate void ExplorersEvents_NewExplorerEventHandler(Explorer Explorer);
+
     public delegate void ExplorerEvents_10_InlineResponseEventHandler(object Item);
 
     public delegate void ExplorerEvents_10_InlineResponseCloseEventHandler();
@@ -47,6 +49,8 @@ namespace Microsoft.Office.Interop.Outlook
         Microsoft.Office.Core.COMAddIns COMAddIns { get; }
 
         Inspectors Inspectors { get; }
+
+        Explorers Explorers { get; }
 
         Explorer ActiveExplorer();
 
@@ -98,6 +102,15 @@ namespace Microsoft.Office.Interop.Outlook
     }
 
     public interface Inspector : _Inspector, InspectorEvents_10_Event
+    {
+    }
+
+    public interface ExplorersEvents_Event
+    {
+        event ExplorersEvents_NewExplorerEventHandler NewExplorer;
+    }
+
+    public interface Explorers : ExplorersEvents_Event
     {
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for Outlook itself (the running application behind the Outlook interop assembly): the working
 // objects behind the interfaces in Outlook.cs, doing what Outlook does for what the add-in uses. A new mail
-// window raises Inspectors.NewInspector, MailItem.Send() raises Application.ItemSend and honours Cancel,
+// window raises Inspectors.NewInspector, a new explorer window Explorers.NewExplorer, MailItem.Send() raises Application.ItemSend and honours Cancel,
 // closing a window raises its Close event, recipients and subject changes raise PropertyChange, and
 // Inspector.WordEditor is the document the host gave the window. The host program drives it through the few
 // public members marked "Host:".
@@ -56,6 +56,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         public Inspectors Inspectors => _session.Inspectors;
 
+        public Explorers Explorers => _session.Explorers;
+
         public Explorer ActiveExplorer() => _session.Explorer;
 
         public Inspector ActiveInspector()
@@ -71,7 +73,11 @@ namespace Microsoft.Office.Interop.Outlook
         // Closes every window without saving (raising their Close events), then ends this Outlook.
         public void Quit()
         {
-            _session.Explorer.CloseInlineResponse(false);
+            foreach (var explorer in _session.Explorers.Snapshot())
+            {
+                explorer.CloseInlineResponse(false);
+            }
+
             foreach (var inspector in _session.Inspectors.Snapshot())
             {
                 inspector.CloseWindow(false);
@@ -105,7 +111,10 @@ namespace Microsoft.Office.Interop.Outlook
         // Host: the user reopens a saved draft (one of Drafts) in a window holding wordDocument.
         public InspectorStandIn OpenMailWindow(MailItem draft, object wordDocument) => _session.OpenWindow((MailItemStandIn)draft, wordDocument);
 
-        // Host: the user starts an inline reply in the reading pane; raises Explorer.InlineResponse.
+        // Host: the user opens another explorer window, which becomes the active one; raises Explorers.NewExplorer.
+        public Explorer OpenExplorer() => _session.Explorers.Open();
+
+        // Host: the user starts an inline reply in the active explorer's reading pane; raises Explorer.InlineResponse.
         public MailItem CreateInlineResponse(object wordDocument) => _session.Explorer.Open(new MailItemStandIn(_session), wordDocument);
 
         // Host: the mails sent so far.
@@ -132,7 +141,8 @@ namespace Microsoft.Office.Interop.Outlook
         internal readonly List<MailItemStandIn> Drafts = new List<MailItemStandIn>();
         internal readonly COMAddInsStandIn AddIns = new COMAddInsStandIn();
         internal readonly InspectorsStandIn Inspectors;
-        internal readonly ExplorerStandIn Explorer;
+        internal readonly ExplorersStandIn Explorers;
+        internal ExplorerStandIn Explorer;
         internal ApplicationEvents_11_ItemSendEventHandler ItemSend;
         internal InspectorStandIn ActiveInspector;
         internal Func<MailItem, object> WordDocumentFactory;
@@ -140,7 +150,8 @@ namespace Microsoft.Office.Interop.Outlook
         internal OutlookSession()
         {
             Inspectors = new InspectorsStandIn(this);
-            Explorer = new ExplorerStandIn();
+            Explorers = new ExplorersStandIn(this);
+            Explorer = Explorers.Open();
         }
 
         // Raises ItemSend and tells whether a handler cancelled the send.
@@ -230,6 +241,41 @@ namespace Microsoft.Office.Interop.Outlook
         internal void RaiseNewInspector(Inspector inspector) => NewInspector?.Invoke(inspector);
     }
 
+    // The open explorer windows; the last opened is the active one.
+    internal sealed class ExplorersStandIn : Explorers
+    {
+        private readonly OutlookSession _session;
+        private readonly List<ExplorerStandIn> _open = new List<ExplorerStandIn>();
+
+        internal ExplorersStandIn(OutlookSession session)
+        {
+            _session = session;
+        }
+
+        public event ExplorersEvents_NewExplorerEventHandler NewExplorer;
+
+        internal ExplorerStandIn[] Snapshot()
+        {
+            lock (_session.Sync)
+            {
+                return _open.ToArray();
+            }
+        }
+
+        internal ExplorerStandIn Open()
+        {
+            var explorer = new ExplorerStandIn();
+            lock (_session.Sync)
+            {
+                _open.Add(explorer);
+                _session.Explorer = explorer;
+            }
+
+            NewExplorer?.Invoke(explorer);
+            return explorer;
+        }
+    }
+
     // One mail window: CurrentItem is its mail, WordEditor the document the host gave it.
     public class InspectorStandIn : Inspector
     {
@@ -289,7 +335,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    // The reading-pane explorer, holding at most one inline reply.
+    // An explorer window, holding at most one inline reply in its reading pane.
     public class ExplorerStandIn : Explorer
     {
         internal ExplorerStandIn()
@@ -499,9 +545,9 @@ namespace Microsoft.Office.Interop.Outlook
             {
                 Inspector.CloseWindow(false);
             }
-            else if (_session.Explorer.ActiveInlineResponse == this)
+            else
             {
-                _session.Explorer.CloseInlineResponse(false);
+                _session.Explorers.Snapshot().FirstOrDefault(e => e.ActiveInlineResponse == this)?.CloseInlineResponse(false);
             }
         }
 

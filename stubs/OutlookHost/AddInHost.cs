@@ -1,7 +1,8 @@
 // Stand-in for Outlook's and the VSTO runtime's part in running the add-in: it starts the Outlook stand-in
 // (stubs/Interop), provides the VSTO Factory (task panes holding the add-in's control), creates ThisAddIn
 // through its (Factory, IServiceProvider) constructor as the runtime does, runs Initialize and start-up, loads
-// the ribbon XML the add-in gives for the mail window and calls its callbacks as Office does, gives each mail
+// the ribbon XML the add-in gives for the mail window and the explorer and calls its callbacks as Office does
+// (the explorer's while the user writes an inline reply there), gives each mail
 // window a Word document stand-in, and on quit closes Outlook's windows and runs the add-in's shutdown.
 using System;
 using System.IO;
@@ -18,9 +19,11 @@ namespace Lannolia.Stubs.OutlookHost
     public sealed class AddInHost : IDisposable
     {
         private const string MailComposeRibbonId = "Microsoft.Outlook.Mail.Compose";
+        private const string ExplorerRibbonId = "Microsoft.Outlook.Explorer";
         private readonly LannoliaServer.LannoliaServer _server;
         private readonly IRibbonExtensibility _ribbon;
         private readonly XElement _button;
+        private readonly XElement _explorerButton;
         private int _documentCount;
         private long _logPosition;
 
@@ -49,9 +52,8 @@ namespace Lannolia.Stubs.OutlookHost
             AddIn.FinishInitialization();
 
             _ribbon = AddIn.CreateRibbonExtensibilityObject();
-            var ribbonXml = XDocument.Parse(_ribbon.GetCustomUI(MailComposeRibbonId));
-            _button = ribbonXml.Descendants().First(e => e.Name.LocalName == "button");
-            Call((string)ribbonXml.Root.Attribute("onLoad"), RibbonUI);
+            _button = LoadRibbon(MailComposeRibbonId);
+            _explorerButton = LoadRibbon(ExplorerRibbonId);
         }
 
         public string ServerUrl { get; }
@@ -82,12 +84,15 @@ namespace Lannolia.Stubs.OutlookHost
         public WordDocument ActiveDocument =>
             DocumentOf(ActiveWindow?.WordEditor ?? ((ExplorerStandIn)Outlook.ActiveExplorer()).ActiveInlineResponseWordEditor);
 
-        public string ButtonLabel => (string)Call((string)_button.Attribute("getLabel"), new HostRibbonControl((string)_button.Attribute("id"), ActiveWindow));
+        /// <summary>The ribbon the user sees: the active mail window's, else the active explorer's; null when the add-in gave it no button.</summary>
+        public string Ribbon => ActiveWindow != null ? MailComposeRibbonId : _explorerButton != null ? ExplorerRibbonId : null;
 
-        public bool ButtonEnabled => (bool)Call((string)_button.Attribute("getEnabled"), new HostRibbonControl((string)_button.Attribute("id"), ActiveWindow));
+        public string ButtonLabel => (string)CallButton("getLabel");
 
-        /// <summary>The user presses the Lannolia button on the active mail window's ribbon.</summary>
-        public void PressButton() => Call((string)_button.Attribute("onAction"), new HostRibbonControl((string)_button.Attribute("id"), ActiveWindow));
+        public bool ButtonEnabled => (bool)CallButton("getEnabled");
+
+        /// <summary>The user presses the Lannolia button on the ribbon they see.</summary>
+        public void PressButton() => CallButton("onAction");
 
         /// <summary>The lines the add-in's log got since the last call.</summary>
         public string[] NewLogLines()
@@ -134,6 +139,26 @@ namespace Lannolia.Stubs.OutlookHost
         }
 
         private object NewDocument() => AddInTypes.Expose(new WordDocument("Document" + ++_documentCount));
+
+        // Office asks the add-in for each ribbon's XML and calls its onLoad; the add-in may give no XML.
+        private XElement LoadRibbon(string ribbonId)
+        {
+            var xml = _ribbon.GetCustomUI(ribbonId);
+            if (xml == null)
+            {
+                return null;
+            }
+
+            var ribbonXml = XDocument.Parse(xml);
+            Call((string)ribbonXml.Root.Attribute("onLoad"), RibbonUI);
+            return ribbonXml.Descendants().First(e => e.Name.LocalName == "button");
+        }
+
+        private object CallButton(string callback)
+        {
+            var button = ActiveWindow != null ? _button : _explorerButton ?? throw new InvalidOperationException("the explorer's ribbon has no Lannolia button");
+            return Call((string)button.Attribute(callback), new HostRibbonControl((string)button.Attribute("id"), (object)ActiveWindow ?? Outlook.ActiveExplorer()));
+        }
 
         // Office calls ribbon callbacks by the names in the XML.
         private object Call(string callback, object argument) =>

@@ -1,6 +1,6 @@
 // Stand-in for Outlook with the add-in loaded, driven from standard input: each line is what a user does in
 // Outlook; after each the host prints the mail body, the task panes and whatever the add-in logged.
-//   new | inline | to <addresses> | cc <addresses> | subject <text> | type <text> | lannolia | send | save |
+//   new | explorer | inline | to <addresses> | cc <addresses> | subject <text> | type <text> | lannolia | send | save |
 //   close | windows | state | quit
 // Usage: OutlookHost.exe [server-url]   (without an address the Lannolia server replacement runs in-process)
 using System;
@@ -64,6 +64,9 @@ namespace Lannolia.Stubs.OutlookHost
                 case "new":
                     host.NewMailWindow();
                     break;
+                case "explorer":
+                    host.Outlook.OpenExplorer();
+                    break;
                 case "inline":
                     host.NewInlineResponse();
                     break;
@@ -103,7 +106,7 @@ namespace Lannolia.Stubs.OutlookHost
                 case "state":
                     break;
                 default:
-                    Console.WriteLine("host: commands are new, inline, to, cc, subject, type, lannolia, send, save, close, windows, state, quit");
+                    Console.WriteLine("host: commands are new, explorer, inline, to, cc, subject, type, lannolia, send, save, close, windows, state, quit");
                     break;
             }
         }
@@ -117,7 +120,7 @@ namespace Lannolia.Stubs.OutlookHost
             {
                 Console.WriteLine($"mail: to '{mail.To}' cc '{mail.CC}' subject '{mail.Subject}'");
                 Console.WriteLine("body: " + host.ActiveDocument.Render());
-                Console.WriteLine($"ribbon: '{host.ButtonLabel}' {(host.ButtonEnabled ? "enabled" : "disabled")}");
+                Console.WriteLine(host.Ribbon == null ? "ribbon: no Lannolia button" : $"ribbon {host.Ribbon}: '{host.ButtonLabel}' {(host.ButtonEnabled ? "enabled" : "disabled")}");
             }
 
             foreach (var pane in host.Factory.Panes.Panes)

@@ -61,11 +61,11 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             }
         }
 
-        /// <summary>Outlook quits and starts again with the add-in, as when the user restarts it.</summary>
-        public void Restart()
+        /// <summary>Outlook quits and starts again with the add-in, as when the user restarts it (with the server at another address when given).</summary>
+        public void Restart(string serverUrl = null)
         {
             Host.Quit();
-            Host = AddInHost.Start(Server.Url);
+            Host = AddInHost.Start(serverUrl ?? Server.Url);
         }
 
         public void Dispose()

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -76,6 +78,28 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
             Messenger.Default.Send(new LoginFormAlreadyClosedMessage { CloseReason = CloseLoginFormReason.CancelLogin });
             Assert.IsType<UserNotLoggedInErrorMessage>(view.ErrorMessage);
+        }
+
+        /// <summary>J01: Outlook started while the server does not answer keeps the stored session for when it answers again.</summary>
+        [Fact]
+        public async Task AStartWithoutTheServerKeepsTheStoredSession()
+        {
+            await _fixture.SignInAsync();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var nothingListens = $"http://localhost:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
+
+            _fixture.Restart(nothingListens);
+            try
+            {
+                Assert.True(Logic.IsLoggedIn);
+                Assert.NotNull(StoredSession?.RefreshToken);
+            }
+            finally
+            {
+                _fixture.Restart();
+            }
         }
 
         [Fact]
