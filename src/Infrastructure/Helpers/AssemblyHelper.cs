@@ -83,9 +83,9 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers
             {
                 if (!Guid.TryParse(Globals.ThisAddIn.Application.ProductCode, out var productCode))
                     productCode = new Guid();
-                // The byte at index 9 of the product code decides: nonzero reports x64 and zero
+                // The byte at index 8 of the product code decides: nonzero reports x64 and zero
                 // reports x86; any exception also gives x86.
-                return productCode.ToByteArray()[9] != 0 ? "x64" : "x86";
+                return productCode.ToByteArray()[8] != 0 ? "x64" : "x86";
             }
             catch (Exception)
             {
