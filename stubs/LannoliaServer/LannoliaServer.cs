@@ -280,7 +280,7 @@ namespace Lannolia.Stubs.LannoliaServer
 
             if ((s.Length == 3 || s.Length == 4) && s[1] == "share" && r.Method == "GET")
             {
-                return SharePage(s[2]);
+                return SharePage(s[2], s.Length == 4 ? s[3] : null);
             }
 
             if (s.Length == 3 && s[1] == "experience" && r.Method == "GET")
@@ -449,10 +449,11 @@ namespace Lannolia.Stubs.LannoliaServer
 
         // ---- small pages ----
 
-        private Result SharePage(string catalogId)
+        /// <summary>A catalog's share page, or with an index (share/{id}/{index}) one of its items.</summary>
+        private Result SharePage(string catalogId, string index)
         {
             var catalog = Store.FindCatalog(catalogId);
-            if (catalog == null)
+            if (catalog == null || index != null && (!int.TryParse(index, out var item) || item < 0 || item >= catalog.Assets.Count))
             {
                 return NotFound();
             }

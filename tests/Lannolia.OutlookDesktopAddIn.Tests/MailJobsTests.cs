@@ -32,12 +32,13 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             _fixture = fixture;
         }
 
-        /// <summary>J27, J29, J31: the selected items become a draft catalog and one link each in the mail, then the privacy text.</summary>
+        /// <summary>J27, J29, J31: the selected items become a draft catalog and one link each at the cursor (the body's start), then the privacy text.</summary>
         [Fact]
         public async Task InsertPutsOneLinkPerItemInTheMailAndCreatesTheCatalog()
         {
             var mail = await OpenMailWindowAsync();
             mail.ViewModel.AllowDownloads = true;
+            mail.Item.Body = "Hello Mira";
             await InsertAsync(mail, "1001", "1002");
 
             var showcase = mail.Wrapper.CurrentShowcase;
@@ -46,7 +47,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.True(catalog.AllowDownloads);
             Assert.Equal(new[] { "1001", "1002" }, catalog.Assets.Select(a => a.Id));
             Assert.Equal(showcase.ShowcaseAssetModels.Select(a => $"{showcase.ShareUrl}?id={a.AssetId}&linkId={a.LinkId}"), LannoliaLinks(mail, showcase.ShareUrl));
-            Assert.Contains("Acme tracks the links in this e-mail.", _fixture.Host.DocumentOf(mail.Window.WordEditor).Body);
+            Assert.Matches(@"^\s*Product shot\.png\s+Launch video\.mp4\s+Hello Mira\s+Acme tracks the links in this e-mail\.", _fixture.Host.DocumentOf(mail.Window.WordEditor).Body);
             Assert.Contains(_fixture.Resolve<ILannoliaDataRepository>().GetShowcaseOwners(),
                 o => o.ShowcaseId == showcase.Id && o.OwnerId == _fixture.Server.Store.User.Id);
         }

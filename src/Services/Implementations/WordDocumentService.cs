@@ -204,11 +204,11 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
             var foundLannoliaLink1 = FontsAreTheSame(textFont, linkFormat);
 
-            wordDocument.Application.Selection.MoveLeft(WdUnits.wdCharacter, 1);
+            var moved = wordDocument.Application.Selection.MoveLeft(WdUnits.wdCharacter, 1);
 
             var foundLannoliaLink2 = FontsAreTheSame(wordDocument.Application.Selection.Font, linkFormat);
 
-            wordDocument.Application.Selection.MoveRight(WdUnits.wdCharacter, 1);
+            wordDocument.Application.Selection.MoveRight(WdUnits.wdCharacter, moved);
 
             return foundLannoliaLink1 || foundLannoliaLink2;
         }

@@ -54,4 +54,11 @@ namespace System.Windows.Input
 	public class MouseButtonEventArgs : MouseEventArgs
 	{
 	}
+
+	public static class CommandManager
+	{
+		public static void InvalidateRequerySuggested()
+		{
+		}
+	}
 }
