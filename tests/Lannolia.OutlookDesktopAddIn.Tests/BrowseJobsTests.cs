@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -7,6 +8,7 @@ using System.Threading.Tasks;
 using Autofac;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Devices;
@@ -41,6 +43,21 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var channels = await Logic.GetChannelsAsync(CancellationToken.None, new PagingParam(0u, 50u));
             Assert.Contains(channels, c => c.Id == "301" && c.NodeId == "4001" && c.Type == ChannelTypes.Normal);
             Assert.Contains(channels, c => c.Id == "303" && c.Type == ChannelTypes.Template);
+
+            // The cover's focal point comes with a decimal dot, whatever the user's decimal separator.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            _fixture.Server.UseETags = false;
+            try
+            {
+                var marketing = (await Logic.GetChannelsAsync(CancellationToken.None, new PagingParam(0u, 50u))).Single(c => c.Id == "302");
+                Assert.Equal((0.3, 0.6), (marketing.FocusPointX, marketing.FocusPointY));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                _fixture.Server.UseETags = true;
+            }
 
             var root = await Logic.GetChannelNodesAsync("4001", new PagingParam(0u, 50u));
             Assert.Contains(root, n => n.Id == "4002" && n.Type == ChannelNodeType.Collection);
@@ -215,6 +232,15 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var topic = categories.Single(c => c.Name == "Topic");
             Assert.Contains(topic.TagCategories, c => c.Name == "Products");
             Assert.Contains(topic.Tags, t => t.Name == "pricing");
+
+            // A tag in a top-level category and in a subcategory of a later one is one item, so its selection is shared.
+            var product = new Tag { Id = "502", Name = "product" };
+            var items = new List<TagCategory>
+            {
+                new TagCategory { Id = "602", Name = "Year", Tags = new List<Tag> { product } },
+                new TagCategory { Id = "601", Name = "Topic", TagCategories = new List<TagCategory> { new TagCategory { Id = "603", Name = "Products", Tags = new List<Tag> { product } } } }
+            }.ToCheckedItems();
+            Assert.Same(items[0].Items.Single(), items[1].Items.Single().Items.Single());
         }
 
         [Fact]

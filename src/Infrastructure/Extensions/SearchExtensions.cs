@@ -46,7 +46,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
 
             if (category.TagCategories != null && category.TagCategories.Count > 0)
             {
-                item.Items = category.TagCategories.ToCheckedItems();
+                item.Items = category.TagCategories.Select(CreateCategoryCheckedItem).ToList();
             }
             else
             {

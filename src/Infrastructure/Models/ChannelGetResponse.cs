@@ -5,6 +5,7 @@
  */
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 
 namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Models
 {
@@ -52,16 +53,16 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Models
         }
 
         /// <summary>
-        /// Splits on '/' and parses each half with the current culture, so "0.5/0.25" gives X 0.5
-        /// and Y 0.25 where the decimal separator is a dot. Any failure is caught, and X may then
+        /// Splits on '/' and parses each half with the invariant culture, so "0.5/0.25" gives X 0.5
+        /// and Y 0.25 whatever the user's decimal separator. Any failure is caught, and X may then
         /// already be updated while Y keeps its previous value.
         /// </summary>
         private void SetCoordinates()
         {
             try
             {
-                CoverFocalPointX = Convert.ToDouble(_coverFocalPoint.Split('/')[0]);
-                CoverFocalPointY = Convert.ToDouble(_coverFocalPoint.Split('/')[1]);
+                CoverFocalPointX = Convert.ToDouble(_coverFocalPoint.Split('/')[0], CultureInfo.InvariantCulture);
+                CoverFocalPointY = Convert.ToDouble(_coverFocalPoint.Split('/')[1], CultureInfo.InvariantCulture);
             }
             catch
             {
