@@ -70,6 +70,21 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 System.Text.RegularExpressions.Regex.Matches(sent, "href=\"([^\"]*)\"").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value));
         }
 
+        /// <summary>
+        /// The link check's reordering leaves the assets alone while a link of theirs is missing from the body, and the
+        /// catalog's message loses its links, also one at its very start.
+        /// </summary>
+        [Fact]
+        public void ShowcaseReorderAndMessageKeepTheirItems()
+        {
+            var showcase = new ShowcaseModel { ShareUrl = ShareUrl, Message = ShareUrl + "?id=1001\" is the offer." };
+            showcase.ShowcaseAssetModels = new[] { "a", "b", "c" }.Select(l => new ShowcaseAssetModel { AssetId = "100" + l, LinkId = l }).ToList();
+
+            Assert.False(showcase.UpdateOrderOfAssetsInShowcase(new List<string> { ShareUrl + "?id=100c&linkId=c", ShareUrl + "?id=100a&linkId=a" }));
+            Assert.Equal(new[] { "a", "b", "c" }, showcase.ShowcaseAssetModels.Select(a => a.LinkId));
+            Assert.Equal(" is the offer.", showcase.ToDictionary()["message"]);
+        }
+
         /// <summary>The size rule: up to 75 MB may be uploaded, a byte more is refused by name while the good file passes.</summary>
         [Fact]
         public void UploadValidationRefusesAFileOverTheSizeLimit()

@@ -250,7 +250,11 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
 
             foreach (Match link in matchedLinks)
             {
-                message = message.Remove(message.IndexOf(link.Value, StringComparison.Ordinal) - 1, link.Value.Length + 1);
+                var index = message.IndexOf(link.Value, StringComparison.Ordinal);
+                if (index >= 0)
+                {
+                    message = message.Remove(Math.Max(index - 1, 0), link.Value.Length + Math.Min(index, 1));
+                }
             }
 
             return message;
