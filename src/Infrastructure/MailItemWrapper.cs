@@ -139,11 +139,13 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
             catch (System.Exception e)
             {
                 // mainViewModel is still null if the failure came before it was resolved;
-                // otherwise the loading flag is reset.
+                // otherwise the loading flag is reset. The list is not applied, so the next check queries it again.
                 if (mainViewModel != null)
                 {
                     mainViewModel.CrmViewModel.IsLoadingField = false;
                 }
+
+                Recipients = new List<string>();
                 await _telemetryService.NotifyAsync(e);
             }
         }
