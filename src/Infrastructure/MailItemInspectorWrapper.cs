@@ -377,9 +377,9 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                     MainViewModel.DeviceEventTrackingService?.Initialize(draft);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // ignore
+                ViewModelLocator.LoggerService.Log(ex, LogLevel.Error);
             }
             finally
             {

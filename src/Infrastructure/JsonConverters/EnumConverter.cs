@@ -32,6 +32,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.JsonConverters
             try
             {
                 Enum defaultValue = null;
+                enumType = Nullable.GetUnderlyingType(enumType) ?? enumType;
                 var info = enumType.GetTypeInfo();
 
                 // If several members carry the attribute, the first in Enum.GetValues order wins
@@ -53,8 +54,8 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.JsonConverters
             }
             catch (Exception)
             {
-                // Reached on a reflection failure, for example a nullable enum type, which
-                // Enum.GetValues rejects; a type with no marked member also ends with null above.
+                // Reached on a reflection failure, for example a type that is no enum; a type with
+                // no marked member also ends with null above.
                 return null;
             }
         }

@@ -38,7 +38,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Models
             set
             {
                 _name = value;
-                NotifyPropertyChanged("Title");
+                NotifyPropertyChanged("Name");
             }
         }
         public FilterTypeEnum FilterType { get; set; }
