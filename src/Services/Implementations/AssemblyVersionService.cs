@@ -58,10 +58,12 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             {
                 ObjectQuery query = new ObjectQuery("Select ChassisTypes from Win32_SystemEnclosure");
                 ManagementScope scope = new ManagementScope(@"root/cimv2");
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-
-                chassis = ((from x in searcher.Get().Cast<ManagementObject>()
-                    select x.GetPropertyValue("ChassisTypes")).FirstOrDefault());
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+                using (ManagementObjectCollection results = searcher.Get())
+                {
+                    chassis = ((from x in results.Cast<ManagementObject>()
+                        select x.GetPropertyValue("ChassisTypes")).FirstOrDefault());
+                }
             }
             catch (Exception)
             {
@@ -87,8 +89,9 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                     return "Unknown";
                 case 8:
                 case 11:
-                case 12:
-                case 13:
+                case 30:
+                case 31:
+                case 32:
                     return "Tablet";
                 case 9:
                 case 10:
