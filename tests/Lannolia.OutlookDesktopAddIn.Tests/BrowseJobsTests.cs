@@ -258,6 +258,24 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.True(File.Exists(cached));
             Assert.Equal(cached, _fixture.Resolve<IFileStorageService>().GetAsset(photo.PreviewDownloadLink));
             Assert.Equal(cached, await Logic.LoadImage(photo.PreviewDownloadLink));
+
+            // An Office type without an extension gets its own, and a download that breaks off leaves no file behind.
+            var storage = _fixture.Resolve<IFileStorageService>();
+            var name = Guid.NewGuid().ToString("N");
+            Assert.EndsWith(".xlsx", await storage.SaveAsset(new MemoryStream(new byte[] { 1 }), name, null, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"));
+            Assert.Equal(string.Empty, await storage.SaveAsset(new BrokenDownload(), name + "-broken", "png"));
+            Assert.Null(storage.GetAsset(name + "-broken"));
+        }
+
+        /// <summary>A download stream that gives some bytes and then loses its connection.</summary>
+        private sealed class BrokenDownload : MemoryStream
+        {
+            public BrokenDownload() : base(new byte[] { 1, 2, 3 })
+            {
+            }
+
+            public override int Read(byte[] buffer, int offset, int count) =>
+                Position < Length ? base.Read(buffer, offset, count) : throw new IOException("The connection was lost.");
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using System.Web;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
@@ -91,7 +93,16 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
                 using (var fileStream = File.Create(fileName))
                 {
-                    await stream.CopyToAsync(fileStream);
+                    try
+                    {
+                        await stream.CopyToAsync(fileStream);
+                    }
+                    catch (Exception)
+                    {
+                        fileStream.Dispose();
+                        File.Delete(fileName);
+                        throw;
+                    }
                 }
                
                 return fileName;
@@ -107,6 +118,12 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         private static string GetExtensionByContentType(string contentType)
         {
+            var mappedExtension = PossibleAssetExtensions.FirstOrDefault(x => MimeMapping.GetMimeMapping("asset." + x) == contentType);
+            if (mappedExtension != null && contentType != "application/octet-stream")
+            {
+                return mappedExtension;
+            }
+
             foreach (var extension in PossibleAssetExtensions)
             {
                 if (contentType.Contains(extension))
