@@ -100,6 +100,12 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             {
                 Assert.Equal(HttpStatusCode.OK, (await client.GetAsync(showcase.ShareUrl + "/0")).StatusCode);
             }
+
+            // A link whose tag carries further attributes after its address keeps them in the tag.
+            var linked = new Infrastructure.Models.Showcases.ShowcaseModel { ShareUrl = showcase.ShareUrl };
+            linked.ShowcaseAssetModels.Add(new Infrastructure.Models.Showcases.ShowcaseAssetModel { AssetId = "1002" });
+            Assert.Equal($"<a href=\"{showcase.ShareUrl}/0\" target=\"_blank\">Launch video.mp4</a>", _fixture.Resolve<IMailBodyParserService>()
+                .RemoveShareUrlParamsAndAddIndexes($"<a href=\"{showcase.ShareUrl}?id=1002&amp;linkId=7\" target=\"_blank\">Launch video.mp4</a>", linked));
         }
 
         /// <summary>J09: a showcase holding items but no catalog is not left to be finalised.</summary>

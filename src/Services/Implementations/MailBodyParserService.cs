@@ -183,8 +183,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         private static string RemoveIdParametersFromShareUrlInText(string htmlBody, string shareUrl)
         {
-            var reg = new Regex("(?:href)=[\"|']" + shareUrl + @"\?id=?(.*?)[""|'|>]+", RegexOptions.CultureInvariant | RegexOptions.Singleline);
-            return reg.Replace(htmlBody, "href=\"" + shareUrl + "\">");
+            var reg = new Regex("(?:href)=[\"|']" + shareUrl + @"\?id=?(.*?)[""|']", RegexOptions.CultureInvariant | RegexOptions.Singleline);
+            return reg.Replace(htmlBody, "href=\"" + shareUrl + "\"");
         }
     }
 }
