@@ -217,6 +217,9 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             counter.StopAndLogEvent("Settings test event");
             counter.LogEvent("Settings test event");
 
+            // An event never started (or reset) can be removed.
+            counter.RemoveEvent("Settings event never started");
+
             // One file per day and machine figures; a restart of the add-in may add one with other figures.
             var files = Directory.GetFiles(Path.Combine(PathHelper.GetAppDataLannoliaFolder(), "PerformanceCounter"), "Lannolia_*.txt");
             Assert.All(files, f => Assert.StartsWith("Outlook version: '", File.ReadLines(f).First()));

@@ -75,7 +75,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         {
             EventItem item = GetEventItem(eventName);
 
-            if (item.Stopwatch.IsRunning)
+            if (item.Stopwatch?.IsRunning == true)
             {
                 item.Stopwatch.Stop();
             }
@@ -109,7 +109,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 return true;
             }
 
-            return !item.Stopwatch.IsRunning;
+            return item.Stopwatch?.IsRunning != true;
         }
 
         public bool IsEventDefined(string eventName)
