@@ -44,7 +44,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public void Configure(string organizationId, UserModel userModel)
         {
-            if (IsConfigured)
+            if (IsConfigured || _ravenClient == null)
             {
                 return;
             }
