@@ -115,7 +115,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public void RemoveLink(Document wordDocument, string url)
         {
-            foreach (Hyperlink link in wordDocument.Hyperlinks)
+            foreach (Hyperlink link in wordDocument.Hyperlinks.Cast<Hyperlink>().ToList())
             {
                 if (string.Equals(link.Address, url))
                 {
