@@ -4,6 +4,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases;
 using Lannolia.OutlookDesktopAddIn.ViewModel;
@@ -42,5 +43,11 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
         public string UserDevice { get; set; }
 
         public List<ShowcaseOwner> ShowcaseOwners { get; set; }
+
+        /// <summary>
+        /// Set on the empty data returned when the file exists but could not be opened, so it is never saved over it.
+        /// </summary>
+        [XmlIgnore]
+        public bool IsUnreadable { get; set; }
     }
 }

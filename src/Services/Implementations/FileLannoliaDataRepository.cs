@@ -231,6 +231,9 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             {
                 _telemetryService.Notify(exception);
                 _loggerService.Log(exception, LogLevel.Error);
+
+                // A file that is there but cannot be opened is kept: no save writes this empty data over it.
+                return new LannoliaData { IsUnreadable = exception is IOException || exception is UnauthorizedAccessException };
             }
 
             return new LannoliaData();
@@ -238,18 +241,33 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         private void SaveLannoliaData(LannoliaData lannoliaData)
         {
+            if (lannoliaData.IsUnreadable)
+            {
+                return;
+            }
+
             lock (_lockObject)
             {
                 try
                 {
                     var serializer = new XmlSerializer(typeof(LannoliaData));
 
-                    var writer = new FileStream(LannoliaDataFilePath, FileMode.Create);
+                    // Written beside the file and then swapped in, so a save cut off midway leaves the last whole file.
+                    var writer = new FileStream(LannoliaDataFilePath + ".tmp", FileMode.Create);
 
                     serializer.Serialize(writer, lannoliaData);
 
                     writer.Close();
                     writer.Dispose();
+
+                    if (File.Exists(LannoliaDataFilePath))
+                    {
+                        File.Replace(LannoliaDataFilePath + ".tmp", LannoliaDataFilePath, null);
+                    }
+                    else
+                    {
+                        File.Move(LannoliaDataFilePath + ".tmp", LannoliaDataFilePath);
+                    }
                 }
                 catch (Exception exception)
                 {
