@@ -64,7 +64,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         {
             var processingOrUploadingItems = ViewModelLocator.GetCurrentWindowMainViewModel().TabsControlViewModel.ChannelNodesOnSelectedTab
                 .Any(x => (x.UploadStatus == UploadStatusEnum.Processing || x.UploadStatus == UploadStatusEnum.Uploading)
-                          && x.ChannelNode.NodeId == node.NodeId);
+                          && x.ChannelNode.NodeId == node?.NodeId);
             
             if (processingOrUploadingItems || node?.IsShareable != true)
             {

@@ -73,6 +73,11 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
             if (filesWithWrongSize.Any())
             {
+                if (stringBuilder.Length > 0)
+                {
+                    stringBuilder.AppendLine();
+                }
+
                 stringBuilder.Append(GetWrongSizeMessage(filesWithWrongSize));
             }
 
