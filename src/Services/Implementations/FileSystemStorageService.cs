@@ -118,17 +118,14 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         private static string GetExtensionByContentType(string contentType)
         {
-            var mappedExtension = PossibleAssetExtensions.FirstOrDefault(x => MimeMapping.GetMimeMapping("asset." + x) == contentType);
-            if (mappedExtension != null && contentType != "application/octet-stream")
-            {
-                return mappedExtension;
-            }
-
             foreach (var extension in PossibleAssetExtensions)
             {
                 if (contentType.Contains(extension))
                 {
-                    return extension;
+                    // A hit inside another type's text (as "doc" in an Office spreadsheet's) gives way to the extension of that type.
+                    return MimeMapping.GetMimeMapping("asset." + extension) == contentType
+                        ? extension
+                        : PossibleAssetExtensions.FirstOrDefault(x => MimeMapping.GetMimeMapping("asset." + x) == contentType) ?? extension;
                 }
             }
 
