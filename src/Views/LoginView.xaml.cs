@@ -122,8 +122,8 @@ namespace Lannolia.OutlookDesktopAddIn.Views
         
         private void CoreWebView2_WebResourceRequested(object sender, CoreWebView2WebResourceRequestedEventArgs e)
         {
-            
-            if (!string.IsNullOrEmpty(SessionRepository.CurrentSession?.AccessToken))
+            var host = new Uri(e.Request.Uri).Host;
+            if ((host.EndsWith(".lannolia.com") || host.EndsWith(".lannolia.biz")) && !string.IsNullOrEmpty(SessionRepository.CurrentSession?.AccessToken))
             {
                 e.Request.Headers.SetHeader("Authorization", $"Bearer {SessionRepository.CurrentSession?.AccessToken}");
             }
@@ -289,7 +289,8 @@ namespace Lannolia.OutlookDesktopAddIn.Views
             }
             catch (Exception e)
             {
-                ViewModel.LoggerService.Log($"CheckUriForCodeAndLogin error. Uri: {uri?.MaskSensitiveInfo()} {e}", LogLevel.Info);
+                ViewModel.LoggerService.Log($"CheckUriForCodeAndLogin error. Uri: {uri?.MaskSensitiveInfo()} {e}", LogLevel.Error);
+                CloseForm(CloseLoginFormReason.AccessApproved);
             }
         }
     }
