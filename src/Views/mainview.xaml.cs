@@ -133,7 +133,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
       try
       {
         await this._selectionSemaphore.WaitAsync();
-        await this.Dispatcher.InvokeAsync<Task>((System.Func<Task>) (async () =>
+        await await this.Dispatcher.InvokeAsync<Task>((System.Func<Task>) (async () =>
         {
           if (this.ViewModel.IsInsertingFromExperiences)
             return;
@@ -276,7 +276,8 @@ namespace Lannolia.OutlookDesktopAddIn.Views
         };
         this.StartPopupAnimation();
       }
-      System.Threading.SpinWait.SpinUntil((Func<bool>) (() => this.ActualWidth != 0.0));
+      while (this.ActualWidth == 0.0)
+        await Task.Delay(100);
       this.ViewModel.TabsControlViewModel.ChannelTabViewModel.TabWidth = this.ActualWidth;
       this.ViewModel.TabsControlViewModel.UploadTabViewModel.TabWidth = this.ActualWidth;
     }
@@ -416,7 +417,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
 
     private void OnKeyUp(object sender, KeyEventArgs e)
     {
-      if (e.Key != Key.Back)
+      if (e.Key != Key.Back || e.OriginalSource is TextBox)
         return;
       this.ViewModel.TabsControlViewModel.GetTabsList()[this.ViewModel.TabsControlViewModel.SelectedTabIndex].GoBack();
     }
