@@ -15,6 +15,7 @@ using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Devices;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Search;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
 using Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels;
+using Lannolia.OutlookDesktopAddIn.WpfControls.SuggestionsTextBox;
 using Xunit;
 
 namespace Lannolia.OutlookDesktopAddIn.Tests
@@ -226,6 +227,19 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 
             Assert.NotEmpty(await Logic.Autocomplete("pri", CancellationToken.None, new PagingParam(0u, 3u)));
             Assert.NotEmpty(await Logic.GetAutocompleteResultsFromImprovedSearch("pri", CancellationToken.None));
+
+            // A keystroke while the one before still waits for the organisation (the server held) cancels the one before.
+            Logic.ApiService.Reset();
+            var suggestions = _fixture.Resolve<ISuggestionProvider>();
+            Task<List<Suggestion>> earlier, later;
+            lock (_fixture.Server.Store.SyncRoot)
+            {
+                earlier = suggestions.GetSuggestions("pri");
+                later = suggestions.GetSuggestions("pric");
+            }
+
+            Assert.Empty(await earlier);
+            Assert.NotEmpty(await later);
 
             Assert.Equal(new[] { "2024", "pricing", "product" }, (await Logic.GetMyTags()).Select(t => t.Name));
             var categories = await _fixture.Resolve<ITagCategoriesWrapper>().BuildTagCategoriesList(await Logic.GetAllTags());

@@ -58,6 +58,7 @@ namespace Lannolia.OutlookDesktopAddIn.WpfControls.SuggestionsTextBox
                 // the earlier call returns an empty list.
                 _cancellationTokenSource?.Cancel();
                 _cancellationTokenSource = new CancellationTokenSource();
+                var cancellationToken = _cancellationTokenSource.Token;
 
                 List<Suggestion> autocompleteSuggestionList;
 
@@ -66,14 +67,14 @@ namespace Lannolia.OutlookDesktopAddIn.WpfControls.SuggestionsTextBox
                 {
                     autocompleteSuggestionList = await _lannoliaApiLogicService.GetAutocompleteResultsFromImprovedSearch(
                         searchedText,
-                        _cancellationTokenSource.Token);
+                        cancellationToken);
                 }
                 else
                 {
                     // Page 0 with a page size of 3 asks for only the first three results.
                     autocompleteSuggestionList = await _lannoliaApiLogicService.Autocomplete(
                         searchedText,
-                        _cancellationTokenSource.Token,
+                        cancellationToken,
                         new PagingParam((uint)pageNumber, (uint)pageSize));
                 }
 
