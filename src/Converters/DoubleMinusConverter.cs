@@ -9,7 +9,7 @@ namespace Lannolia.OutlookDesktopAddIn.Converters
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            var lhs = (double)values[0];
+            var lhs = values[0] != DependencyProperty.UnsetValue ? (double)values[0] : 0;
 
             for (var i = 1; i < values.Length; i++)
             {

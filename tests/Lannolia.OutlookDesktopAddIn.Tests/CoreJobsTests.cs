@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
 using Autofac;
+using Lannolia.OutlookDesktopAddIn.Converters;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.EventArguments;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
@@ -17,7 +20,8 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
 {
     /// <summary>
     /// The jobs of the core services that run here: links built and read back, upload validation, drafts and
-    /// selection tracking with the insert-button text, through the classes the container of the running add-in resolves.
+    /// selection tracking with the insert-button text, through the classes the container of the running add-in resolves;
+    /// and the width converter beneath the views.
     /// </summary>
     [Collection("AddIn")]
     public class CoreJobsTests
@@ -169,6 +173,16 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             selection.Reset();
             Assert.Equal(0, selection.SelectionCount);
             Assert.True(changes.Last().IsPluginOpening);
+        }
+
+        /// <summary>The width converter subtracts the later values from the first and skips values not yet bound, the first one too.</summary>
+        [Fact]
+        public void DoubleMinusConverterSkipsUnsetValues()
+        {
+            var converter = new DoubleMinusConverter();
+
+            Assert.Equal(70.0, converter.Convert(new[] { 100.0, DependencyProperty.UnsetValue, 30.0 }, typeof(double), null, CultureInfo.InvariantCulture));
+            Assert.Equal(0.0, converter.Convert(new[] { DependencyProperty.UnsetValue, 30.0 }, typeof(double), null, CultureInfo.InvariantCulture));
         }
 
         private static string DraftsFilePath() =>

@@ -41,6 +41,16 @@ namespace System.Windows.Controls
 	}
 }
 
+namespace System.Windows.Data
+{
+	public interface IMultiValueConverter
+	{
+		object Convert(object[] values, Type targetType, object parameter, Globalization.CultureInfo culture);
+
+		object[] ConvertBack(object value, Type[] targetTypes, object parameter, Globalization.CultureInfo culture);
+	}
+}
+
 namespace System.Windows.Controls.Primitives
 {
 	public class Popup : FrameworkElement
