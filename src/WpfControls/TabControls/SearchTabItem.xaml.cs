@@ -39,6 +39,7 @@ namespace Lannolia.OutlookDesktopAddIn.WpfControls.TabControls
 
     private void ViewLoaded(object sender, RoutedEventArgs e)
     {
+      ViewModel.SearchUpdated -= OnSearchUpdated;
       ViewModel.SearchUpdated += OnSearchUpdated;
     }
 
