@@ -127,7 +127,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(new[] { "https://acme.lannolia.biz/content", "https://help.lannolia.com" }, browser.Urls);
         }
 
-        /// <summary>Proxy settings are saved encrypted, and every client HttpClientBuilder makes goes through them; a manual proxy needs its address.</summary>
+        /// <summary>Proxy settings are saved encrypted, and every client HttpClientBuilder makes goes through them; a manual proxy needs its address; no proxy goes direct.</summary>
         [Fact]
         public void SavedProxySettingsAreTheOnesEveryClientUses()
         {
@@ -140,7 +140,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             {
                 var job = (NetworkSettingsJob)domain.CreateInstanceAndUnwrap(typeof(NetworkSettingsJob).Assembly.FullName, typeof(NetworkSettingsJob).FullName);
                 Assert.Equal(
-                    new[] { "manual without address saved: False, marked: True", "saved: True, in plain text: False", $"proxy: {_fixture.Server.Url} proxy-user proxy-secret", "answer: BadRequest" },
+                    new[] { "manual without address saved: False, marked: True", "saved: True, in plain text: False", $"proxy: {_fixture.Server.Url} proxy-user proxy-secret", "answer: BadRequest", "no proxy, answered: False" },
                     job.Run(_fixture.Server.Url));
             }
             finally
@@ -175,6 +175,17 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 {
                     results.Add($"answer: {response.StatusCode}");
                 }
+
+                // With no proxy chosen the client goes direct, even where the system names a proxy (under Mono, http_proxy).
+                network.NoProxy = true;
+                network.SaveSettings();
+                Environment.SetEnvironmentVariable("http_proxy", proxyUrl);
+                using (var client = HttpClientBuilder.CreateClient())
+                {
+                    results.Add($"no proxy, answered: {client.GetAsync("http://proxy-check.invalid/").ContinueWith(t => t.Status == TaskStatus.RanToCompletion).Result}");
+                }
+
+                Environment.SetEnvironmentVariable("http_proxy", null);
 
                 return results.ToArray();
             }

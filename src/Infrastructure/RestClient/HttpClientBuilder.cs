@@ -57,23 +57,23 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate
             };
 
-            // In Basic mode the built proxy is not used, and the handler keeps its own default
-            // proxy behaviour.
+            // In Basic mode (no proxy) the handler uses no proxy at all, not even the system
+            // default, so requests go direct as web requests do.
             if (connectionType == ConnectionType.Basic)
             {
+                clientHandler.UseProxy = false;
                 return new HttpClient(clientHandler)
                 {
                     Timeout = TimeSpan.FromMilliseconds(timeoutInMilliseconds)
                 };
             }
 
-            // These credentials go on the handler, not the proxy, and supplying a username also
-            // turns off automatic redirects.
-            if (!string.IsNullOrEmpty(username))
+            // These are the manual proxy's credentials, so they go on that proxy, never on the
+            // handler, which would offer them to the remote servers.
+            if (!string.IsNullOrEmpty(username) && connectionType == ConnectionType.Proxy && proxy != null)
             {
                 var credentials = new NetworkCredential(username, password);
-                clientHandler.Credentials = credentials;
-                clientHandler.AllowAutoRedirect = false;
+                proxy.Credentials = credentials;
             }
 
             clientHandler.Proxy = proxy;
