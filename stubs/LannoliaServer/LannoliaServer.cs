@@ -324,6 +324,12 @@ namespace Lannolia.Stubs.LannoliaServer
                 return NotFound();
             }
 
+            // A file that moved, as storage services answer: a redirect to the asset's thumbnail.
+            if (fileName == "moved.png")
+            {
+                return Redirect("thumbnail.png");
+            }
+
             if (asset?.Content != null && fileName.StartsWith("download"))
             {
                 return Bytes(200, asset.Content, ContentTypeOf(asset.Extension));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
@@ -272,6 +273,15 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.True(File.Exists(cached));
             Assert.Equal(cached, _fixture.Resolve<IFileStorageService>().GetAsset(photo.PreviewDownloadLink));
             Assert.Equal(cached, await Logic.LoadImage(photo.PreviewDownloadLink));
+
+            // Each redirect answer is released, so images that redirect never use up the connections to the host.
+            for (var i = 0; i < 3; i++)
+            {
+                using (var moved = await Logic.ApiService.LoadImageAsync(photo.PreviewDownloadLink.Replace("thumbnail.png", "moved.png")))
+                {
+                    Assert.Equal(HttpStatusCode.OK, moved?.StatusCode);
+                }
+            }
 
             // An Office type without an extension gets its own, and a download that breaks off leaves no file behind.
             var storage = _fixture.Resolve<IFileStorageService>();

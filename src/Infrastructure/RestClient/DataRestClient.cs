@@ -114,6 +114,8 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
                     var redirectUri = new Uri(requestUri, location);
                     var keepAuthorization = includeAuthorization
                         && Uri.Compare(requestUri, redirectUri, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0;
+                    // The redirect response is released so its connection goes back to the pool.
+                    response.Dispose();
                     // The redirected request carries no entity tag and no file title, so it is
                     // unconditional and its telemetry lacks the title.
                     return await DownloadImageAsync(redirectUri, null, null, keepAuthorization);
@@ -125,9 +127,14 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
             {
                 throw new NetworkException("Cannot connect a server. Network connection is not available", requestException);
             }
+            catch (WebException notModified) when ((notModified.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotModified)
+            {
+                // HttpWebRequest throws on a 304; the caller keeps its cached image on that answer.
+                return (HttpWebResponse)notModified.Response;
+            }
             catch (Exception ex)
             {
-                // Any other error, including WebException for error statuses and timeouts, is
+                // Any other error, including WebException for other error statuses and timeouts, is
                 // logged and reported with the URI, file title, method and action, and the caller
                 // gets null instead of an exception.
                 _loggerService.Log($"Cannot download image from uri '{requestUri}'", LogLevel.Error);
