@@ -1,9 +1,9 @@
 /*
  * Polls one upload ticket every 5 seconds until it completes, fails or comes back null. It then
- * disposes its timer and, unless the ticket was null, raises ProcessingEnded with the asset id,
- * ticket id and materialised path. IsFailed records the outcome. Network errors are logged and
- * polling continues. Other errors are logged and reported to telemetry, and polling also
- * continues.
+ * disposes its timer and raises ProcessingEnded once with the asset id, ticket id and
+ * materialised path (none for a null ticket). IsFailed records the outcome. Network errors are
+ * logged and polling continues. Other errors are logged and reported to telemetry, and polling
+ * also continues.
  */
 using System;
 using Lannolia.OutlookDesktopAddIn.Infrastructure;
@@ -55,17 +55,23 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                     // does not poll forever.
                     if (ticketModel == null || ticketModel.Status == TicketStatusEnum.Completed || ticketModel.Status == TicketStatusEnum.Failed)
                     {
+                        // Overlapping ticks may each see a final status: only the first ends polling.
+                        lock (Timer)
+                        {
+                            if (_isProcessingCompleted)
+                            {
+                                return;
+                            }
+                            _isProcessingCompleted = true;
+                        }
+
                         // True for a null ticket or Failed status; false only for Completed.
                         IsFailed = ticketModel == null || ticketModel.Status == TicketStatusEnum.Failed;
-                        _isProcessingCompleted = true;
                         Timer.Dispose();
 
-                        // A null ticket ends polling with IsFailed set but raises no
-                        // ProcessingEnded, so listeners waiting on the event are never notified.
-                        if (ticketModel != null)
-                        {
-                            OnProcessingEnded(ticketModel.Asset?.Id, TicketId, ticketModel.MaterialisedPath);
-                        }
+                        // A null ticket raises ProcessingEnded too, with no asset or path, so
+                        // listeners learn the upload failed.
+                        OnProcessingEnded(ticketModel?.Asset?.Id, TicketId, ticketModel?.MaterialisedPath);
                     }
                 }
                 catch (HttpRequestException)

@@ -197,6 +197,31 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(before.Count + 1, after.Count);
             Assert.Contains(after, n => n.AssetId == ticket.Asset.Id && n.MaterialisedPath == "/Offers/");
             Assert.True((await Logic.GetUserModel()).UsedSpace > user.UsedSpace);
+
+            // The ticket timers end once each, also when a slow server makes their polls overlap; a ticket the
+            // server does not know ends as failed.
+            var ended = new List<string>();
+            var timers = new List<TicketTimer>();
+            lock (_fixture.Server.Store.SyncRoot)
+            {
+                foreach (var ticketId in new[] { posted.Id, "unknown" })
+                {
+                    timers.Add(_fixture.Resolve<ITicketTimerFactory>().Create(ticketId));
+                    timers.Last().ProcessingEnded += (s, e) => { lock (ended) ended.Add($"{e.TicketId} {e.AssetId} failed: {e.Sender.IsFailed}"); };
+                }
+
+                // Long enough for two ticks, 5 seconds apart, even when the first comes only after 5 seconds.
+                Thread.Sleep(10500);
+            }
+
+            for (var i = 0; i < 40 && ended.Count < 2; i++)
+            {
+                await Task.Delay(50);
+            }
+
+            await Task.Delay(500);
+            timers.ForEach(t => t.Dispose());
+            Assert.Equal(new[] { $"{posted.Id} {ticket.Asset.Id} failed: False", "unknown  failed: True" }.OrderBy(e => e), ended.OrderBy(e => e));
         }
 
         [Fact]
