@@ -497,6 +497,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
             catch (Exception ex)
             {
                 _telemetryService.Notify(ex);
+                throw;
             }
             finally
             {
