@@ -54,9 +54,9 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
         public void Update()
         {
             // Switching Placement away and back makes the Popup recalculate its position while
-            // keeping the configured mode.
+            // keeping the configured mode; a Relative popup is switched away to Absolute.
             var placement = AssociatedObject.Placement;
-            AssociatedObject.Placement = PlacementMode.Relative;
+            AssociatedObject.Placement = placement == PlacementMode.Relative ? PlacementMode.Absolute : PlacementMode.Relative;
             AssociatedObject.Placement = placement;
         }
 

@@ -3,7 +3,7 @@
  * CleanAddinLoadTimes builds paths under the Office key of the running Outlook major version. It
  * first deletes only this add-in's value from the shared AddInLoadTimes key, then clears every
  * value under the Addins key for both the current and the older add-in name. Each helper opens its
- * key writable and returns quietly when the key is absent.
+ * key writable, returns quietly when the key is absent, and closes the key when done.
  */
 using Microsoft.Win32;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers;
@@ -29,7 +29,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RegistryEditor
 
         private void CleanAddinLoadTimeKey(string key)
         {
-            var regKey = GetRegistryKey(key);
+            using var regKey = GetRegistryKey(key);
             if (regKey == null)
             {
                 return;
@@ -46,7 +46,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RegistryEditor
 
         private void CleanAddinLoadTimeValue(string key, string valueName)
         {
-            var regKey = GetRegistryKey(key);
+            using var regKey = GetRegistryKey(key);
             if (regKey == null)
             {
                 return;
