@@ -69,11 +69,13 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
             }
 
             // These are the manual proxy's credentials, so they go on that proxy, never on the
-            // handler, which would offer them to the remote servers.
+            // handler, which would offer them to the remote servers; supplying a username also
+            // turns off automatic redirects.
             if (!string.IsNullOrEmpty(username) && connectionType == ConnectionType.Proxy && proxy != null)
             {
                 var credentials = new NetworkCredential(username, password);
                 proxy.Credentials = credentials;
+                clientHandler.AllowAutoRedirect = false;
             }
 
             clientHandler.Proxy = proxy;
