@@ -294,7 +294,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             _lannoliaDataRepository.RemoveShowcaseOwner(showcaseId);
         }
 
-        private async Task DoInitialize(CancellationToken token)
+        private async Task DoInitialize(CancellationToken token, int attempts = 3)
         {
             InitCrm();
 
@@ -309,9 +309,9 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             await LannoliaApiLogicService.GetSearchAlgorithm();
             if (userModel == null)
             {
-                if (LannoliaApiLogicService.IsLoggedIn && !token.IsCancellationRequested)
+                if (LannoliaApiLogicService.IsLoggedIn && !token.IsCancellationRequested && attempts > 1)
                 {
-                    await DoInitialize(token);
+                    await DoInitialize(token, attempts - 1);
                 }
 
                 return;
@@ -342,7 +342,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
 
             var initChannelsTabTask = _loggerService.RunAndTrackDurationAsync(TabsControlViewModel.ChannelTabViewModel.Initialize, token, string.Format(Resources.InitTabForFirstTime, Resources.Channel));
             _loggerService.Log("Loading tabs", LogLevel.Info);
-            await Task.WhenAll(initChannelsTabTask.ContinueWith(t => TabsControlViewModel.GetUploadsInitializeTabTask(token), token),
+            await Task.WhenAll(initChannelsTabTask.ContinueWith(t => TabsControlViewModel.GetUploadsInitializeTabTask(token), token).Unwrap(),
                 TabsControlViewModel.DoInitialize(token, _organizationModel));
 
             await initChannelsTabTask;

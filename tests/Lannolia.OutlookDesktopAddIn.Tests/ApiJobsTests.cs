@@ -136,7 +136,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Null(StoredSession?.AccessToken);
         }
 
-        /// <summary>When users/me gives nothing, the pane's start asks again only while the user is logged in and the start is not cancelled.</summary>
+        /// <summary>When users/me gives nothing, the pane's start asks again only while the user is logged in and the start is not cancelled, three times at most.</summary>
         [Fact]
         public async Task PaneStartStopsAskingForTheUserWhenCancelledOrLoggedOut()
         {
@@ -145,6 +145,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             try
             {
                 await StartPaneAsync(new CancellationToken(true));
+                await StartPaneAsync(CancellationToken.None);
             }
             finally
             {
