@@ -71,7 +71,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             {
                 if (selectedItem.ItemType == ItemType.Category)
                 {
-                    selectedItem.Items = SelectTags(selectedItem.Items, initialItems);
+                    SelectTags(initialItems, selectedItem.Items);
                 }
                 else if (selectedItem.IsSelected)
                 {

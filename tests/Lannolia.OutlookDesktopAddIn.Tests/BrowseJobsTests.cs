@@ -15,6 +15,7 @@ using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Devices;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Search;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
+using Lannolia.OutlookDesktopAddIn.ViewModel;
 using Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels;
 using Lannolia.OutlookDesktopAddIn.WpfControls.SuggestionsTextBox;
 using Xunit;
@@ -73,6 +74,27 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.True(tab.OpenFolderCommand.CanExecute("4001"));
             await tab.OpenFolder(await Logic.GetChannelNode("4009"));
             Assert.Equal(new[] { "Sales", "Brochures", "Regional" }, tab.PathNodes.Select(n => n.Title));
+
+            // A folder of 61 nodes: the second page, shorter than a page, is the last.
+            var nodes = _fixture.Server.Store.ChannelNodes;
+            var added = Enumerable.Range(1, 60).Select(i => new Stubs.LannoliaServer.ChannelNode { Id = (4900 + i).ToString(), ChannelId = "301", ParentId = "4009", Label = "Sheet " + i, Type = "item", AssetId = "1003", Position = 1 + i }).ToList();
+            nodes.AddRange(added);
+            try
+            {
+                await tab.OpenFolder(await Logic.GetChannelNode("4009"));
+                tab.LoadNextPageCommand.Execute(null);
+                for (var i = 0; i < 100 && tab.ChannelNodes.Count < 61; i++)
+                {
+                    await Task.Delay(50);
+                }
+
+                Assert.Equal(61, tab.ChannelNodes.Count);
+                Assert.True(tab.IsAllPagesLoaded);
+            }
+            finally
+            {
+                nodes.RemoveAll(added.Contains);
+            }
         }
 
         [Fact]
@@ -224,6 +246,44 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(new[] { $"{posted.Id} {ticket.Asset.Id} failed: False", "unknown  failed: True" }.OrderBy(e => e), ended.OrderBy(e => e));
         }
 
+        /// <summary>A file the server gives no answer for is marked failed, and does not come back as processing when the user goes into a folder and back.</summary>
+        [Fact]
+        public async Task UploadWithNoAnswerFailsAndDoesNotComeBackAsProcessing()
+        {
+            await _fixture.SignInAsync();
+            var file = Path.Combine(_fixture.DataFolder, "offer.pdf");
+            Directory.CreateDirectory(_fixture.DataFolder);
+            File.WriteAllText(file, "%PDF-1.4 offer");
+            var myUploads = _fixture.Server.Store.MyUploads;
+            var folder = new Stubs.LannoliaServer.CollectionItem { Id = "7190", Name = "Offers", MaterialisedPath = "/", IsFolder = true, CreatedAt = DateTime.UtcNow };
+            myUploads.Items.Add(folder);
+            using (var scope = _fixture.Resolve<ILifetimeScope>().BeginLifetimeScope())
+            {
+                var tab = scope.Resolve<UploadTabViewModel>();
+                // What the tab's start does before its used-space line, which needs WPF's dispatcher.
+                tab.AllChannelNodes = await Logic.GetChannelNodesForMyUploads(CancellationToken.None, myUploads.Id);
+                tab.ReturnToMyFiles();
+                tab.IsSpinnerVisible = false;
+                _fixture.Server.Stop();
+                try
+                {
+                    // Under Mono the used-space update after the uploads stops at WPF's dispatcher.
+                    await Record.ExceptionAsync(() => tab.UploadFiles(new[] { file }));
+                }
+                finally
+                {
+                    myUploads.Items.Remove(folder);
+                    _fixture.Server.Start();
+                    await Logic.ApiService.CheckNetworkConnectivityAsync();
+                }
+
+                Assert.Contains(tab.ChannelNodes, n => n.UploadStatus == UploadStatusEnum.Failed);
+                tab.OpenFolderCommand.Execute("7190");
+                tab.ReturnToFolderCommand.Execute(null);
+                Assert.False(tab.IsUploading);
+            }
+        }
+
         [Fact]
         public void UploadValidationRefusesMissingEmptyAndUnknownFiles()
         {
@@ -281,6 +341,13 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 new TagCategory { Id = "601", Name = "Topic", TagCategories = new List<TagCategory> { new TagCategory { Id = "603", Name = "Products", Tags = new List<Tag> { product } } } }
             }.ToCheckedItems();
             Assert.Same(items[0].Items.Single(), items[1].Items.Single().Items.Single());
+
+            // A tag chosen inside a category is marked in the tag list the filter starts from.
+            var initial = allTags.Select(t => new CheckedItem { Id = t.Id, Name = t.Name, ItemType = ItemType.Tag }).ToList();
+            var chosen = new CheckedItem { Id = initial[1].Id, Name = initial[1].Name, ItemType = ItemType.Tag, IsSelected = true };
+            var category = new CheckedItem { Name = "Topic", ItemType = ItemType.Category, Items = new List<CheckedItem> { chosen } };
+            var marked = _fixture.Resolve<IMultiComboBoxViewModel>().SelectTags(initial, new List<CheckedItem> { category });
+            Assert.Equal(new[] { initial[1].Id }, marked.Where(t => t.IsSelected).Select(t => t.Id));
         }
 
         [Fact]

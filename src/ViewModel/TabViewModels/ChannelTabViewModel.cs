@@ -452,7 +452,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
                 LoadImagesForChannelNodes(fetchedResult);
 
                 ChannelNodes.AddRange(fetchedResult);
-                return fetchedResult.Count < pageNumber;
+                return fetchedResult.Count < Consts.DefaultPageSize;
             }
             finally
             {
@@ -950,7 +950,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
             }
 
             var newPathNode = GetNewPathNode(nodeId);
-            var isOpenningChannel = PathNodes.Count == 1;
+            var isOpenningChannel = PathNodes.Count == 0;
             StartEvent(isOpenningChannel, newPathNode);
 
             ErrorMessage = null;

@@ -600,6 +600,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
 
             _loggerService.Log("Uploading file: Unexpected server error", LogLevel.Warn);
             channelNodeViewModel.UploadStatus = UploadStatusEnum.Failed;
+            UploadingChannelNodes.Remove(channelNodeViewModel.ChannelNode);
 
             var networkIsUp = await _lannoliaApiLogicService.ApiService.CheckNetworkConnectivityAsync();
             if (!networkIsUp)
@@ -662,7 +663,17 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
 
                 if (files != null)
                 {
-                    DispatcherHelper.UIDispatcher.Invoke(async () => { await UploadFiles(files); });
+                    DispatcherHelper.UIDispatcher.Invoke(async () =>
+                    {
+                        try
+                        {
+                            await UploadFiles(files);
+                        }
+                        catch (Exception ex)
+                        {
+                            _loggerService.Log(ex, LogLevel.Error);
+                        }
+                    });
                 }
             }
         }
