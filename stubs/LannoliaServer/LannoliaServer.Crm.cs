@@ -91,6 +91,7 @@ namespace Lannolia.Stubs.LannoliaServer
         private Result CrmSearch(Req r)
         {
             var q = (r.Query["q"] ?? "").Trim();
+            Store.Crm.Searches.Add(q);
             var types = CsvSet((r.Query["type"] ?? "").ToLowerInvariant());
             var found = Store.Crm.Entities.Where(e =>
                 (types.Count == 0 || types.Contains(e.Type.ToLowerInvariant()))

@@ -333,6 +333,8 @@ namespace Lannolia.Stubs.LannoliaServer
         /// <summary>Ruleset object returned as is with the instance.</summary>
         public JObject Ruleset { get; set; }
         public List<CrmEntityRecord> Entities { get; set; } = new List<CrmEntityRecord>();
+        /// <summary>The q of each search, in the order asked.</summary>
+        [JsonIgnore] public List<string> Searches { get; } = new List<string>();
     }
 
     public class CrmEntityRecord

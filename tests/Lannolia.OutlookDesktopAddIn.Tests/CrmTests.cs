@@ -26,7 +26,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             _fixture = fixture;
         }
 
-        /// <summary>J32: the panel reads the instance, its ruleset and the connection; typing in the search box searches after the pause.</summary>
+        /// <summary>J32: the panel reads the instance, its ruleset and the connection; typing in the search box searches after the pause, once.</summary>
         [Fact]
         public async Task PanelLoadsTheInstanceAndTypingSearchesContacts()
         {
@@ -46,6 +46,16 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 await WaitUntil(() => persons.CrmObjects.Any());
 
                 Assert.Equal("003A00000001", persons.CrmObjects.Single().Entity.Id);
+
+                // Cancelled and opened again, the popup searches once a pause.
+                persons.CancelCommand.Execute(null);
+                crm.OpenPersonObjectsPopup();
+                var searches = _fixture.Server.Store.Crm.Searches;
+                var before = searches.Count;
+                persons.SearchTextChanged("Jane");
+                await WaitUntil(() => searches.Count > before);
+                await Task.Delay(500);
+                Assert.Equal(before + 1, searches.Count);
             }
         }
 

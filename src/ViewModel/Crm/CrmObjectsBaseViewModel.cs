@@ -255,6 +255,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.Crm
         public virtual void CancelAndClose()
         {
             IsCrmPopupVisible = false;
+            TypingAssistant.Idled -= DoSearchCall;
             ApplyCommandArgs.ApplyManually = false;
             LastAppliedSelections = LastAppliedSelections ?? new List<CrmCheckedModel>();
             CrmObjects = new ObservableCollection<CrmCheckedModel>(LastAppliedSelections);

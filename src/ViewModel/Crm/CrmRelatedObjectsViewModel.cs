@@ -109,7 +109,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.Crm
 
         private List<string> GetDisablesRelatedTypes(CrmCheckedModel crmCheckedModel, CrmObjectType objectType)
         {
-            var disablesRelatedTypes = objectType?.DisablesRelatedTypes ?? new List<string>();
+            var disablesRelatedTypes = objectType?.DisablesRelatedTypes?.ToList() ?? new List<string>();
 
             if (crmCheckedModel.IsNone())
             {

@@ -235,6 +235,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.Crm
             }
             catch (Exception ex)
             {
+                _loggerService.Log(ex, LogLevel.Error);
                 if (ex.Message == InvalidTokenError)
                 {
                     TokenExpired(this, EventArgs.Empty);
