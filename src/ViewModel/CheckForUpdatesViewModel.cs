@@ -80,28 +80,33 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             IsSpinnerVisible = true;
             PopupTitle = Resources.CheckingForUpdates;
 
-            _lastAvailableVersionModel = await _lannoliaApiLogicService.GetAvailablePluginVersionAsync();
-
-            var currentVersion = _assemblyVersionService.GetCurrentVersion();
-            var lastAvailableVersion = new Version(_lastAvailableVersionModel.Version);
-
-            if (lastAvailableVersion > currentVersion)
+            try
             {
-                NewVersion = string.Format(Resources.Version, _lastAvailableVersionModel.Version);
+                _lastAvailableVersionModel = await _lannoliaApiLogicService.GetAvailablePluginVersionAsync();
+
+                var currentVersion = _assemblyVersionService.GetCurrentVersion();
+                var lastAvailableVersion = new Version(_lastAvailableVersionModel.Version);
+
+                if (lastAvailableVersion > currentVersion)
+                {
+                    NewVersion = string.Format(Resources.Version, _lastAvailableVersionModel.Version);
+                }
+                else
+                {
+                    NewVersion = string.Format(Resources.Version, currentVersion.ToString());
+                }
+
+                PopupTitle = GetPopupTitle(lastAvailableVersion, currentVersion);
+
+                IsDownloadNowButtonVisible = lastAvailableVersion > currentVersion 
+                    && EncryptionHelper.IsInstalledUsingExe();
+
+                IsDoneButtonVisible = lastAvailableVersion <= currentVersion;
             }
-            else
+            finally
             {
-                NewVersion = string.Format(Resources.Version, currentVersion.ToString());
+                IsSpinnerVisible = false;
             }
-
-            PopupTitle = GetPopupTitle(lastAvailableVersion, currentVersion);
-
-            IsDownloadNowButtonVisible = lastAvailableVersion > currentVersion 
-                && EncryptionHelper.IsInstalledUsingExe();
-
-            IsDoneButtonVisible = lastAvailableVersion <= currentVersion;
-
-            IsSpinnerVisible = false;
         }
 
         public void DownloadTheNewVersion()

@@ -219,7 +219,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
 
         private string GetNetFrameworkVersionInternal()
         {
-            var installedVersionsRegistryKey = GetLocalMachineRegistryKey(InstalledVersionsRegKeyPath);
+            using var installedVersionsRegistryKey = GetLocalMachineRegistryKey(InstalledVersionsRegKeyPath);
             if (installedVersionsRegistryKey == null)
             {
                 return "";
@@ -241,7 +241,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
 
         private string GetNetFramework4Version()
         {
-            var net4RegistryKey = GetLocalMachineRegistryKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full");
+            using var net4RegistryKey = GetLocalMachineRegistryKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full");
             if (net4RegistryKey == null)
             {
                 return "";
@@ -290,15 +290,11 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
         private string GetVstoVersionInternal()
         {
             //assuming that outlook app is 32 bit since its compatible from 32 to 64
-            var vstoRegistryKey = GetLocalMachineRegistryKey(VSTOx86RegistryKeyPath);
+            using var vstoRegistryKey = GetLocalMachineRegistryKey(VSTOx86RegistryKeyPath) ?? GetLocalMachineRegistryKey(VSTOx64RegistryKeyPath);
 
             if (vstoRegistryKey == null)
             {
-                vstoRegistryKey = GetLocalMachineRegistryKey(VSTOx64RegistryKeyPath);
-                if (vstoRegistryKey == null)
-                {
-                    return "";
-                }
+                return "";
             }
 
             var hasInformation = vstoRegistryKey.GetValueNames().ToList().Contains("Version");

@@ -109,6 +109,23 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             }
 
             Assert.Equal(new[] { "https://releases.example/outlook-desktop-plugin/1.4.0.0/setup.exe" }, browser.Urls);
+
+            // A feed whose current version is not among its versions gives no version: the spinner still stops.
+            var versions = _fixture.Server.Store.Versions;
+            versions["current"] = "1.5.0.0";
+            try
+            {
+                using (var scope = _fixture.Resolve<ILifetimeScope>().BeginLifetimeScope())
+                {
+                    var check = (CheckForUpdatesViewModel)scope.Resolve<ICheckForUpdatesViewModel>();
+                    await Record.ExceptionAsync(check.CheckForUpdates);
+                    Assert.False(check.IsSpinnerVisible);
+                }
+            }
+            finally
+            {
+                versions["current"] = "1.4.0.0";
+            }
         }
 
         /// <summary>The Settings menu's web app and help links open in the browser.</summary>
