@@ -384,7 +384,10 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             if(isUrlValid)
                 Messenger.Default.Send(new ValidUrlFormatMessage());
             else
+            {
                 Messenger.Default.Send(new InvalidUrlFormatMessage());
+                return;
+            }
 
             _browserService.OpenBrowser(PreviewBrowserLink);
         }

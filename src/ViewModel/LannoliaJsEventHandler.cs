@@ -296,7 +296,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
                 var channelNode = await _lannoliaApiLogicService.GetChannelByAppLink(eventData.Link);
 
                 var channel = ViewModelLocator.GetCurrentWindowMainViewModel()
-                    .TabsControlViewModel.ChannelTabViewModel.AllChannels.FirstOrDefault(c => c.Id == channelNode.Id);
+                    .TabsControlViewModel.ChannelTabViewModel.AllChannels.FirstOrDefault(c => c.Id == channelNode?.Id);
                 if (channel == null)
                 {
                     MessageBox.Show(Resources.CannotOpenFile);
@@ -314,7 +314,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
                 var channelNode = await _lannoliaApiLogicService.GetChannelNodeByAppLink(null, eventData.Link);
 
                 var channel = ViewModelLocator.GetCurrentWindowMainViewModel()
-                    .TabsControlViewModel.ChannelTabViewModel.AllChannels.FirstOrDefault(x => x.Id == channelNode.Channel.Id);
+                    .TabsControlViewModel.ChannelTabViewModel.AllChannels.FirstOrDefault(x => x.Id == channelNode?.Channel?.Id);
                 if (channel == null)
                 {
                     MessageBox.Show(Resources.CannotOpenFile);

@@ -207,6 +207,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             CollectionsTabViewModel.Cleanup();
             UploadTabViewModel.Cleanup();
             SearchTabViewModel.Cleanup();
+            _selectedIndexAssignTime = DateTime.MinValue;
             SelectedTabIndex = 1;
             base.Cleanup();
         }
