@@ -225,6 +225,11 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var api = Logic.ApiService;
             var online = await Logic.GetThemes();
             Assert.Equal(2, online.Count);
+            var collections = (await Logic.GetMyCollectionsAsync(CancellationToken.None)).Select(c => c.Id).ToList();
+            var pitch = (await Logic.GetCollectionAssetsAsync("702", CancellationToken.None, new PagingParam(0u, 3u))).Select(i => i.Id).ToList();
+            await Logic.GetCollectionAssetsAsync("703", CancellationToken.None, new PagingParam(0u, 3u));
+            await Logic.GetAsset("1001");
+            await Logic.GetAsset("1003");
 
             var gone = 0;
             var restored = 0;
@@ -239,6 +244,14 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 Assert.False(api.IsNetworkConnectivityAvailable);
                 Assert.Equal(1, gone);
                 Assert.Equal(online.Select(t => t.Id), offline.Select(t => t.Id));
+
+                // The cache keeps each collection page, collection and asset apart; what was never loaded is not there.
+                Assert.Equal(collections, (await Logic.GetMyCollectionsAsync(CancellationToken.None)).Select(c => c.Id));
+                Assert.Equal(pitch, (await Logic.GetCollectionAssetsAsync("702", CancellationToken.None, new PagingParam(0u, 3u))).Select(i => i.Id));
+                Assert.Equal("1001", (await Logic.GetAsset("1001")).Id);
+                Assert.Null(await api.GetCollectionItemsCountsAsync("703", CancellationToken.None));
+                api.Reset();
+                Assert.Empty(await Logic.GetMyCollectionsAsync(CancellationToken.None));
                 Assert.False(await api.CheckNetworkConnectivityAsync());
             }
             finally

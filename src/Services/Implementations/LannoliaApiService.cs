@@ -260,7 +260,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         {
             var requestUri = UriVer3.Append($"experience/view/{channelId}");
             var restClientParams = new RestClientParams() { RequestUri = requestUri };
-            var result = await DoRequestAsync(_restClient.GetAsync<ExperienceChannelSourceModel>, restClientParams);
+            var result = await DoRequestAsync(_restClient.GetAsync<ExperienceChannelSourceModel>, restClientParams, nameof(GetUrlForExperiencesChannel) + "_" + channelId);
             return result.Response;
         }
 
@@ -539,14 +539,14 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         public async Task<TicketModel> PollingTicketAsync(string ticketId)
         {
             var uriBuilder = UriVer3.Append("tickets/" + ticketId).AppendQuery("expand=asset");
-            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<TicketModel>, uriBuilder);
+            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<TicketModel>, uriBuilder, nameof(PollingTicketAsync) + "_" + ticketId);
             return result;
         }
 
         public async Task<AssetModel> GetAssetAsync(string assetId)
         {
             var uriBuilder = UriVer3.Append("assets/" + assetId);
-            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<AssetModel>, uriBuilder);
+            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<AssetModel>, uriBuilder, nameof(GetAssetAsync) + "_" + assetId);
             return result;
         }
 
@@ -628,8 +628,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
             var settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
             var restClientParams = new RestClientParams { RequestUri = uriSb, SerializerSettings = settings };
-            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<CollectionItemsResponseModel>, restClientParams, token);
-            return new Tuple<string, int>(collectionId, result.CollectionItems.Count);
+            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<CollectionItemsResponseModel>, restClientParams, token, nameof(GetCollectionItemsCountsAsync) + "_" + collectionId);
+            return result == null ? null : new Tuple<string, int>(collectionId, result.CollectionItems.Count);
         }
 
         public async Task<List<CollectionDataObject>> GetMyCollectionsIdAsync(CancellationToken token)
@@ -659,7 +659,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                     SerializerSettings = settings
                 };
 
-                pageResult = await DoRequestAsync(_restClient.GetPageAsync<CollectionDataObject>, restClientParams, default, token);
+                pageResult = await DoRequestAsync(_restClient.GetPageAsync<CollectionDataObject>, restClientParams, default, token, nameof(GetMyCollectionsIdAsync) + "_" + pageNumber)
+                    ?? new PageContent<CollectionDataObject>();
                 if (_collectionPageETags.ContainsKey(pageNumber))
                 {
                     _collectionPageETags[pageNumber] = pageResult?.ETagValue;
@@ -703,7 +704,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
             var settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
             var restClientParams = new RestClientParams { RequestUri = uri, SerializerSettings = settings };
-            var result = await DoRequestAsync(_restClient.GetPageAsync<CollectionItemDataObject>, restClientParams, pagingParams, token);
+            var result = await DoRequestAsync(_restClient.GetPageAsync<CollectionItemDataObject>, restClientParams, pagingParams, token,
+                nameof(GetCollectionAssetsAsync) + "_" + collectionId + "_" + pagingParams.PageNumber);
             return result?.Items;
         }
 
@@ -747,7 +749,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         public async Task<ChannelNode> GetChannelNodeAsync(string channelNodeId)
         {
             var uri = UriVer3.Append("channelnodes").Append(channelNodeId);
-            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<ChannelNode>, uri);
+            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<ChannelNode>, uri, nameof(GetChannelNodeAsync) + "_" + channelNodeId);
             return result;
         }
 
@@ -778,7 +780,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
             var settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
             var restClientParams = new RestClientParams { RequestUri = new Uri(uri), SerializerSettings = settings };
-            var result = await DoRequestAsync(_restClient.GetCollectionAsync<ChannelNode>, restClientParams);
+            var result = await DoRequestAsync(_restClient.GetCollectionAsync<ChannelNode>, restClientParams, nameof(GetChannelNodePathAsync) + "_" + channelId + "_" + left);
             return result;
         }
 
@@ -1235,8 +1237,12 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             }
             catch (NetworkException ex)
             {
-                // this means the network is really gone, so save the state to not run it again for every request
-                IsNetworkConnectivityAvailable = false;
+                if (ex.InnerException == null || !(ex.InnerException is TaskCanceledException) || ex.InnerException.Message == Resources.ConnectionErrorMessage)
+                {
+                    // this means the network is really gone, so save the state to not run it again for every request
+                    IsNetworkConnectivityAvailable = false;
+                }
+
                 _loggerService.Log(ex, LogLevel.Error);
                 return _apiCacheManager.RestoreFromCache<TResult>(methodName);
             }
@@ -1308,8 +1314,12 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             }
             catch (NetworkException ex)
             {
-                // this means the network is really gone, so save the state to not run it again for every request
-                IsNetworkConnectivityAvailable = false;
+                if (ex.InnerException == null || !(ex.InnerException is TaskCanceledException) || ex.InnerException.Message == Resources.ConnectionErrorMessage)
+                {
+                    // this means the network is really gone, so save the state to not run it again for every request
+                    IsNetworkConnectivityAvailable = false;
+                }
+
                 _loggerService.Log(ex, LogLevel.Error);
                 return _apiCacheManager.RestoreFromCache<TResult>(methodName);
             }
