@@ -42,7 +42,7 @@ namespace Lannolia.Stubs.LannoliaServer
         /// <summary>The ServerUrl to give the add-in, e.g. http://127.0.0.1:PORT/.</summary>
         public string Url => $"http://127.0.0.1:{Port}/";
 
-        /// <summary>Channels and collection pages answer 304 to a matching If-None-Match when set.</summary>
+        /// <summary>Channels, collection pages and files answer 304 to a matching If-None-Match when set.</summary>
         public bool UseETags { get; set; } = true;
 
         public void Start()
@@ -144,11 +144,11 @@ namespace Lannolia.Stubs.LannoliaServer
                     result = Route(request);
                 }
 
-                if (UseETags && result.UseETag && result.Status == 200 && result.Json != null)
+                if (UseETags && result.UseETag && result.Status == 200)
                 {
                     // The meta block carries the server time: the tag covers the response only.
-                    var tagged = result.Json["response"] ?? result.Json;
-                    var etag = "\"" + Hash(tagged.ToString(Formatting.None)) + "\"";
+                    var tagged = result.Json == null ? Convert.ToBase64String(result.Bytes) : (result.Json["response"] ?? result.Json).ToString(Formatting.None);
+                    var etag = "\"" + Hash(tagged) + "\"";
                     result.Headers["ETag"] = etag;
                     if (request.Header("If-None-Match") == etag)
                     {
@@ -262,7 +262,9 @@ namespace Lannolia.Stubs.LannoliaServer
 
             if (s[0] == "files" && s.Length == 3 && r.Method == "GET")
             {
-                return File(s[1], s[2]);
+                var file = File(s[1], s[2]);
+                file.UseETag = true;
+                return file;
             }
 
             var org = s[0];

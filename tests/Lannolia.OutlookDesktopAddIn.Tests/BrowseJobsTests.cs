@@ -17,6 +17,7 @@ using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Search;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
 using Lannolia.OutlookDesktopAddIn.ViewModel;
 using Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels;
+using Lannolia.OutlookDesktopAddIn.WpfControls.CustomComboBox;
 using Lannolia.OutlookDesktopAddIn.WpfControls.SuggestionsTextBox;
 using Xunit;
 
@@ -310,6 +311,8 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.Equal(new[] { "2024", "pricing", "product", "video" }, allTags.Select(t => t.Name));
             var v3 = await Logic.ImprovedSearchChannelNodes("price", new Filter(), allTags, new List<CheckedItem>());
             Assert.NotEmpty(v3.ChannelNodes);
+            var notMine = new Filter { SelectedTags = new List<TagItem> { new TagItem { Id = "504", Name = "video" } } };
+            Assert.NotNull(await Logic.ImprovedSearchChannelNodes("price", notMine, await Logic.GetMyTags(), new List<CheckedItem>()));
 
             Assert.NotEmpty(await Logic.Autocomplete("pri", CancellationToken.None, new PagingParam(0u, 3u)));
             Assert.NotEmpty(await Logic.GetAutocompleteResultsFromImprovedSearch("pri", CancellationToken.None));
@@ -365,6 +368,14 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             Assert.True(File.Exists(cached));
             Assert.Equal(cached, _fixture.Resolve<IFileStorageService>().GetAsset(photo.PreviewDownloadLink));
             Assert.Equal(cached, await Logic.LoadImage(photo.PreviewDownloadLink));
+
+            // A save that fails (a folder stands where the image goes) keeps no entity tag, so the next load downloads it.
+            var small = photo.PreviewDownloadLink + "?size=small";
+            var blocked = Path.Combine(Path.GetDirectoryName(cached), small.GetValidFileNameString() + ".png");
+            Directory.CreateDirectory(blocked);
+            Assert.Equal(string.Empty, await Logic.LoadImage(small));
+            Directory.Delete(blocked);
+            Assert.True(File.Exists(await Logic.LoadImage(small)));
 
             // Each redirect answer is released, so images that redirect never use up the connections to the host.
             for (var i = 0; i < 3; i++)

@@ -102,14 +102,15 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             {
                 if(httpResult == null) return string.Empty;
                 var contentTag = httpResult.Headers?.Get("ETag");
-                _entityTagStorage[uri]  = contentTag; 
                 
                 if (httpResult.StatusCode != HttpStatusCode.NotModified)
                 {
                     using (var stream = httpResult.GetResponseStream())
                     {
                         if (stream == null) return string.Empty;
-                        return await _fileStorageService.SaveAsset(stream, uri, extension, httpResult.ContentType);
+                        fileName = await _fileStorageService.SaveAsset(stream, uri, extension, httpResult.ContentType);
+                        if (fileName.IsNotNullOrEmpty()) _entityTagStorage[uri] = contentTag;
+                        return fileName;
                     }
                 }
             }
@@ -142,7 +143,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         {
             foreach (var tag in filter?.SelectedTags)
             {
-                tag.CategoryIds.AddRange(tags.FirstOrDefault(x => x.Id == tag.Id)?.TagCategoryIds);
+                tag.CategoryIds.AddRange(tags.FirstOrDefault(x => x.Id == tag.Id)?.TagCategoryIds ?? new List<string>());
             }
 
             var improvedSearchRequest = filter?.Convert(keywords, pagingParams);
