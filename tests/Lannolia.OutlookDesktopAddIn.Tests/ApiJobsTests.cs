@@ -252,6 +252,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
                 Assert.Null(await api.GetCollectionItemsCountsAsync("703", CancellationToken.None));
                 api.Reset();
                 Assert.Empty(await Logic.GetMyCollectionsAsync(CancellationToken.None));
+                Assert.Null(await Logic.GetUrlForExperiencesChannel("303"));
                 Assert.False(await api.CheckNetworkConnectivityAsync());
             }
             finally

@@ -261,7 +261,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             var requestUri = UriVer3.Append($"experience/view/{channelId}");
             var restClientParams = new RestClientParams() { RequestUri = requestUri };
             var result = await DoRequestAsync(_restClient.GetAsync<ExperienceChannelSourceModel>, restClientParams, nameof(GetUrlForExperiencesChannel) + "_" + channelId);
-            return result.Response;
+            return result?.Response;
         }
 
         public async Task<List<ThemeModel>> GetThemesAsync()
