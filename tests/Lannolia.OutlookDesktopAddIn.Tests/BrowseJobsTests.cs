@@ -312,7 +312,7 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
             var v3 = await Logic.ImprovedSearchChannelNodes("price", new Filter(), allTags, new List<CheckedItem>());
             Assert.NotEmpty(v3.ChannelNodes);
             var notMine = new Filter { SelectedTags = new List<TagItem> { new TagItem { Id = "504", Name = "video" } } };
-            Assert.NotNull(await Logic.ImprovedSearchChannelNodes("price", notMine, await Logic.GetMyTags(), new List<CheckedItem>()));
+            Assert.NotEmpty((await Logic.ImprovedSearchChannelNodes("price", notMine, await Logic.GetMyTags(), new List<CheckedItem>())).ChannelNodes);
 
             Assert.NotEmpty(await Logic.Autocomplete("pri", CancellationToken.None, new PagingParam(0u, 3u)));
             Assert.NotEmpty(await Logic.GetAutocompleteResultsFromImprovedSearch("pri", CancellationToken.None));
