@@ -192,7 +192,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
                 else if (Guid.TryParse(experienceEvent.Touchpoint.DestinationId, out _) ||
                          Guid.TryParse(experienceEvent.Touchpoint.SourceId, out _))
                 {
-                    DestinationPageId = experienceEvent.Touchpoint.DestinationId ?? experienceEvent.Touchpoint.SourceId;
+                    DestinationPageId = Guid.TryParse(experienceEvent.Touchpoint.DestinationId, out _) ? experienceEvent.Touchpoint.DestinationId : experienceEvent.Touchpoint.SourceId;
                     var channelNode = await _lannoliaApiLogicService.GetAsset(DestinationPageId);
                     IsPageAssetShareable = channelNode.IsShareable;
                     IsPageAssetVisible = channelNode.FileType.ToString().ToLower().Equals(AssetType.Page.ToString().ToLower());
