@@ -50,8 +50,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
         {
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                var organizationViewModel = ViewModel.NetworkSettingsViewModel;
-                ProxyPopup.DataContext = organizationViewModel;
+                ProxyPopup.DataContext = ViewModel.NetworkSettingsViewModel;
                 if (ProxyPopup.Visibility != Visibility.Visible)
                     ProxyPopup.Visibility = Visibility.Visible;
                 NetworkSettingsPopupGrid.Visibility = Visibility.Visible;
@@ -62,8 +61,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
         {
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                var organizationViewModel = ViewModel.LanguageSettingsViewModel;
-                LanguageSettingsPopup.DataContext = organizationViewModel;
+                LanguageSettingsPopup.DataContext = ViewModel.LanguageSettingsViewModel;
                 LanguageSettingsPopup.Visibility = Visibility.Visible;
             });
         }
@@ -72,8 +70,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
         {
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                var organizationViewModel = ViewModel.NoInternetConnectionViewModel;
-                NoInternetConnectionView.DataContext = organizationViewModel;
+                NoInternetConnectionView.DataContext = ViewModel.NoInternetConnectionViewModel;
                 if (NoInternetConnectionView.Visibility == Visibility.Collapsed)
                     NoInternetConnectionView.Visibility = Visibility.Visible;
                 NoInternetConnectionView.Visibility = Visibility.Visible;
