@@ -38,15 +38,15 @@ namespace Lannolia.OutlookDesktopAddIn.WpfControls.TabControls
 
     private void ChannelNodesOnSourceUpdated(object sender, DataTransferEventArgs e)
     {
-      var scrollViewer = sender as ListBox;
-      if (scrollViewer == null || scrollViewer.Items.Count <= 0)
+      var listBox = sender as ListBox;
+      if (listBox == null || listBox.Items.Count <= 0)
         return;
 
-      var lastSelected = scrollViewer.Items.Cast<ChannelNodeItemViewModel>().ToList().FirstOrDefault(i => i.ChannelNode.IsLastSelected);
+      var lastSelected = listBox.Items.Cast<ChannelNodeItemViewModel>().ToList().FirstOrDefault(i => i.ChannelNode.IsLastSelected);
       if (lastSelected != null)
-        scrollViewer.ScrollIntoView(lastSelected);
+        listBox.ScrollIntoView(lastSelected);
       else
-        scrollViewer.ScrollIntoView(scrollViewer.Items[0]);
+        listBox.ScrollIntoView(listBox.Items[0]);
     }
 
     private void ListBoxItemOnRequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
