@@ -116,8 +116,7 @@ namespace Lannolia.OutlookDesktopAddIn.WpfControls.TabControls
               item.Inlines.Add(new Bold(new Run(keyValuePair.Value)));
               break;
             case WordStyleType.Normal:
-              var run = new Run(keyValuePair.Value);
-              item.Inlines.Add(run);
+              item.Inlines.Add(new Run(keyValuePair.Value));
               break;
           }
         }
