@@ -45,29 +45,29 @@ namespace Lannolia.OutlookDesktopAddIn.Views
     static MainView()
     {
       MainView.EnsureStandardPopupAlignment();
-      SystemParameters.StaticPropertyChanged += (PropertyChangedEventHandler) ((s, e) => MainView.EnsureStandardPopupAlignment());
+      SystemParameters.StaticPropertyChanged += (s, e) => MainView.EnsureStandardPopupAlignment();
     }
 
     public MainView()
-      : this(1, (MainViewModel) null)
+      : this(1, null)
     {
     }
 
     public MainView(int selectedTabIndex, MainViewModel viewModel)
     {
       this.InitializeComponent();
-      this.DataContext = (object) viewModel;
+      this.DataContext = viewModel;
       this.RegisterNetworkEvents();
       this.SetSelectedTabIndex(selectedTabIndex);
       this.ViewModel.TabsControlViewModel.SearchTabViewModel.FilterChanged += new EventHandler(this.FilterChanged);
       this.ViewModel.TabsControlViewModel.SearchTabViewModel.PlaceholderIsVisible = false;
       this.ViewModel.AssetsInserted += new EventHandler(this.ViewModelAssetsInserted);
       this.Loaded += new RoutedEventHandler(this.ViewLoaded);
-      Messenger.Default.Register<OpenNetworkSettingsPopup>((object) this, new Action<OpenNetworkSettingsPopup>(this.OpenNetworkPopup));
-      Messenger.Default.Register<OpenLanguageSettingsPopup>((object) this, new Action<OpenLanguageSettingsPopup>(this.OpenLanguagesPopup));
-      Messenger.Default.Register<OpenCheckForUpdatesPopup>((object) this, new Action<OpenCheckForUpdatesPopup>(this.OpenCheckUpdatesPopup));
-      Messenger.Default.Register<OpenNoInternetConnectionView>((object) this, new Action<OpenNoInternetConnectionView>(this.OpenNoInternetConnection));
-      Messenger.Default.Register<SetCrmColumnsWidth>((object) this, new Action<SetCrmColumnsWidth>(this.SetCrmColumnsWidth));
+      Messenger.Default.Register<OpenNetworkSettingsPopup>(this, new Action<OpenNetworkSettingsPopup>(this.OpenNetworkPopup));
+      Messenger.Default.Register<OpenLanguageSettingsPopup>(this, new Action<OpenLanguageSettingsPopup>(this.OpenLanguagesPopup));
+      Messenger.Default.Register<OpenCheckForUpdatesPopup>(this, new Action<OpenCheckForUpdatesPopup>(this.OpenCheckUpdatesPopup));
+      Messenger.Default.Register<OpenNoInternetConnectionView>(this, new Action<OpenNoInternetConnectionView>(this.OpenNoInternetConnection));
+      Messenger.Default.Register<SetCrmColumnsWidth>(this, new Action<SetCrmColumnsWidth>(this.SetCrmColumnsWidth));
       this._selectionSemaphore = new System.Threading.SemaphoreSlim(1);
       this._debounceTimer = new DebounceDispatcher();
     }
@@ -76,11 +76,11 @@ namespace Lannolia.OutlookDesktopAddIn.Views
 
     public void SetSelectedTabIndex(int selectedTabIndex) => this.ViewModel.TabsControlViewModel.SelectedTabIndex = selectedTabIndex;
 
-    public void ResetSelection() => this.Dispatcher.Invoke((System.Action) (() =>
+    public void ResetSelection() => this.Dispatcher.Invoke(() =>
     {
-      foreach (TabItem tabItem in (IEnumerable) this.TabControl.Items)
+      foreach (TabItem tabItem in this.TabControl.Items)
       {
-        foreach (ListBox listBox in tabItem.FindVisualChildren<ListBox>().Where<ListBox>((Func<ListBox, bool>) (listBox => listBox.Items.Count > 0)).ToList<ListBox>())
+        foreach (ListBox listBox in tabItem.FindVisualChildren<ListBox>().Where<ListBox>(listBox => listBox.Items.Count > 0).ToList<ListBox>())
         {
           if (listBox.SelectionMode == SelectionMode.Multiple)
           {
@@ -95,7 +95,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
         }
       }
       this.ViewModel.ResetSelection();
-    }));
+    });
 
     public void ScrollToTheTop()
     {
@@ -133,12 +133,12 @@ namespace Lannolia.OutlookDesktopAddIn.Views
       try
       {
         await this._selectionSemaphore.WaitAsync();
-        await await this.Dispatcher.InvokeAsync<Task>((System.Func<Task>) (async () =>
+        await await this.Dispatcher.InvokeAsync<Task>(async () =>
         {
           if (this.ViewModel.IsInsertingFromExperiences)
             return;
           await this.HandleAssetSelection(selectionChangedEventArgs);
-        }));
+        });
       }
       finally
       {
@@ -150,7 +150,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
     {
       if (selectionChangedEventArgs.SelectionCount == 1 && this._lastSelectionCount < 2)
       {
-        if (this.Resources[(object) "OpenAnimation"] is Storyboard resource)
+        if (this.Resources["OpenAnimation"] is Storyboard resource)
         {
           resource.Completed -= new EventHandler(this.OpenAnimationCompleted);
           resource.Completed += new EventHandler(this.OpenAnimationCompleted);
@@ -160,7 +160,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
       }
       else if (selectionChangedEventArgs.SelectionCount == 0 && !selectionChangedEventArgs.IsPluginOpening || selectionChangedEventArgs.IsPluginOpening && this.InsertButton.Visibility == Visibility.Visible)
       {
-        if (this.Resources[(object) "CloseAnimation"] is Storyboard resource)
+        if (this.Resources["CloseAnimation"] is Storyboard resource)
         {
           resource.Completed -= new EventHandler(this.CloseAnimationCompleted);
           resource.Completed += new EventHandler(this.CloseAnimationCompleted);
@@ -175,7 +175,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
 
     private void OpenAnimationCompleted(object sender, EventArgs e) => this.InsertButton.Visibility = Visibility.Visible;
 
-    private void NetworkConnectivityRestoredEventHandler(object sender, EventArgs e) => DispatcherHelper.UIDispatcher.Invoke((System.Action) (() =>
+    private void NetworkConnectivityRestoredEventHandler(object sender, EventArgs e) => DispatcherHelper.UIDispatcher.Invoke(() =>
     {
       this.ViewModel.NoInternetConnectionViewModel.IsNetworkGone = false;
       this.NoInternetConnectionView.Visibility = Visibility.Collapsed;
@@ -184,64 +184,64 @@ namespace Lannolia.OutlookDesktopAddIn.Views
       List<string> assetsInterruptedByInternetConnection = this.ViewModel.TabsControlViewModel.UploadTabViewModel.AssetFailedByInternetConnection;
       if (assetsInterruptedByInternetConnection == null)
         return;
-      DispatcherHelper.UIDispatcher.Invoke((System.Func<Task>) (async () =>
+      DispatcherHelper.UIDispatcher.Invoke(async () =>
       {
         await this.ViewModel.TabsControlViewModel.UploadTabViewModel.UploadFiles(assetsInterruptedByInternetConnection.ToArray());
         this.ViewModel.TabsControlViewModel.UploadTabViewModel.AssetFailedByInternetConnection = new List<string>();
-      }));
+      });
       this.ViewModel.TabsControlViewModel.UploadTabViewModel.ClearFailedChannelNodes();
       this.ViewModel.TabsControlViewModel.UploadTabViewModel.ErrorMessage = null;
-    }));
+    });
 
-    private void NetworkConnectivityGoneEventHandler(object sender, EventArgs e) => DispatcherHelper.UIDispatcher.Invoke((System.Action) (() =>
+    private void NetworkConnectivityGoneEventHandler(object sender, EventArgs e) => DispatcherHelper.UIDispatcher.Invoke(() =>
     {
       this.ViewModel.NoInternetConnectionViewModel.IsNetworkGone = true;
       this.NoInternetConnectionView.Visibility = Visibility.Visible;
       this.CrmCheckbox.IsEnabled = false;
-    }));
+    });
 
-    private void OpenNoInternetConnection(OpenNoInternetConnectionView arg) => DispatcherHelper.CheckBeginInvokeOnUI((System.Action) (() =>
+    private void OpenNoInternetConnection(OpenNoInternetConnectionView arg) => DispatcherHelper.CheckBeginInvokeOnUI(() =>
     {
       NoInternetConnectionViewModel connectionViewModel = this.ViewModel.NoInternetConnectionViewModel;
-      this.NoInternetConnectionView.DataContext = (object) connectionViewModel;
+      this.NoInternetConnectionView.DataContext = connectionViewModel;
       this.NoInternetConnectionView.Visibility = Visibility.Visible;
-    }));
+    });
 
     private void OpenNetworkPopup(OpenNetworkSettingsPopup arg)
     {
-      DispatcherHelper.CheckBeginInvokeOnUI((System.Action) (() =>
+      DispatcherHelper.CheckBeginInvokeOnUI(() =>
       {
         NetworkSettingsViewModel networkSettingsViewModel = this.ViewModel.NetworkSettingsViewModel;
-        this.ProxyPopup.DataContext = (object) networkSettingsViewModel;
+        this.ProxyPopup.DataContext = networkSettingsViewModel;
         if (this.ProxyPopup.Visibility != Visibility.Visible)
           this.ProxyPopup.Visibility = Visibility.Visible;
         this.NetworkSettingsPopupGrid.Visibility = Visibility.Visible;
-      }));
+      });
     }
 
     private void OpenLanguagesPopup(OpenLanguageSettingsPopup arg)
     {
-      DispatcherHelper.CheckBeginInvokeOnUI((System.Action) (() =>
+      DispatcherHelper.CheckBeginInvokeOnUI(() =>
       {
         LanguageSettingsViewModel languageSettingsViewModel = this.ViewModel.LanguageSettingsViewModel;
-        this.LanguageSettingsPopup.DataContext = (object) languageSettingsViewModel;
+        this.LanguageSettingsPopup.DataContext = languageSettingsViewModel;
         this.LanguageSettingsPopup.Visibility = Visibility.Visible;
         this.LanguageSettingsPopupGrid.Visibility = Visibility.Visible;
         this.LanguageSettingsPopup.Focus();
         this.LanguageSettingsPopup.LanguagesCombobox.Focus();
-      }));
+      });
     }
 
     private void OpenCheckUpdatesPopup(OpenCheckForUpdatesPopup arg)
     {
       ICheckForUpdatesViewModel updatesViewModel = this.ViewModel.CheckForUpdatesViewModel;
-      this.CheckForUpdatesPopup.DataContext = (object) updatesViewModel;
-      DispatcherHelper.CheckBeginInvokeOnUI((System.Action) (() =>
+      this.CheckForUpdatesPopup.DataContext = updatesViewModel;
+      DispatcherHelper.CheckBeginInvokeOnUI(() =>
       {
         if (this.CheckForUpdatesPopup.Visibility == Visibility.Collapsed)
           this.CheckForUpdatesPopup.Visibility = Visibility.Visible;
         this.CheckForUpdatesPopupGrid.Visibility = Visibility.Visible;
-      }));
+      });
       updatesViewModel.CheckForUpdates();
     }
 
@@ -286,31 +286,31 @@ namespace Lannolia.OutlookDesktopAddIn.Views
     {
       this._index = 0;
       this.AnimationTextBox.Text = this._lines[this._index++];
-      if (!(this.Resources[(object) "LineAnimation"] is Storyboard resource))
+      if (!(this.Resources["LineAnimation"] is Storyboard resource))
         return;
-      resource.Completed += (EventHandler) ((o, args) =>
+      resource.Completed += (o, args) =>
       {
         if (this._index == this._lines.Count)
           this._index = 0;
         this.AnimationTextBox.Text = this._lines[this._index++];
         resource.Begin();
-      });
+      };
       resource.Begin();
     }
 
     private void FilterChanged(object sender, EventArgs e)
     {
       Dispatcher dispatcher = this.Dispatcher;
-      dispatcher?.Invoke((System.Action) (() => this.ScrollToTheTop()));
+      dispatcher?.Invoke(() => this.ScrollToTheTop());
     }
 
     private void ViewModelAssetsInserted(object sender, EventArgs e) => this.ResetSelection();
 
     private static void EnsureStandardPopupAlignment()
     {
-      if (!SystemParameters.MenuDropAlignment || MainView.MenuDropAlignmentField == (FieldInfo) null)
+      if (!SystemParameters.MenuDropAlignment || MainView.MenuDropAlignmentField == null)
         return;
-      MainView.MenuDropAlignmentField.SetValue((object) null, (object) false);
+      MainView.MenuDropAlignmentField.SetValue(null, false);
     }
 
     private void CleanUp()
@@ -327,7 +327,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
     {
       if (e.Source is TabControl)
       {
-        foreach (IListBoxHost addedItem in (IEnumerable) e.AddedItems)
+        foreach (IListBoxHost addedItem in e.AddedItems)
           MainView.ScrollTabItemToTop(addedItem);
       }
       this.ViewModel.TabsControlViewModel.UploadTabViewModel.TabWidth = this.ActualWidth;
@@ -412,7 +412,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
     private void SetCrmColumnsWidth(SetCrmColumnsWidth arg)
     {
       Dispatcher dispatcher = this.Dispatcher;
-      dispatcher?.Invoke((System.Func<string>) (() => this.ViewModel.CrmViewModel.PersonObjectsColumnWidth = arg.PersonObjectsEnabled ? "*" : "Auto"));
+      dispatcher?.Invoke(() => this.ViewModel.CrmViewModel.PersonObjectsColumnWidth = arg.PersonObjectsEnabled ? "*" : "Auto");
     }
 
     private void OnKeyUp(object sender, KeyEventArgs e)
@@ -422,7 +422,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
       this.ViewModel.TabsControlViewModel.GetTabsList()[this.ViewModel.TabsControlViewModel.SelectedTabIndex].GoBack();
     }
 
-    private void OnSearchClick(object sender, RoutedEventArgs routedEventArgs) => this._debounceTimer.Debounce(500, (Action<object>) (_ => this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchForAssets()), priority: DispatcherPriority.ApplicationIdle);
+    private void OnSearchClick(object sender, RoutedEventArgs routedEventArgs) => this._debounceTimer.Debounce(500, _ => this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchForAssets(), priority: DispatcherPriority.ApplicationIdle);
 
     private void SearchTextBoxOnKeyUp(object sender, KeyEventArgs e)
     {
@@ -437,13 +437,13 @@ namespace Lannolia.OutlookDesktopAddIn.Views
         if (this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchText.IsNullOrEmpty())
           this.ViewModel.TabsControlViewModel.SearchTabViewModel.PlaceholderIsVisible = true;
       }
-      this._debounceTimer.Debounce(500, (Action<object>) (async _ =>
+      this._debounceTimer.Debounce(500, async _ =>
       {
         if (e.Key == Key.Return)
           this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchForAssets();
         else
           await this.ViewModel.TabsControlViewModel.SearchTabViewModel.LoadAutocompleteHistory();
-      }), priority: DispatcherPriority.ApplicationIdle);
+      }, priority: DispatcherPriority.ApplicationIdle);
     }
 
     private async void OnSearchIconClick(object sender, MouseButtonEventArgs e)
