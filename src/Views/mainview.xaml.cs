@@ -202,8 +202,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
 
     private void OpenNoInternetConnection(OpenNoInternetConnectionView arg) => DispatcherHelper.CheckBeginInvokeOnUI(() =>
     {
-      NoInternetConnectionViewModel connectionViewModel = this.ViewModel.NoInternetConnectionViewModel;
-      this.NoInternetConnectionView.DataContext = connectionViewModel;
+      this.NoInternetConnectionView.DataContext = this.ViewModel.NoInternetConnectionViewModel;
       this.NoInternetConnectionView.Visibility = Visibility.Visible;
     });
 
@@ -211,8 +210,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
     {
       DispatcherHelper.CheckBeginInvokeOnUI(() =>
       {
-        NetworkSettingsViewModel networkSettingsViewModel = this.ViewModel.NetworkSettingsViewModel;
-        this.ProxyPopup.DataContext = networkSettingsViewModel;
+        this.ProxyPopup.DataContext = this.ViewModel.NetworkSettingsViewModel;
         if (this.ProxyPopup.Visibility != Visibility.Visible)
           this.ProxyPopup.Visibility = Visibility.Visible;
         this.NetworkSettingsPopupGrid.Visibility = Visibility.Visible;
@@ -223,8 +221,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
     {
       DispatcherHelper.CheckBeginInvokeOnUI(() =>
       {
-        LanguageSettingsViewModel languageSettingsViewModel = this.ViewModel.LanguageSettingsViewModel;
-        this.LanguageSettingsPopup.DataContext = languageSettingsViewModel;
+        this.LanguageSettingsPopup.DataContext = this.ViewModel.LanguageSettingsViewModel;
         this.LanguageSettingsPopup.Visibility = Visibility.Visible;
         this.LanguageSettingsPopupGrid.Visibility = Visibility.Visible;
         this.LanguageSettingsPopup.Focus();
@@ -300,8 +297,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
 
     private void FilterChanged(object sender, EventArgs e)
     {
-      Dispatcher dispatcher = this.Dispatcher;
-      dispatcher?.Invoke(() => this.ScrollToTheTop());
+      this.Dispatcher?.Invoke(() => this.ScrollToTheTop());
     }
 
     private void ViewModelAssetsInserted(object sender, EventArgs e) => this.ResetSelection();
@@ -411,8 +407,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
 
     private void SetCrmColumnsWidth(SetCrmColumnsWidth arg)
     {
-      Dispatcher dispatcher = this.Dispatcher;
-      dispatcher?.Invoke(() => this.ViewModel.CrmViewModel.PersonObjectsColumnWidth = arg.PersonObjectsEnabled ? "*" : "Auto");
+      this.Dispatcher?.Invoke(() => this.ViewModel.CrmViewModel.PersonObjectsColumnWidth = arg.PersonObjectsEnabled ? "*" : "Auto");
     }
 
     private void OnKeyUp(object sender, KeyEventArgs e)
