@@ -283,7 +283,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
                     await ViewModel.Login(uri);
                     var viewModel = ViewModelLocator.Resolve<MainViewModel>(Globals.ThisAddIn.GetOrCreateCurrentWrapper().Id);
                     viewModel.ErrorMessage = null;
-                    viewModel.TabsControlViewModel.SelectedTabIndex = 1;
+                    viewModel.TabsControlViewModel.SelectedTabIndex = (int)LannoliaTab.Channels;
                     CloseForm(CloseLoginFormReason.AccessApproved);
                 });
             }

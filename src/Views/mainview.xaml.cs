@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Microsoft.Web.WebView2.Wpf;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.EventArguments;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions;
 using Lannolia.OutlookDesktopAddIn.Services.Interfaces;
@@ -49,7 +50,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
     }
 
     public MainView()
-      : this(1, null)
+      : this((int) LannoliaTab.Channels, null)
     {
     }
 
@@ -333,9 +334,9 @@ namespace Lannolia.OutlookDesktopAddIn.Views
 
     private void OnGridDragEnter(object sender, DragEventArgs e)
     {
-      if (this.ViewModel.TabsControlViewModel.SelectedTabIndex == 3)
+      if (this.ViewModel.TabsControlViewModel.SelectedTabIndex == (int) LannoliaTab.Uploads)
         return;
-      this.ViewModel.TabsControlViewModel.SelectedTabIndex = 3;
+      this.ViewModel.TabsControlViewModel.SelectedTabIndex = (int) LannoliaTab.Uploads;
       this.ViewModel.TabsControlViewModel.UploadTabViewModel.ReturnToMyFiles();
     }
 
