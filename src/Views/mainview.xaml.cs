@@ -418,7 +418,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
       this.ViewModel.TabsControlViewModel.GetTabsList()[this.ViewModel.TabsControlViewModel.SelectedTabIndex].GoBack();
     }
 
-    private void OnSearchClick(object sender, RoutedEventArgs routedEventArgs) => this._debounceTimer.Debounce(500, _ => this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchForAssets(), priority: DispatcherPriority.ApplicationIdle);
+    private void OnSearchClick(object sender, RoutedEventArgs routedEventArgs) => this._debounceTimer.Debounce(Consts.DebounceTime, _ => this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchForAssets(), priority: DispatcherPriority.ApplicationIdle);
 
     private void SearchTextBoxOnKeyUp(object sender, KeyEventArgs e)
     {
@@ -433,7 +433,7 @@ namespace Lannolia.OutlookDesktopAddIn.Views
         if (this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchText.IsNullOrEmpty())
           this.ViewModel.TabsControlViewModel.SearchTabViewModel.PlaceholderIsVisible = true;
       }
-      this._debounceTimer.Debounce(500, async _ =>
+      this._debounceTimer.Debounce(Consts.DebounceTime, async _ =>
       {
         if (e.Key == Key.Return)
           this.ViewModel.TabsControlViewModel.SearchTabViewModel.SearchForAssets();
