@@ -39,11 +39,11 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.JsonConverters
                 // because of the break.
                 foreach (Enum value in Enum.GetValues(enumType))
                 {
-                    var isDefaultValue = info.GetDeclaredField(value.ToString())
+                    var defaultAttribute = info.GetDeclaredField(value.ToString())
                         .CustomAttributes
                         .FirstOrDefault(x => x.AttributeType == typeof(DefaultEnumMemberAttribute));
 
-                    if (isDefaultValue == null)
+                    if (defaultAttribute == null)
                         continue;
 
                     defaultValue = value;

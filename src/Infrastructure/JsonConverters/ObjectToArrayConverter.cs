@@ -18,22 +18,22 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.JsonConverters
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var obj = JToken.Load(reader);
+            var token = JToken.Load(reader);
 
             var returnValue = new List<string>();
 
             // Object form: each property's value becomes an entry in property order and the keys
             // are dropped, so {"a":"x","b":"y"} gives ["x","y"].
-            if (obj.Type == JTokenType.Object)
+            if (token.Type == JTokenType.Object)
             {
-                var properties = JObject.Parse(obj.ToString());
+                var properties = JObject.Parse(token.ToString());
 
                 foreach (var property in properties)
                     returnValue.Add(property.Value.ToString());
             }
 
-            else if (obj.Type == JTokenType.Array)
-                returnValue = obj.ToObject<List<string>>();
+            else if (token.Type == JTokenType.Array)
+                returnValue = token.ToObject<List<string>>();
 
             // Any other token, such as null or a single string, yields an empty list rather than
             // an error.
