@@ -197,16 +197,16 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases
             if (notShareableLockedPages.Count > 0 || notShareableFromAdmin.Count > 0)
             {
                 int numberOfAssetsNotIncluded = notShareableLockedPages.Count + notShareableAssets.Count;
-                string numberOfSelectedNodes = string.Format(Resources.NotIncludedResources, numberOfAssetsNotIncluded, selectedNodes.Count(i => !i.ChannelNode.IsUserCollection) + numberOfAssetsFromCollections) + Environment.NewLine + Environment.NewLine;
+                string notIncludedMessage = string.Format(Resources.NotIncludedResources, numberOfAssetsNotIncluded, selectedNodes.Count(i => !i.ChannelNode.IsUserCollection) + numberOfAssetsFromCollections) + Environment.NewLine + Environment.NewLine;
                 if (notShareableLockedPages.Count > 0)
                 {
-                    numberOfSelectedNodes = numberOfSelectedNodes + Resources.LockedPagesWarning + Environment.NewLine + "- " + string.Join(Environment.NewLine + "- ", notShareableLockedPages) + Environment.NewLine + Environment.NewLine;
+                    notIncludedMessage = notIncludedMessage + Resources.LockedPagesWarning + Environment.NewLine + "- " + string.Join(Environment.NewLine + "- ", notShareableLockedPages) + Environment.NewLine + Environment.NewLine;
                 }
                 if (notShareableFromAdmin.Count > 0)
                 {
-                    numberOfSelectedNodes = numberOfSelectedNodes + Resources.AdminDisabledShareFor + Environment.NewLine + "- " + string.Join(Environment.NewLine + "- ", notShareableFromAdmin);
+                    notIncludedMessage = notIncludedMessage + Resources.AdminDisabledShareFor + Environment.NewLine + "- " + string.Join(Environment.NewLine + "- ", notShareableFromAdmin);
                 }
-                return numberOfSelectedNodes;
+                return notIncludedMessage;
             }
             return string.Empty;
         }
