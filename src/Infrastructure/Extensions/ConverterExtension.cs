@@ -30,7 +30,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
             {
                 NodeId = channelResponse.RootChannelNode?.Id,
                 Title = channelResponse.Name,
-                BackgroundDownloadUrl = channelResponse.DownloadUrl?.DownloadUrl,
+                BackgroundDownloadUrl = channelResponse.Background?.DownloadUrl,
                 CoverDownloadUrl = channelResponse.Cover?.DownloadUrl,
                 FocusPointX = channelResponse.CoverFocalPointX,
                 FocusPointY = channelResponse.CoverFocalPointY,

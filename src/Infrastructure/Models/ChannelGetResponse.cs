@@ -18,10 +18,10 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Models
         #endregion
 
         /// <summary>
-        /// The JSON field named background fills this DownloadUrl property.
+        /// The JSON field named background fills this Background property.
         /// </summary>
         [JsonProperty("background")]
-        public DownloadUrlModel DownloadUrl { get; set; }
+        public DownloadUrlModel Background { get; set; }
         public DownloadUrlModel Cover { get; set; }
         public string Href { get; set; }
         public string Id { get; set; }
