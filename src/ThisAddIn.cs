@@ -91,7 +91,7 @@ namespace Lannolia.OutlookDesktopAddIn
                 TaskPane = CustomTaskPanes.Add(new LannoliaTaskPane(), Properties.Resources.PluginTitle, Application.ActiveExplorer());
                 // The mail windows' default until a mail window's pane has stored the width.
                 TaskPane.Width = Properties.Settings.Default.LannoliaAddInWidth == 0
-                    ? (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width * 0.23)
+                    ? (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width * Consts.PluginMinWidthPercentage)
                     : Properties.Settings.Default.LannoliaAddInWidth;
                 TaskPane.DockPositionRestrict = Office.MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNoChange;
             }

@@ -202,7 +202,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                 if (Properties.Settings.Default.LannoliaAddInWidth == 0)
                 {
                     Properties.Settings.Default.LannoliaAddInWidth =
-                        (int)(Screen.PrimaryScreen.WorkingArea.Width * 0.23);
+                        (int)(Screen.PrimaryScreen.WorkingArea.Width * Consts.PluginMinWidthPercentage);
                     Properties.Settings.Default.Save();
                 }
 

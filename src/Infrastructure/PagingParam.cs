@@ -22,7 +22,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
             ItemsLimit = limit;
         }
 
-        public PagingParam(uint pageNumber = 0, uint pageSize = 50)
+        public PagingParam(uint pageNumber = 0, uint pageSize = Consts.DefaultPageSize)
         {
             PageNumber = pageNumber;
             PageSize = pageSize;

@@ -35,7 +35,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                 // opens, and the caller returns before the view appears.
                 System.Threading.Tasks.Task.Factory.StartNew(() => {
                     lannoliaTaskPane.Invalidate();
-                    System.Threading.Thread.Sleep(1000);
+                    System.Threading.Thread.Sleep(Consts.Second);
                     GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Invoke(() => {
                         openViewAction.Invoke();
                         lannoliaTaskPane.ShowElementHost();

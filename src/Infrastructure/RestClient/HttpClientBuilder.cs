@@ -19,7 +19,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
         /// <summary>
         /// Defaults to a 40-second timeout.
         /// </summary>
-        public static HttpClient CreateClient(int timeoutInMilliseconds = 40000, bool logProxySettings = false)
+        public static HttpClient CreateClient(int timeoutInMilliseconds = Consts.DefaultRestClientTimeout, bool logProxySettings = false)
         {
             try
             {

@@ -37,7 +37,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
         {
             get
             {
-                var client = HttpClientBuilder.CreateClient(40000, false);
+                var client = HttpClientBuilder.CreateClient(Consts.DefaultRestClientTimeout, false);
                 AssignAuthorizationHeader(client, AuthorizationHeader);
                 client.DefaultRequestHeaders.Add("User-Agent", $"Outlook plugin v{AssemblyHelper.GetCurrentAssemblyVersion()}");
                 return client;
