@@ -39,7 +39,7 @@ namespace Lannolia.OutlookDesktopAddIn
             var viewModel = ViewModelLocator.Resolve<MainViewModel>(scopeId);
             if (!(_elementHost.Child is MainView mainView) || mainView.ViewModel != viewModel)
             {
-                _elementHost.Child = new MainView(1, viewModel);
+                _elementHost.Child = new MainView((int)LannoliaTab.Channels, viewModel);
             }
         }
 

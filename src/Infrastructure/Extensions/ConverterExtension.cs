@@ -403,7 +403,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
             {
                 SearchText = autocompleteResult.Label.Replace(";#sprtr#;", ""),
                 DisplayName = autocompleteResult.Label,
-                SuggestionType = (int) autocompleteResult.SuggestionType == 0 ? SuggestionType.Suggestion : SuggestionType.History
+                SuggestionType = autocompleteResult.SuggestionType == AutocompleteType.Content ? SuggestionType.Suggestion : SuggestionType.History
             };
         }
 

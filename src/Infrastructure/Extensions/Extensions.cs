@@ -207,15 +207,15 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
         {
             switch (tabIndex)
             {
-                case 0:
+                case (int)LannoliaTab.Recent:
                     return Resources.Recent;
-                case 1:
+                case (int)LannoliaTab.Channels:
                     return Resources.Channel;
-                case 2:
+                case (int)LannoliaTab.Collections:
                     return Resources.Collections;
-                case 3:
+                case (int)LannoliaTab.Uploads:
                     return Resources.MyFiles;
-                case 4:
+                case (int)LannoliaTab.Search:
                     return Resources.Search;
                 default:
                     return tabIndex.ToString();
