@@ -121,14 +121,14 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
 
                 // Default is checked first here, so with both flags set this returns the system
                 // default proxy, not the manual one.
-                if (Convert.ToBoolean(proxySettings.ProxyUseDefault))
+                if (proxySettings.ProxyUseDefault)
                 {
                     proxy = WebRequest.DefaultWebProxy;
                     // DefaultWebProxy is shared by the process, so setting its credentials affects
                     // every request using it.
                     proxy.Credentials = CredentialCache.DefaultCredentials;
                 }
-                else if (Convert.ToBoolean(proxySettings.ProxyUseManual)) // check to use proxy server local property
+                else if (proxySettings.ProxyUseManual) // check to use proxy server local property
                 {
                     // The false argument means local addresses are not bypassed and also go
                     // through the proxy.
