@@ -484,8 +484,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                                 _deletedShowcaseAssetModels.Clear();
                             }
 
-                            var availableShowcases = GetAvailableShowcases(collectionIdsFromLinks, assetIdsFromActualLinks);
-                            CurrentShowcase.ShowcaseAssetModels = availableShowcases;
+                            CurrentShowcase.ShowcaseAssetModels = GetAvailableShowcases(collectionIdsFromLinks, assetIdsFromActualLinks);
 
                             AddAnnotationsToLannoliaAssetModels(CurrentShowcase.ShowcaseAssetModels, MailItem);
                         }

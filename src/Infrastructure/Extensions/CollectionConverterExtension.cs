@@ -53,14 +53,13 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
             }
             catch(JsonSerializationException)
             {
-                var annotation = new List<AnnotationModel>();
                 return new CollectionItemModel
                 {
                     Id = dataObject.Id,
                     Type = dataObject.Type,
                     Name = dataObject.Name,
                     AssetPreviewUrl = dataObject.AssetPreviewUrl ?? dataObject.Asset?.PreviewDownloadLink,
-                    Annotations = annotation,
+                    Annotations = new List<AnnotationModel>(),
                     Asset = dataObject.Asset,
                     Page = dataObject.Page
                 };
@@ -154,9 +153,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
         {
             if(range == null) return false;
             var rangeOccurence = items.Count(i=> i.Asset?.Id == assetId && i.Page >=range.Item1 && i.Page <=range.Item2);
-            var notComplete = rangeOccurence != range.Item2 - range.Item1 + 1;
-
-            return notComplete;
+            return rangeOccurence != range.Item2 - range.Item1 + 1;
         }
 
         private static void AddLockedPage(List<CollectionItemModel> collectionItemModels, CollectionItemModel collectionItem, Tuple<int,int> currentRange, List<CollectionItemModel> lockedPages)

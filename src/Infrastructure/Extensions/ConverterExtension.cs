@@ -760,14 +760,12 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
             var textAfterLink = inputString.Substring(afterTextIndex);
             textAfterLink = textAfterLink.Replace("</a>", "");
 
-            var content = new OrganizationModel.LinkContent
+            return new OrganizationModel.LinkContent
             {
                 Link = link,
                 LinkText = linkText,
                 TextAfterLink = textAfterLink
             };
-
-            return content;
         }
         
         private static string RetrieveOwnerId(this System.Uri uri) {

@@ -27,8 +27,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
             var invalidCharacters = new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars());
             var regex = new Regex("[" + Regex.Escape(invalidCharacters) + "]");
 
-            currentString = regex.Replace(currentString, "");
-            return currentString;
+            return regex.Replace(currentString, "");
         }
 
         public static string GetStringConcatenateWithoutSpaces(this List<string> currentStringList)

@@ -95,9 +95,8 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers
 
         public static ulong GetAvailableMemoryVolume()
         {
-            var ci = new ComputerInfo();
             // Total installed physical memory in bytes, taken from ComputerInfo.
-            return ci.TotalPhysicalMemory;
+            return new ComputerInfo().TotalPhysicalMemory;
         }
 
         public static double GetAvailableMemoryVolumeGb()

@@ -22,9 +22,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RegistryEditor
         private RegistryKey GetRegistryKey(string basePath)
         {
             // Get a registry key to read/write.
-            RegistryKey regKey = Registry.CurrentUser.OpenSubKey(basePath, true);
-
-            return regKey;
+            return Registry.CurrentUser.OpenSubKey(basePath, true);
         }
 
         private void CleanAddinLoadTimeKey(string key)

@@ -177,8 +177,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
                 // without parsing.
                 if (response != null)
                 {
-                    var rawContent = response.Content;
-                    return ProcessResponse<TResponse>(rawContent);
+                    return ProcessResponse<TResponse>(response.Content);
                 }
                 return null;
             }

@@ -73,8 +73,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
             // turns off automatic redirects.
             if (!string.IsNullOrEmpty(username) && connectionType == ConnectionType.Proxy && proxy != null)
             {
-                var credentials = new NetworkCredential(username, password);
-                proxy.Credentials = credentials;
+                proxy.Credentials = new NetworkCredential(username, password);
                 clientHandler.AllowAutoRedirect = false;
             }
 

@@ -350,14 +350,12 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
         {
             var collectionResponse = collectionResult?.Response?.Items;
             var itemsNumber = (uint)(collectionResponse?.Count ?? 0);
-            var pageContent = new PageContent<TResponse>
+            return new PageContent<TResponse>
             {
                 PageNumber = pagingParam.PageNumber,
                 Items = collectionResponse,
                 ItemsNumber = itemsNumber
             };
-
-            return pageContent;
         }
 
         private PageSearchContent<TResponse> FormatSearchPage<TResponse>(
@@ -369,7 +367,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
             var alternativeItemsNumber = Convert.ToUInt32(searchResult?.Response?.AlternativeResults?.Count);
             string searchedQuery = searchResult?.Response?.Results?.Query;
             string alternativeQuery = searchResult?.Response?.AlternativeResults?.Query;
-            var pageSearchContent = new PageSearchContent<TResponse>
+            return new PageSearchContent<TResponse>
             {
                 PageNumber = pagingParam.PageNumber,
                 Items = collectionResponse,
@@ -378,8 +376,6 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.RestClient
                 AlternativeItemsNumber = alternativeItemsNumber,
                 AlternativeQuery = alternativeQuery
             };
-
-            return pageSearchContent;
         }
 
         private void LogRequestUri(HttpMethod method, Uri requestUri)
