@@ -75,7 +75,6 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
             _mailBodyParserService = mailBodyParserService;
             _mailItemService = mailItemService;
 
-            _mailBodyParserService = mailBodyParserService;
             _tokenSource = new CancellationTokenSource();
             checkLinkDeletingTimer.OnTick += CheckLinkDeletingTimerOnTick;
             _lannoliaApiLogicService.ApiService.UserLoggedOut += ApiService_UserLoggedOut;
