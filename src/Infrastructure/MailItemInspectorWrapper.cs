@@ -652,9 +652,9 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
 
         private void ApiService_UserLoggedOut(object sender, EventArgs e)
         {
-            foreach (KeyValuePair<Guid, Autofac.ILifetimeScope> resolveAssembly in ViewModelLocator.Scopes)
+            foreach (KeyValuePair<Guid, Autofac.ILifetimeScope> scope in ViewModelLocator.Scopes)
             {
-                var viewModel = ViewModelLocator.Resolve<MainViewModel>(resolveAssembly.Key);
+                var viewModel = ViewModelLocator.Resolve<MainViewModel>(scope.Key);
                 viewModel.Cleanup();
             }
 

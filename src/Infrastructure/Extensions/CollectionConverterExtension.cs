@@ -113,12 +113,12 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
                 return collectionItemModels;
 
             var result = new List<CollectionItemModel>();
-            var newItems = lockedPagesRanges.Select(c => new Tuple<int,int>(int.Parse(c.Split('-')[0]), int.Parse(c.Split('-')[1]))).ToList();
+            var pageRanges = lockedPagesRanges.Select(c => new Tuple<int,int>(int.Parse(c.Split('-')[0]), int.Parse(c.Split('-')[1]))).ToList();
             
             foreach (var collectionItem in collectionItemModels)
             {
                 var page = collectionItem.Page;
-                var currentRange = newItems.FirstOrDefault(r => r.Item1 <= page && r.Item2 >= page);
+                var currentRange = pageRanges.FirstOrDefault(r => r.Item1 <= page && r.Item2 >= page);
                 var isRangeNotCompleted = RangeIsNotComplete(currentRange, collectionItemModels, collectionItem.Asset.Id);
                 
                 if(currentRange == null || isRangeNotCompleted)
@@ -165,8 +165,8 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Extensions
             
             for (var i = collectionItem.Asset.RangeStart + 1; i <= collectionItem.Asset.RangeEnd; i++)
             {
-                var asset = collectionItemModels.FirstOrDefault(p => p.Page == i && p.Asset.Id == collectionItem.Asset.Id);
-                if (asset != null) collectionItem.Pages.Add(asset);
+                var pageItem = collectionItemModels.FirstOrDefault(p => p.Page == i && p.Asset.Id == collectionItem.Asset.Id);
+                if (pageItem != null) collectionItem.Pages.Add(pageItem);
             }
         }
 

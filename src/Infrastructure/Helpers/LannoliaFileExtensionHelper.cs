@@ -105,8 +105,8 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Helpers
 
             // Takes the text after the last dot of the whole string: "a.b.pdf" gives ".pdf", a
             // name with no dot gives an empty string, and "a." gives ".".
-            var fileNameWithoutPath = fileName.Split('.');
-            return fileNameWithoutPath.Length > 1 ? "." + fileNameWithoutPath[fileNameWithoutPath.Length - 1] : string.Empty;
+            var nameParts = fileName.Split('.');
+            return nameParts.Length > 1 ? "." + nameParts[nameParts.Length - 1] : string.Empty;
         }
 
         public static string GetFileType(this string filePath)
