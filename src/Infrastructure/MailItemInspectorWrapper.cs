@@ -483,7 +483,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
                                 _deletedShowcaseAssetModels.Clear();
                             }
 
-                            CurrentShowcase.ShowcaseAssetModels = GetAvailableShowcases(collectionIdsFromLinks, assetIdsFromActualLinks);
+                            CurrentShowcase.ShowcaseAssetModels = GetAvailableShowcaseAssets(collectionIdsFromLinks, assetIdsFromActualLinks);
 
                             AddAnnotationsToLannoliaAssetModels(CurrentShowcase.ShowcaseAssetModels, MailItem);
                         }
@@ -571,18 +571,18 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure
             return finalresult;
         }
 
-        private List<ShowcaseAssetModel> GetAvailableShowcases(List<string> insertedCollectionIds, List<string> insertedAssetsIds)
+        private List<ShowcaseAssetModel> GetAvailableShowcaseAssets(List<string> insertedCollectionIds, List<string> insertedAssetsIds)
         {
-            var availableShowcases = new List<ShowcaseAssetModel>();
+            var availableAssets = new List<ShowcaseAssetModel>();
             foreach (var showcaseAssetModel in CurrentShowcase.ShowcaseAssetModels)
             {
                 if (IsInsertedCollectionUrl(showcaseAssetModel, insertedCollectionIds) || IsInsertedAssetUrl(showcaseAssetModel, insertedAssetsIds))
                 {
-                    availableShowcases.Add(showcaseAssetModel);
+                    availableAssets.Add(showcaseAssetModel);
                 }
             }
 
-            return availableShowcases;
+            return availableAssets;
         }
 
         private bool IsInsertedCollectionUrl(ShowcaseAssetModel showcaseAssetModel, List<string> insertedCollectionIds)
