@@ -1,5 +1,5 @@
 /*
- * Stands in for the rest of the Word object model (the Word primary interop assembly) that the
+ * Declares the rest of the Word object model (the Word primary interop assembly) that the
  * add-in touches: the Application and Document coclass interfaces, Font, ColorFormat, Find,
  * Hyperlinks, Hyperlink and the WdUnderline and WdUnits enums. Like the types in
  * OutlookDesktopAddInWord.cs these are embedded, type-equivalent copies: each carries Word's own
