@@ -16,7 +16,7 @@ namespace Lannolia.OutlookDesktopAddIn
         /// 60000 ms, which is 60 * Second, or one minute.
         /// </summary>
         public const int DefaultRefreshDelayTimeMilliseconds = 60000;
-        public const string LoginUriForkNetworkAvailability = "https://app.example";
+        public const string LoginUriForNetworkAvailability = "https://app.example";
 
         /// <summary>
         /// 40000 ms, which is 40 seconds.
