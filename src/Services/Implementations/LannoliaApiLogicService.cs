@@ -255,23 +255,23 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                     .Select(x => x.Asset)
                     .Take(10).ToList()?.Distinct().ToList();
 
-                var personalAssets = assetModels?.Where(x => !x.IsPersonal).ToList();
-                var nonPersonalAssets = assetModels?.Where(x => x.IsPersonal).ToList();
+                var nonPersonalAssets = assetModels?.Where(x => !x.IsPersonal).ToList();
+                var personalAssets = assetModels?.Where(x => x.IsPersonal).ToList();
 
-                if (personalAssets != null && personalAssets.Any())
+                if (nonPersonalAssets != null && nonPersonalAssets.Any())
                 {
-                    var channelNodeResponse = (await _lannoliaApiService.GetChannelNodesForAssetsAsync(personalAssets, token))?.FirstOrDefault(channelNodeResponse => channelNodeResponse.Response.Items.Any());
+                    var channelNodeResponse = (await _lannoliaApiService.GetChannelNodesForAssetsAsync(nonPersonalAssets, token))?.FirstOrDefault(channelNodeResponse => channelNodeResponse.Response.Items.Any());
                     
                     channelNodes = channelNodeResponse?.Response.Items.Select(s => s.Convert()).ToList() ?? new List<ChannelNodeModel>();
                 }
                 
-                var nonPersonalChannelNodes = nonPersonalAssets.Select(ConverterExtension.Convert).ToList();
+                var personalChannelNodes = personalAssets.Select(ConverterExtension.Convert).ToList();
                
                 var visibleChannelNodeModels = new List<ChannelNodeModel>();
 
                 foreach (var assetModel in assetModels)
                 {
-                    var node = nonPersonalChannelNodes.FirstOrDefault(x => x.NodeId == assetModel.Id) ??
+                    var node = personalChannelNodes.FirstOrDefault(x => x.NodeId == assetModel.Id) ??
                                channelNodes.FirstOrDefault(x => x.AssetId == assetModel.Id);
                     if (node != null)
                     {
