@@ -127,8 +127,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public async Task<List<ChannelNode>> GetChannelNodesAsync(string channelNodeId, PagingParam pagingParam = new PagingParam())
         {
-            var channelNode = await _lannoliaApiService.GetChannelNodesOrDefaultAsync(channelNodeId, pagingParam);
-            return channelNode ?? new List<ChannelNode>();
+            var channelNodes = await _lannoliaApiService.GetChannelNodesOrDefaultAsync(channelNodeId, pagingParam);
+            return channelNodes ?? new List<ChannelNode>();
         }
 
         public async Task<SearchResultsModel> SearchChannelNodes(string keywords, Filter filter, PagingParam pagingParams = new PagingParam())
@@ -153,8 +153,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public async Task<List<Suggestion>> Autocomplete(string keywords, CancellationToken token, PagingParam pagingParams = new PagingParam())
         {
-            var suggestion = await _lannoliaApiService.AutocompleteAsync(keywords, token, pagingParams);
-            return suggestion?.Select(ConverterExtension.Convert).ToList() ?? new List<Suggestion>();
+            var suggestions = await _lannoliaApiService.AutocompleteAsync(keywords, token, pagingParams);
+            return suggestions?.Select(ConverterExtension.Convert).ToList() ?? new List<Suggestion>();
         }
 
         public async Task<List<Tag>> GetMyTags()
@@ -425,8 +425,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public async Task<List<Suggestion>> GetAutocompleteResultsFromImprovedSearch(string searchedText, CancellationToken token)
         {
-            var suggestion = await _lannoliaApiService.AutocompleteFromImprovedSearchAsync(searchedText, token);
-            return suggestion?.Select(ConverterExtension.Convert).ToList() ?? new List<Suggestion>();
+            var suggestions = await _lannoliaApiService.AutocompleteFromImprovedSearchAsync(searchedText, token);
+            return suggestions?.Select(ConverterExtension.Convert).ToList() ?? new List<Suggestion>();
         }
 
         protected void OnAssetInserted(ShowcaseModel showcaseModel)
