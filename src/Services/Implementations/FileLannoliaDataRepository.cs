@@ -89,11 +89,11 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         {
             var lannoliaData = GetLannoliaData();
 
-            var id = lannoliaData.ProcessingFiles?.FirstOrDefault(x => x.Id == ticketId);
+            var processingFile = lannoliaData.ProcessingFiles?.FirstOrDefault(x => x.Id == ticketId);
 
-            if (id != null)
+            if (processingFile != null)
             {
-                lannoliaData.ProcessingFiles.Remove(id);
+                lannoliaData.ProcessingFiles.Remove(processingFile);
                 SaveLannoliaData(lannoliaData);
             }
         }
