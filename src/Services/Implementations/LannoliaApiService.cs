@@ -624,10 +624,10 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public async Task<Tuple<string, int>> GetCollectionItemsCountsAsync(string collectionId, CancellationToken token)
         {
-            var uriSb = UriVer3.Append("collections").Append(collectionId + ".json");
+            var uri = UriVer3.Append("collections").Append(collectionId + ".json");
 
             var settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
-            var restClientParams = new RestClientParams { RequestUri = uriSb, SerializerSettings = settings };
+            var restClientParams = new RestClientParams { RequestUri = uri, SerializerSettings = settings };
             var result = await DoRequestAsync(_restClient.GetSingleItemAsync<CollectionItemsResponseModel>, restClientParams, token, nameof(GetCollectionItemsCountsAsync) + "_" + collectionId);
             return result == null ? null : new Tuple<string, int>(collectionId, result.CollectionItems.Count);
         }
@@ -755,8 +755,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public async Task<AssetViewsModelResponse> GetAssetViewsAsync(string assetViewHref)
         {
-            var restClientParams = new Uri(assetViewHref);
-            var result = await _restClient.GetAsync<AssetViewsModelResponse>(restClientParams);
+            var uri = new Uri(assetViewHref);
+            var result = await _restClient.GetAsync<AssetViewsModelResponse>(uri);
             return result.Response;
         }
 
@@ -1337,17 +1337,17 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 _lannoliaSessionId = Guid.NewGuid().ToString();
             }
 
-            var types = new List<string> { "course", "path", "pitch", "lesson" };
+            var coachingTypes = new List<string> { "course", "path", "pitch", "lesson" };
             var coachingOptions = new DataSourceRestriction()
             {
                 SourceName = "coaching",
-                FilterOptions = types.Select(x => new FilterOption() { ObjectType = x }).ToList()
+                FilterOptions = coachingTypes.Select(x => new FilterOption() { ObjectType = x }).ToList()
             };
-            var types2 = new List<string> { "audio", "document", "3d-model", "node", "page", "photo", "url", "video", "webapp" };
+            var contentTypes = new List<string> { "audio", "document", "3d-model", "node", "page", "photo", "url", "video", "webapp" };
             var contentOptions = new DataSourceRestriction()
             {
                 SourceName = "content",
-                FilterOptions = types2.Select(x => new FilterOption() { ObjectType = x }).ToList()
+                FilterOptions = contentTypes.Select(x => new FilterOption() { ObjectType = x }).ToList()
             };
 
             var improvedSearchAutocompleteRequest = new ImprovedSearchAutocompleteRequest()
