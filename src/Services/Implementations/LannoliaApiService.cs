@@ -1124,22 +1124,22 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             }
         }
 
-        private async Task<TResult> DoRequestAsync<TResult>(Func<Uri, string, string, Task<TResult>> requestFuncAsync, Uri restClientParams,
-            string invokingMethodName, string materialisedPath)
+        private async Task<TResult> DoRequestAsync<TResult>(Func<Uri, string, string, Task<TResult>> requestFuncAsync, Uri requestUri,
+            string filePath, string materialisedPath)
         {
             if (!IsInitialized)
             {
                 throw new ServiceIsNotInitializedException(this.GetType());
             }
 
-            var methodName = invokingMethodName;
+            var methodName = filePath;
 
             try
             {
                 TResult result;
                 if (IsNetworkConnectivityAvailable)
                 {
-                    result = await requestFuncAsync(restClientParams, invokingMethodName, materialisedPath);
+                    result = await requestFuncAsync(requestUri, filePath, materialisedPath);
                     _apiCacheManager.UpdateCache(methodName, result);
                 }
                 else
