@@ -1098,19 +1098,17 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 throw new ServiceIsNotInitializedException(this.GetType());
             }
 
-            var methodName = invokingMethodName;
-
             try
             {
                 TResult result;
                 if (IsNetworkConnectivityAvailable)
                 {
                     result = await requestFuncAsync(requestUri);
-                    _apiCacheManager.UpdateCache(methodName, result);
+                    _apiCacheManager.UpdateCache(invokingMethodName, result);
                 }
                 else
                 {
-                    result = _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                    result = _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
                 }
 
                 return result;
@@ -1120,7 +1118,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 // this means the network is really gone, so save the state to not run it again for every request
                 IsNetworkConnectivityAvailable = false;
                 _loggerService.Log(ex, LogLevel.Error);
-                return _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                return _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
             }
         }
 
@@ -1132,19 +1130,17 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 throw new ServiceIsNotInitializedException(this.GetType());
             }
 
-            var methodName = filePath;
-
             try
             {
                 TResult result;
                 if (IsNetworkConnectivityAvailable)
                 {
                     result = await requestFuncAsync(requestUri, filePath, materialisedPath);
-                    _apiCacheManager.UpdateCache(methodName, result);
+                    _apiCacheManager.UpdateCache(filePath, result);
                 }
                 else
                 {
-                    result = _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                    result = _apiCacheManager.RestoreFromCache<TResult>(filePath);
                 }
 
                 return result;
@@ -1154,7 +1150,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 // this means the network is really gone, so save the state to not run it again for every request
                 IsNetworkConnectivityAvailable = false;
                 _loggerService.Log(ex, LogLevel.Error);
-                return _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                return _apiCacheManager.RestoreFromCache<TResult>(filePath);
             }
         }
 
@@ -1167,15 +1163,13 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 throw new ServiceIsNotInitializedException(this.GetType());
             }
 
-            string methodName = invokingMethodName;
-
             try
             {
                 TResult result;
                 if (IsNetworkConnectivityAvailable)
                 {
                     result = await requestFuncAsync(restClientParams);
-                    _apiCacheManager.UpdateCache(methodName, result);
+                    _apiCacheManager.UpdateCache(invokingMethodName, result);
                 }
                 else
                 {
@@ -1184,7 +1178,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                         throw new NetworkException("Internet is not available");
                     }
 
-                    result = _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                    result = _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
                 }
 
                 return result;
@@ -1204,7 +1198,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                     throw;
                 }
 
-                return _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                return _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
             }
         }
 
@@ -1218,19 +1212,17 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 throw new ServiceIsNotInitializedException(this.GetType());
             }
 
-            var methodName = invokingMethodName;
-
             try
             {
                 TResult result;
                 if (IsNetworkConnectivityAvailable)
                 {
                     result = await requestFuncAsync(restClientParams, token);
-                    _apiCacheManager.UpdateCache(methodName, result);
+                    _apiCacheManager.UpdateCache(invokingMethodName, result);
                 }
                 else
                 {
-                    result = _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                    result = _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
                 }
 
                 return result;
@@ -1244,7 +1236,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 }
 
                 _loggerService.Log(ex, LogLevel.Error);
-                return _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                return _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
             }
         }
 
@@ -1258,19 +1250,17 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 throw new ServiceIsNotInitializedException(this.GetType());
             }
 
-            var methodName = invokingMethodName;
-
             try
             {
                 TResult result;
                 if (IsNetworkConnectivityAvailable)
                 {
                     result = await requestFuncAsync(restClientParams, pagingParam);
-                    _apiCacheManager.UpdateCache(methodName, result);
+                    _apiCacheManager.UpdateCache(invokingMethodName, result);
                 }
                 else
                 {
-                    result = _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                    result = _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
                 }
 
                 return result;
@@ -1280,7 +1270,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 // this means the network is really gone, so save the state to not run it again for every request
                 IsNetworkConnectivityAvailable = false;
                 _loggerService.Log(ex, LogLevel.Error);
-                return _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                return _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
             }
         }
 
@@ -1295,19 +1285,17 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 throw new ServiceIsNotInitializedException(this.GetType());
             }
 
-            var methodName = invokingMethodName;
-
             try
             {
                 TResult result;
                 if (IsNetworkConnectivityAvailable)
                 {
                     result = await requestFuncAsync(restClientParams, pagingParam, token);
-                    _apiCacheManager.UpdateCache(methodName, result);
+                    _apiCacheManager.UpdateCache(invokingMethodName, result);
                 }
                 else
                 {
-                    result = _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                    result = _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
                 }
 
                 return result;
@@ -1321,7 +1309,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 }
 
                 _loggerService.Log(ex, LogLevel.Error);
-                return _apiCacheManager.RestoreFromCache<TResult>(methodName);
+                return _apiCacheManager.RestoreFromCache<TResult>(invokingMethodName);
             }
         }
 
