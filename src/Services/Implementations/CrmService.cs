@@ -133,20 +133,16 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public async Task<List<CrmEntity>> SearchBySearchTextAsync(string searchText, string type)
         {
-            List<CrmEntity> searchResult = await Search(searchText, type);
-            return searchResult;
+            return await Search(searchText, type);
         }
 
         public async Task<List<CrmEntity>> SearchByEmailsAsync(string emails)
         {
-            List<CrmEntity> searchResult = await SearchByEmails(emails);
-            return searchResult;
+            return await SearchByEmails(emails);
         }
         public async Task<CrmSuggestionsResponse<CrmSuggestion>> GetSuggestionsBasedOnCrmObjects(List<CrmCheckedModel> selectedContacts)
         {
-            CrmSuggestionsResponse<CrmSuggestion> suggestions = await GetSuggestions(selectedContacts);
-
-            return suggestions;
+            return await GetSuggestions(selectedContacts);
         }
 
         public async Task CreateCrmTask(CrmTaskRequest crmTaskRequest)

@@ -274,15 +274,12 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
             var uri = UriVer3.Append("catalogsettings.json").AppendQuery(listRequestParams.ToArray());
 
-            var result = await DoRequestAsync(_restClient.GetCollectionAsync<ThemeModel>, uri);
-
-            return result;
+            return await DoRequestAsync(_restClient.GetCollectionAsync<ThemeModel>, uri);
         }
 
         public async Task<HttpWebResponse> LoadImageAsync(string requestUri, string entityTag = null, string fileTitle = null)
         {
-            var result = await _restClient.GetImageAsync(requestUri, entityTag, fileTitle);
-            return result;
+            return await _restClient.GetImageAsync(requestUri, entityTag, fileTitle);
         }
 
         public async Task<List<ChannelGetResponse>> GetChannelsAsync(CancellationToken token, PagingParam pagingParams = default)
@@ -324,8 +321,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 .AppendQuery(listRequestParams.ToArray())
                 .AppendPagingQuery(pagingParam);
 
-            var items = await DoRequestAsync(_restClient.GetCollectionAsync<ChannelNode>, uri, nameof(GetChannelNodesOrDefaultAsync) + "_" + channelNodeId);
-            return items;
+            return await DoRequestAsync(_restClient.GetCollectionAsync<ChannelNode>, uri, nameof(GetChannelNodesOrDefaultAsync) + "_" + channelNodeId);
         }
 
         public async Task<SearchResponseResults> SearchChannelNodesAsync(string keywords, FilterRequest filterRequest, PagingParam pagingParams = default)
@@ -525,8 +521,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             var uri = UriVer3.Append(requestUri).AppendQuery(listRequestParams.ToArray());
 
             var restClientParams = new RestClientParams { RequestUri = uri };
-            var result = await DoRequestAsync(_restClient.GetMyUploadsCollectionAsync<UploadAssetModel>, restClientParams, token);
-            return result;
+            return await DoRequestAsync(_restClient.GetMyUploadsCollectionAsync<UploadAssetModel>, restClientParams, token);
         }
 
         public async Task<AssetPostResponse> UploadFileAsync(string filePath, string materialisedPath)
@@ -539,15 +534,13 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         public async Task<TicketModel> PollingTicketAsync(string ticketId)
         {
             var uriBuilder = UriVer3.Append("tickets/" + ticketId).AppendQuery("expand=asset");
-            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<TicketModel>, uriBuilder, nameof(PollingTicketAsync) + "_" + ticketId);
-            return result;
+            return await DoRequestAsync(_restClient.GetSingleItemAsync<TicketModel>, uriBuilder, nameof(PollingTicketAsync) + "_" + ticketId);
         }
 
         public async Task<AssetModel> GetAssetAsync(string assetId)
         {
             var uriBuilder = UriVer3.Append("assets/" + assetId);
-            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<AssetModel>, uriBuilder, nameof(GetAssetAsync) + "_" + assetId);
-            return result;
+            return await DoRequestAsync(_restClient.GetSingleItemAsync<AssetModel>, uriBuilder, nameof(GetAssetAsync) + "_" + assetId);
         }
 
         public async Task<AssetV2Response> GetAssetV2Async(string assetId)
@@ -749,8 +742,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
         public async Task<ChannelNode> GetChannelNodeAsync(string channelNodeId)
         {
             var uri = UriVer3.Append("channelnodes").Append(channelNodeId);
-            var result = await DoRequestAsync(_restClient.GetSingleItemAsync<ChannelNode>, uri, nameof(GetChannelNodeAsync) + "_" + channelNodeId);
-            return result;
+            return await DoRequestAsync(_restClient.GetSingleItemAsync<ChannelNode>, uri, nameof(GetChannelNodeAsync) + "_" + channelNodeId);
         }
 
         public async Task<AssetViewsModelResponse> GetAssetViewsAsync(string assetViewHref)
@@ -780,8 +772,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
             var settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
             var restClientParams = new RestClientParams { RequestUri = new Uri(uri), SerializerSettings = settings };
-            var result = await DoRequestAsync(_restClient.GetCollectionAsync<ChannelNode>, restClientParams, nameof(GetChannelNodePathAsync) + "_" + channelId + "_" + left);
-            return result;
+            return await DoRequestAsync(_restClient.GetCollectionAsync<ChannelNode>, restClientParams, nameof(GetChannelNodePathAsync) + "_" + channelId + "_" + left);
         }
 
         public async Task<RegisterDeviceResponse> RegisterDeviceAsync(string userId, RegisterDeviceModel registerDeviceModel)
@@ -802,8 +793,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 AdditionalHeaders = additionalHeaders
             };
 
-            var result = await DoRequestAsync(_restClient.PostSingleItemAsync<RegisterDeviceResponse>, restClientParams);
-            return result;
+            return await DoRequestAsync(_restClient.PostSingleItemAsync<RegisterDeviceResponse>, restClientParams);
         }
 
         public async Task<RegisterDeviceEventResponse> RegisterDeviceEventAsync(string deviceId, RegisterDeviceEventModel deviceEventModel)
@@ -824,8 +814,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 AdditionalHeaders = additionalHeaders
             };
 
-            var result = await DoRequestAsync(_restClient.PostSingleItemAsync<RegisterDeviceEventResponse>, restClientParams);
-            return result;
+            return await DoRequestAsync(_restClient.PostSingleItemAsync<RegisterDeviceEventResponse>, restClientParams);
         }
 
         public async Task<CurrentOutlookVersionModel> GetAvailablePluginVersionAsync()
@@ -902,8 +891,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 ReThrowExceptionOnErrorCode = true
             };
 
-            var result = await DoRequestAsync(_restClient.PostSingleItemAsync<CatalogPostResponse>, restClientParams, useCache: false);
-            return result;
+            return await DoRequestAsync(_restClient.PostSingleItemAsync<CatalogPostResponse>, restClientParams, useCache: false);
         }
 
         public async Task<CatalogPostResponse> UpdateShowcaseAsync(ShowcaseModel showcaseModel)

@@ -134,11 +134,10 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
             try
             {
-                var hyperlinks = wordDocument.Range(wordDocument.Content.Start, wordDocument.Content.End)
+                return wordDocument.Range(wordDocument.Content.Start, wordDocument.Content.End)
                                              .Hyperlinks.Cast<Hyperlink>()
                                              .Select(hyperlink => hyperlink.Address)
                                              .ToList();
-                return hyperlinks;
             }
             catch (Exception exception)
             {
@@ -425,9 +424,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             var replace = WdReplace.wdReplaceAll;
 
             var missing = Type.Missing;
-            var foundTestToFind = searchRange.Find.Execute(missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, replace, missing, missing, missing, missing);
-
-            return foundTestToFind;
+            return searchRange.Find.Execute(missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, replace, missing, missing, missing, missing);
         }
 
         private static void InsertTextHyperLink(Document wordDocument, string url, string title, TextFormat textFormat = null)
