@@ -309,7 +309,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             var collectionItemsCounts = new List<Task<Tuple<string, int>>>();
             foreach (var collection in myCollections)
             {
-                if (collection.CollectionItems.Count >= 4)
+                if (collection.CollectionItems.Count >= Consts.AmountOfCollectionItemsToPreLoad)
                 {
                     collectionItemsCounts.Add(_lannoliaApiService.GetCollectionItemsCountsAsync(collection.Id, token));
                 }

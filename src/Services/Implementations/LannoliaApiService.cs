@@ -634,7 +634,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             var requestParams = new List<string>
             {
                 "fields=id,name,version,updatedAt,itemsUpdatedAt,collectionItems",
-                string.Format("expand=collectionItems(limit:{0})", 4),
+                string.Format("expand=collectionItems(limit:{0})", Consts.AmountOfCollectionItemsToPreLoad),
                 "sort=-itemsUpdatedAt,-updatedAt"
             };
 
@@ -642,7 +642,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             {
                 var requestUri = UriVer3.Append("users/me/collections.json")
                     .AppendQuery(requestParams.ToArray())
-                    .AppendPagingQuery(new PagingParam(pageNumber, 50));
+                    .AppendPagingQuery(new PagingParam(pageNumber, Consts.DefaultPageSize));
 
                 var settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
                 var restClientParams = new RestClientParams
@@ -832,7 +832,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             try
             {
                 HttpResponseMessage response;
-                using (var client = HttpClientBuilder.CreateClient(40000, false))
+                using (var client = HttpClientBuilder.CreateClient(Consts.DefaultRestClientTimeout, false))
                 {
                     response = await client.GetAsync(uri);
                 }
@@ -948,7 +948,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 : "https://api.staging.contenthub.example/v3/login/options/" + organizationSubdomain;
 
             HttpResponseMessage response;
-            using (var client = HttpClientBuilder.CreateClient(40000, false))
+            using (var client = HttpClientBuilder.CreateClient(Consts.DefaultRestClientTimeout, false))
             {
                 response = await client.GetAsync(loginOptionsEndpoint);
             }
