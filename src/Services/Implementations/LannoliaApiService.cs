@@ -1340,8 +1340,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 },
                 HighlightOption = new HighlightOption
                 {
-                    PreTag = ";#sprtr#;",
-                    PostTag = ";#sprtr#;"
+                    PreTag = Consts.SpecialHighlightCharacter,
+                    PostTag = Consts.SpecialHighlightCharacter
                 }
             };
 
