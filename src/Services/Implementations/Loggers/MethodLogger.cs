@@ -60,7 +60,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations.Loggers
             {
                 var methodName = string.Format("{0}.{1}", invocation.Method.DeclaringType, invocation.Method.Name);
                 var methodArguments = "";
-                foreach (var arg in (object[])invocation.Arguments)
+                foreach (var arg in invocation.Arguments)
                 {
                     var serializedArg = "";
                     try
