@@ -392,8 +392,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
                 if (ReplaceText255(searchRange, subText, string.Empty))
                 {
-                    var extraEndLettersToMove = lengthOfCurrentTextSet;
-                    searchRange.MoveEnd(WdUnits.wdCharacter, extraEndLettersToMove);
+                    searchRange.MoveEnd(WdUnits.wdCharacter, lengthOfCurrentTextSet);
                 }
                 else
                 {
