@@ -19,7 +19,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
     public class SelectionTrackingService : ISelectionTrackingService
     {
-        private readonly List<ChannelNodeItemWithKey> _selectedItemsDict = new List<ChannelNodeItemWithKey>();
+        private readonly List<ChannelNodeItemWithKey> _selectedItems = new List<ChannelNodeItemWithKey>();
 
         /// <summary>
         ///     Notify the subscribers that the underlying selection has changed
@@ -39,10 +39,10 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
             if (isSelectedEntireCollection)
             {
-                var collectionNode = _selectedItemsDict.FirstOrDefault(x => x.Key == nodeId);
+                var collectionNode = _selectedItems.FirstOrDefault(x => x.Key == nodeId);
                 if (collectionNode != null)
                 {
-                    _selectedItemsDict.Remove(collectionNode);
+                    _selectedItems.Remove(collectionNode);
                 }
             }
 
@@ -51,7 +51,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 return;
             }
 
-            _selectedItemsDict.Add(new ChannelNodeItemWithKey
+            _selectedItems.Add(new ChannelNodeItemWithKey
             {
                 ChannelNodeItemViewModel = channelNodeViewModel,
                 Key = nodeId
@@ -116,17 +116,17 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
 
         public List<ChannelNodeItemViewModel> GetSelectedNodes()
         {
-            return _selectedItemsDict.Select(x => x.ChannelNodeItemViewModel).Where(i => i.IsChecked.HasValue).ToList();
+            return _selectedItems.Select(x => x.ChannelNodeItemViewModel).Where(i => i.IsChecked.HasValue).ToList();
         }
 
         public void Reset()
         {
-            _selectedItemsDict.Clear();
+            _selectedItems.Clear();
             OnSelectionChanged(SelectionCount, true);
         }
 
         public int SelectionCount 
-            => _selectedItemsDict.Count(i => i.ChannelNodeItemViewModel.IsChecked.HasValue);
+            => _selectedItems.Count(i => i.ChannelNodeItemViewModel.IsChecked.HasValue);
 
         private void ItemDeselected(string nodeId)
         {
@@ -135,10 +135,10 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 return;
             }
 
-            var node = _selectedItemsDict.FirstOrDefault(x => x.Key == nodeId);
+            var node = _selectedItems.FirstOrDefault(x => x.Key == nodeId);
             if (node != null)
             {
-                _selectedItemsDict.Remove(node);
+                _selectedItems.Remove(node);
             }
 
             OnSelectionChanged(SelectionCount);
@@ -151,9 +151,9 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
                 return false;
             }
 
-            if (_selectedItemsDict.Any(x => x.Key == nodeId))
+            if (_selectedItems.Any(x => x.Key == nodeId))
             {
-                var item = _selectedItemsDict.FirstOrDefault(i => i.Key == nodeId);
+                var item = _selectedItems.FirstOrDefault(i => i.Key == nodeId);
 
                 if (item != null)
                 {
