@@ -63,7 +63,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
       Task<bool> ValidateOrganization(string[] orgSubdomains);
       Task<List<Suggestion>> GetAutocompleteResultsFromImprovedSearch(string searchedText,
          CancellationToken token);
-      Task<AssetViewsModelResponse> GetAssetViews(string assetId);
+      Task<AssetViewsModelResponse> GetAssetViews(string assetViewHref);
       Task<AlogrithmResult> GetSearchAlgorithm();
    }
 }

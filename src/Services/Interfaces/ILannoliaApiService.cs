@@ -52,7 +52,7 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
       Task<AssetPostResponse> UploadFileAsync(string filePath, string materialisedPath);
       Task<TicketModel> PollingTicketAsync(string ticketId);
       Task<AssetModel> GetAssetAsync(string assetId);
-      Task<AssetViewsModelResponse> GetAssetViewsAsync(string assetId);
+      Task<AssetViewsModelResponse> GetAssetViewsAsync(string assetViewHref);
       Task<AssetV2Response> GetAssetV2Async(string assetId);
       Task<List<CollectionResponseBody<ChannelNode>>> GetChannelNodesForAssetsAsync(IList<AssetModel> assets, CancellationToken token);
       Task<Tuple<string, int>> GetCollectionItemsCountsAsync(string collectionId, CancellationToken token);

@@ -10,8 +10,8 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Interfaces
       void SaveLastThemeId(string themeId);
       string GetDeviceId();
       string GetUserDevice();
-      void SaveDeviceIdAndUserModel(string deviceId, string userModel);
-      void AddProcessingFile(IdNameModel assetPostResponse);
+      void SaveDeviceIdAndUserModel(string deviceId, string userDevice);
+      void AddProcessingFile(IdNameModel file);
       void RemoveProcessingFile(string ticketId);
       void ClearProcessingFiles();
       List<IdNameModel> GetAllProcessingFiles();
