@@ -768,10 +768,10 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             UpdateInsertButtonCommandExecuted();
             switch (message.TabIndex)
             {
-                case 1:
+                case (int)LannoliaTab.Channels:
                     TabsControlViewModel.ChannelTabViewModel.ErrorMessage = null;
                     break;
-                case 3:
+                case (int)LannoliaTab.Uploads:
                     TabsControlViewModel.UploadTabViewModel.ClearFailedChannelNodes();
                     TabsControlViewModel.UploadTabViewModel.ErrorMessage = null;
                     break;

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;
+using Lannolia.OutlookDesktopAddIn.Infrastructure.Enums;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.EventArguments;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models;
 using Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Organization;
@@ -109,21 +110,21 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
 
                 switch (value)
                 {
-                    case 1:
+                    case (int)LannoliaTab.Channels:
                         if (ChannelTabViewModel.ReturnToFolderCommand.CanExecute(null))
                         {
                             ChannelTabViewModel.ReturnToFolderCommand.Execute(null);
                         }
 
                         break;
-                    case 2:
+                    case (int)LannoliaTab.Collections:
                         if (CollectionsTabViewModel.ReturnToCollectionsCommand.CanExecute(null))
                         {
                             CollectionsTabViewModel.ReturnToCollectionsCommand.Execute(null);
                         }
 
                         break;
-                    case 3:
+                    case (int)LannoliaTab.Uploads:
                         if (UploadTabViewModel.ReturnToFolderCommand.CanExecute(null))
                         {
                             UploadTabViewModel.ReturnToFolderCommand.Execute(null);
@@ -151,7 +152,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
                 });
 
                 _selectedIndexAssignTime = DateTime.Now;
-                IsUploadsTabSelected = (value == 3) && !SearchTabViewModel.SearchTabIsActive;
+                IsUploadsTabSelected = (value == (int)LannoliaTab.Uploads) && !SearchTabViewModel.SearchTabIsActive;
             }
         }
 
@@ -208,7 +209,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             UploadTabViewModel.Cleanup();
             SearchTabViewModel.Cleanup();
             _selectedIndexAssignTime = DateTime.MinValue;
-            SelectedTabIndex = 1;
+            SelectedTabIndex = (int)LannoliaTab.Channels;
             base.Cleanup();
         }
 
@@ -269,15 +270,15 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
         {
             switch (SelectedTabIndex)
             {
-                case 0:
+                case (int)LannoliaTab.Recent:
                     return RecentTabViewModel.ChannelNodes;
-                case 1:
+                case (int)LannoliaTab.Channels:
                     return ChannelTabViewModel.ChannelNodes;
-                case 2:
+                case (int)LannoliaTab.Collections:
                     return CollectionsTabViewModel.ChannelNodes;
-                case 3:
+                case (int)LannoliaTab.Uploads:
                     return UploadTabViewModel.ChannelNodes;
-                case 4:
+                case (int)LannoliaTab.Search:
                     return SearchTabViewModel.ChannelNodes;
                 default:
                     return new ObservableCollection<ChannelNodeItemViewModel>();
@@ -300,13 +301,13 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             ChannelTabViewModel.IsInitializing = true;
             ChannelTabViewModel.IsSpinnerVisible = true;
             ChannelTabViewModel.ChannelNodes.Clear();
-            SelectedTabIndex = 1;
+            SelectedTabIndex = (int)LannoliaTab.Channels;
             await ChannelTabViewModel.OpenFolderFromSearchTab(arg.NodeId);
         }
 
         private void SearchTabViewModelOnSearchTabActivation(object sender, bool searchTabIsActive)
         {
-            IsUploadsTabSelected = (SelectedTabIndex == 3) && !searchTabIsActive;
+            IsUploadsTabSelected = (SelectedTabIndex == (int)LannoliaTab.Uploads) && !searchTabIsActive;
         }
 
         bool ITabsControlViewModel.IsInDesignMode => IsInDesignMode;
