@@ -724,7 +724,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
         {
             var channelNodes = await _lannoliaApiLogicService.GetChannelNodesAsync(
                 nodeId,
-                new PagingParam(pageNumber, 50u));
+                new PagingParam(pageNumber, Consts.DefaultPageSize));
 
             return GetChannelChildNodesObservableCollection(channelNodes);
         }

@@ -333,7 +333,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
             for (int i = 0; i < channelNodes.Count; i++)
             {
                 // Load 4 assets of each collection concurrently
-                foreach (var collectionItem in CollectionModels[i].CollectionItems.Take(4))
+                foreach (var collectionItem in CollectionModels[i].CollectionItems.Take(Consts.AmountOfCollectionItemsToPreLoad))
                 {
                     tasks.Add(LoadImage(collectionItem.AssetPreviewUrl, collectionItem.Name));
                 }
@@ -346,7 +346,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
                 var channelNode = channelNodes[i];
                 var localImages = new List<string>();
 
-                foreach (var item in CollectionModels[i].CollectionItems.Take(4))
+                foreach (var item in CollectionModels[i].CollectionItems.Take(Consts.AmountOfCollectionItemsToPreLoad))
                 {
                     // Call the collection again which load the cached image from `tasks` captured above
                     var localImage = await LoadImage(item.AssetPreviewUrl, item.Name);

@@ -137,12 +137,12 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels.Abstractions
 
         public virtual bool IsRefreshRequired()
         {
-            return LastRefreshTime.IsRefreshRequired(60000);
+            return LastRefreshTime.IsRefreshRequired(Consts.DefaultRefreshDelayTimeMilliseconds);
         }
 
         public async Task RefreshAsync()
         {
-            if (LastRefreshTime.IsRefreshRequired(60000) == false)
+            if (LastRefreshTime.IsRefreshRequired(Consts.DefaultRefreshDelayTimeMilliseconds) == false)
             {
                 return;
             }
