@@ -51,8 +51,8 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             if (IsInDesignMode)
             {
                 SearchTabViewModel = new SearchTabViewModel();
-                ((SearchTabViewModel)SearchTabViewModel).SearchPopupIsVisible = false;
-                ((SearchTabViewModel)SearchTabViewModel).IsFiltersPopupOpened = true;
+                SearchTabViewModel.SearchPopupIsVisible = false;
+                SearchTabViewModel.IsFiltersPopupOpened = true;
                 SearchTabViewModel.SearchText = string.Empty;
                 ChannelTabViewModel = new ChannelTabViewModel();
             }
