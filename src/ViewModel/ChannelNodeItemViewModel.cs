@@ -555,8 +555,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
                 };
 
                 MainViewModel.IsPluginEnabled = false;
-                var result = AssetDialog.ShowDialog() ?? false;
-                return result;
+                return AssetDialog.ShowDialog() ?? false;
             }
 
             return false;
@@ -572,8 +571,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
 
             if (ChannelNode.Type.ToLower().Equals(AssetType.Page.ToString().ToLower()))
             {
-                string t_BaseAddress = $"https://{SessionRepository.CurrentSession.Organization}.lannolia.biz";
-                ChannelNode.Downloadlink = $"{t_BaseAddress}/page/#/{ChannelNode.AssetId}"; // This is the downloadlink of page assets
+                ChannelNode.Downloadlink = $"https://{SessionRepository.CurrentSession.Organization}.lannolia.biz/page/#/{ChannelNode.AssetId}"; // This is the downloadlink of page assets
                 return true;
             }
 

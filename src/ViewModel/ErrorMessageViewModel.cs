@@ -26,9 +26,8 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             set
             {
                 Set(ref _errorMessage, value);
-                var val = value != null;
 
-                IsErrorMessageVisible = val;
+                IsErrorMessageVisible = value != null;
             }
         }
 

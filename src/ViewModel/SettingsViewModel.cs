@@ -170,8 +170,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
                 addIns[counter++] = addIn;
             }
             
-            var temp = addIns.Select(x => "'" + x.Description + "'").ToArray();
-            var addInNames = string.Join(", ", temp);
+            var addInNames = string.Join(", ", addIns.Select(x => "'" + x.Description + "'").ToArray());
 
             var netVersion = string.Empty;
             var vstoVersion = string.Empty;

@@ -46,13 +46,10 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             {
                 if (!String.IsNullOrEmpty(Theme.LogoAssetDownloadLink))
                 {
-                    string filePath = _fileStorageService.GetAsset(Theme.LogoAssetDownloadLink);
-                    return filePath;
+                    return _fileStorageService.GetAsset(Theme.LogoAssetDownloadLink);
                 }
 
-                string lannoliaLogo = GetLannoliaLogoImage();
-
-                return lannoliaLogo;
+                return GetLannoliaLogoImage();
             }
         }
         
