@@ -621,8 +621,8 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
         /// <summary>
         /// Closes the asset preview and selects the item
         /// </summary>
-        /// <param name="obj">Item that requests to close the asset preview</param>
-        private void TickCheckboxCommandExecuted(MouseButtonEventArgs obj)
+        /// <param name="args">Item that requests to close the asset preview</param>
+        private void TickCheckboxCommandExecuted(MouseButtonEventArgs args)
         {
             if (!(AssetDialog is null))
             {

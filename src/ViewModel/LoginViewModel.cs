@@ -135,9 +135,9 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
             }
         }
 
-        private void LogUriMaskedInfo(string token, bool response, string uri)
+        private void LogUriMaskedInfo(string checkName, bool response, string uri)
         {
-            LoggerService.Log($"{token}[{response}] '{new Uri(uri).MaskSensitiveInfo()}'", LogLevel.Info);
+            LoggerService.Log($"{checkName}[{response}] '{new Uri(uri).MaskSensitiveInfo()}'", LogLevel.Info);
         }
     }
 }

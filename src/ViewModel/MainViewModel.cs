@@ -548,8 +548,8 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
 
                 if (exception.Data.Contains("statusCode"))
                 {
-                    Enum.TryParse(exception.Data["statusCode"].ToString(), out HttpStatusCode data);
-                    ErrorMessage = new Infrastructure.Errors.ErrorMessage(string.Format(Resources.ShowcaseUpdateError, (int)data));
+                    Enum.TryParse(exception.Data["statusCode"].ToString(), out HttpStatusCode statusCode);
+                    ErrorMessage = new Infrastructure.Errors.ErrorMessage(string.Format(Resources.ShowcaseUpdateError, (int)statusCode));
                 }
                 else
                 {

@@ -49,9 +49,9 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
         }
         public async Task<bool> HasInternetConnection()
         {
-            var val = await LannoliaApiLogicService.ApiService.CheckNetworkConnectivityAsync() == false;
-            IsNetworkGone = val;
-            return val;
+            var isNetworkGone = await LannoliaApiLogicService.ApiService.CheckNetworkConnectivityAsync() == false;
+            IsNetworkGone = isNetworkGone;
+            return isNetworkGone;
         }
 
         private void OnInternetConnectionStatusChanged(bool noInternetConnection)
