@@ -47,7 +47,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel
                 RaisePropertyChanged();
             }
         }
-        public async Task<bool> HasInternetConnection()
+        public async Task<bool> HasNoInternetConnection()
         {
             var isNetworkGone = await LannoliaApiLogicService.ApiService.CheckNetworkConnectivityAsync() == false;
             IsNetworkGone = isNetworkGone;

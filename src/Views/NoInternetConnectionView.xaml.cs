@@ -26,8 +26,8 @@ namespace Lannolia.OutlookDesktopAddIn.Views
             {
                 ViewModel.IsSpinnerVisible = true;
 
-                var hasInternetConnection = await ViewModel.HasInternetConnection();
-                Visibility = hasInternetConnection ? Visibility.Visible : Visibility.Collapsed;
+                var hasNoInternetConnection = await ViewModel.HasNoInternetConnection();
+                Visibility = hasNoInternetConnection ? Visibility.Visible : Visibility.Collapsed;
             }
             finally
             {
