@@ -495,7 +495,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
 
         private void UpdateSelectedCollections(string collectionId)
         {
-            var channelNodes = SetChannelNodesToCollectionsWithoutImageUpdateAsync(CollectionModels);
+            var channelNodes = SetChannelNodesToCollectionsWithoutImageUpdate(CollectionModels);
             CollectionNodes = channelNodes;
             MarkLastSelectedCollection(collectionId, channelNodes);
         }
@@ -671,7 +671,7 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
             return newChannelNodes;
         }
 
-        private List<ChannelNodeItemViewModel> SetChannelNodesToCollectionsWithoutImageUpdateAsync(List<CollectionModel> collections)
+        private List<ChannelNodeItemViewModel> SetChannelNodesToCollectionsWithoutImageUpdate(List<CollectionModel> collections)
         {
             var newChannelNodes = new List<ChannelNodeItemViewModel>();
             if (collections != null)
