@@ -695,12 +695,12 @@ namespace Lannolia.OutlookDesktopAddIn.ViewModel.TabViewModels
         private void StartPollingTicket(string ticketId)
         {
             var ticketTimer = _ticketTimerFactory.Create(ticketId);
-            ticketTimer.ProcessingEnded += TicketTimerProcessingEndedNewAsync;
+            ticketTimer.ProcessingEnded += TicketTimerOnProcessingEnded;
 
             _ticketTimers.Add(ticketTimer);
         }
 
-        private async void TicketTimerProcessingEndedNewAsync(
+        private async void TicketTimerOnProcessingEnded(
             object sender,
             TicketProcessingEndedEventArgs ticketProcessingEndedEventArgs)
         {
