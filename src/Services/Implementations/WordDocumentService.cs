@@ -201,15 +201,15 @@ namespace Lannolia.OutlookDesktopAddIn.Services.Implementations
             var textFont = wordDocument.Application.Selection.Font;
             var linkFormat = GetLannoliaLinkFormat();
 
-            var foundLannoliaLink1 = FontsAreTheSame(textFont, linkFormat);
+            var foundLannoliaLinkAtCursor = FontsAreTheSame(textFont, linkFormat);
 
             var moved = wordDocument.Application.Selection.MoveLeft(WdUnits.wdCharacter, 1);
 
-            var foundLannoliaLink2 = FontsAreTheSame(wordDocument.Application.Selection.Font, linkFormat);
+            var foundLannoliaLinkBeforeCursor = FontsAreTheSame(wordDocument.Application.Selection.Font, linkFormat);
 
             wordDocument.Application.Selection.MoveRight(WdUnits.wdCharacter, moved);
 
-            return foundLannoliaLink1 || foundLannoliaLink2;
+            return foundLannoliaLinkAtCursor || foundLannoliaLinkBeforeCursor;
         }
 
         private static bool FontsAreTheSame(Font textFont, TextFormat linkFormat)
