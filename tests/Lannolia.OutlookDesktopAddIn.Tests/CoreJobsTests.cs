@@ -75,17 +75,17 @@ namespace Lannolia.OutlookDesktopAddIn.Tests
         }
 
         /// <summary>
-        /// The link check's reordering leaves the assets alone while a link of theirs is missing from the body, and the
+        /// The link check's reordering follows the body's links and drops the asset whose link is gone from it, and the
         /// catalog's message loses its links, also one at its very start.
         /// </summary>
         [Fact]
-        public void ShowcaseReorderAndMessageKeepTheirItems()
+        public void ShowcaseReorderDropsTheGoneItemAndMessageLosesItsLinks()
         {
             var showcase = new ShowcaseModel { ShareUrl = ShareUrl, Message = ShareUrl + "?id=1001\" is the offer." };
             showcase.ShowcaseAssetModels = new[] { "a", "b", "c" }.Select(l => new ShowcaseAssetModel { AssetId = "100" + l, LinkId = l }).ToList();
 
-            Assert.False(showcase.UpdateOrderOfAssetsInShowcase(new List<string> { ShareUrl + "?id=100c&linkId=c", ShareUrl + "?id=100a&linkId=a" }));
-            Assert.Equal(new[] { "a", "b", "c" }, showcase.ShowcaseAssetModels.Select(a => a.LinkId));
+            Assert.True(showcase.UpdateOrderOfAssetsInShowcase(new List<string> { ShareUrl + "?id=100c&linkId=c", ShareUrl + "?id=100a&linkId=a" }));
+            Assert.Equal(new[] { "c", "a" }, showcase.ShowcaseAssetModels.Select(a => a.LinkId));
             Assert.Equal(" is the offer.", showcase.ToDictionary()["message"]);
         }
 

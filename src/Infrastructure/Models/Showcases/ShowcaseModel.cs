@@ -232,7 +232,7 @@ namespace Lannolia.OutlookDesktopAddIn.Infrastructure.Models.Showcases
                 sortedAssets.AddRange(ShowcaseAssetModels.Where((ShowcaseAssetModel s) => s.LinkId == lannoliaLink.GetQueryParam("linkId")));
             }
             sortedAssets.AddRange(ShowcaseAssetModels.Where((ShowcaseAssetModel s) => s.LinkId.IsNullOrEmpty()));
-            if (sortedAssets.Count != ShowcaseAssetModels.Count)
+            if (sortedAssets.Count != ShowcaseAssetModels.Count && ShowcaseAssetModels.Any((ShowcaseAssetModel s) => s.LinkId.IsNullOrEmpty()))
             {
                 return false;
             }
